@@ -1,0 +1,74 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using DocumentMetadataReaders;
+using DocumentMetadataViews;
+using Flags;
+using MediaMetadata;
+using MetadataReaders;
+using Mp3MetadataViews;
+using Readers.AudioMetadata;
+using VideoMetadataViews;
+using Views.AudioMetadata;
+using Views.ImageMetadata;
+using Views.OtherMetadata;
+using Properties = OneCommander.Properties;
+
+namespace MetaPreview
+{
+  internal class MetaPreviewPanel : Grid
+  {
+    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata((PropertyChangedCallback) (async (a, b) =>
+    {
+      if (!Properties.Settings.Default.Premium || !Properties.Settings.Default.ShowThumbnails)
+        return;
+
+      MetaPreviewPanel filmStrip = a as MetaPreviewPanel;
+      if (filmStrip.filetype == null)
+        return;
+
+      while (PlaybackFlags.Busy)
+        await Task.Delay(200);
+
+      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsKnownTag(filmStrip.filetype))
+        filmStrip.AddImageRow();
+      else if (Properties.Settings.Default.MetaMP3Row1 && filmStrip.filetype == "mp3")
+        filmStrip.AddMp3Row();
+      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsSupportedVideo(filmStrip.filetype))
+        filmStrip.AddVideoRow();
+      else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(filmStrip.filetype))
+        filmStrip.AddDocumentRow();
+      else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(filmStrip.filetype))
+        filmStrip.AddAudioRow();
+      else if (Properties.Settings.Default.MetaExe && filmStrip.filetype == "exe")
+        filmStrip.AddExeRow();
+      else if (Properties.Settings.Default.MetaLink && filmStrip.filetype == "lnk")
+        filmStrip.AddExeRow();
+    })));
+
+    public MetaPreviewPanel()
+    {
+      this.Margin = new Thickness(101.0, 0.0, 0.0, 0.0);
+      this.ClipToBounds = true;
+    }
+
+    public string filetype
+    {
+      get => (string) this.GetValue(MetaPreviewPanel.FiletypeProperty);
+      set => this.SetValue(MetaPreviewPanel.FiletypeProperty, (object) value);
+    }
+
+    public void AddImageRow() => this.Children.Add((UIElement) new ImageMetadataPanel());
+
+    public void AddAudioRow() => this.Children.Add((UIElement) new AudioMetadataPanel());
+
+    public void AddMp3Row() => this.Children.Add((UIElement) new Mp3MetadataView());
+
+    public void AddVideoRow() => this.Children.Add((UIElement) new VideoMetadataView());
+
+    public void AddDocumentRow() => this.Children.Add((UIElement) new DocumentMetadataView());
+
+    public void AddExeRow() => this.Children.Add((UIElement) new OtherMetadataPanel());
+  }
+}

@@ -1,0 +1,60 @@
+using Cryptography.Utilities;
+
+namespace NetworkScan {
+    /// <summary>
+    /// Ping and share listing for a single host; every failure turns into false or an empty or
+    /// placeholder result instead of an exception.
+    /// </summary>
+    internal class HostBrowser
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool IsHostReachable(string host)
+        {
+            bool reachable = false;
+            System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
+            try
+            {
+                // Send blocks the caller until the reply arrives or the default timeout passes, so
+                // this stalls a UI thread if called from one.
+                System.Net.NetworkInformation.PingReply reply = pingSender.Send(host);
+                reachable = (reply.Status == System.Net.NetworkInformation.IPStatus.Success);
+            }
+            catch (System.Net.NetworkInformation.PingException)
+            {
+            }
+            return reachable;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public System.Collections.ObjectModel.ObservableCollection<object> GetShares(string host, bool reconnect)
+        {
+            // The host is wrapped with fixed prefix and suffix strings; share paths below are
+            // built by appending the share name to this same string.
+            string full_ip_adress = CryptoHelper.LookupString(1866) + host + CryptoHelper.LookupString(1874);
+            if (reconnect)
+            {
+                // Disconnecting before connecting drops any stale session, so the new connection
+                // starts fresh.
+                ConnectToNas.PinvokeWindowsNetworking.disconnectRemote(full_ip_adress);
+                ConnectToNas.PinvokeWindowsNetworking.connectToRemote(full_ip_adress, null, null, true);
+            }
+
+            System.Collections.ObjectModel.ObservableCollection<object> ss2 = new System.Collections.ObjectModel.ObservableCollection<object>();
+
+            OneCommander.GetNetShares net = new OneCommander.GetNetShares();
+
+            OneCommander.GetNetShares.SHARE_INFO_1[] shares = net.EnumNetShares(host);
+
+            foreach (OneCommander.GetNetShares.SHARE_INFO_1 share in shares)
+            {
+                // Type 0 keeps only plain disk shares; the error placeholder from EnumNetShares
+                // carries type 10 and is dropped here.
+                if (share.shi1_type == 0)
+                {
+                    string val = share.shi1_netname.ToString();
+                    ss2.Add(new OneCommander.ShareData(val, full_ip_adress + val));
+                }
+            }
+            return ss2;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Runtime.CompilerServices;
+
+namespace OneCommander
+{
+    /// <summary>
+    /// Counterpart of FFDataTemplateSelector for search results: file items get the search file
+    /// template and all other items get the search folder template.
+    /// </summary>
+    public class FFDataTemplateSelectorSearch : DataTemplateSelector
+    {
+        /// <summary>
+        /// The normal list templates can be set here but are never returned by this selector.
+        /// </summary>
+        DataTemplate _TemplateFileData1;
+        DataTemplate _TemplateFolderData1;
+        DataTemplate _TemplateFileSearch;
+        DataTemplate _TemplateFolderSearch;
+
+        /// <summary>
+        /// Any item that is not FileData, including null, gets the search folder template.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+
+            if (item is FileData)
+            {
+                return TemplateFileSearch;
+            }
+            else
+            {
+                return TemplateFolderSearch;
+            }
+
+        }
+
+        public DataTemplate TemplateFileData1
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _TemplateFileData1; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { _TemplateFileData1 = value; }
+        }
+
+        public DataTemplate TemplateFolderData1
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _TemplateFolderData1; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { _TemplateFolderData1 = value; }
+        }
+
+        public DataTemplate TemplateFileSearch
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _TemplateFileSearch; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { _TemplateFileSearch = value; }
+        }
+
+        public DataTemplate TemplateFolderSearch
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _TemplateFolderSearch; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { _TemplateFolderSearch = value; }
+        }
+    }
+}

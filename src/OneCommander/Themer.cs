@@ -1,0 +1,61 @@
+namespace OneCommander
+{
+    using Alphaleonis.Win32.Filesystem;
+    using System;
+    using System.Linq;
+    using System.Reflection;
+    using System.Windows;
+    using System.Windows.Markup;
+
+    public static class Themer
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void ThemeChange(string themename)
+        {
+            if (string.IsNullOrWhiteSpace(themename))
+            {
+                return;
+            }
+
+            // Themes are looked up in a Themes folder beside the entry assembly, not beside the
+            // current directory.
+            string dllfile = Assembly.GetEntryAssembly().Location;
+
+            //convert theme name to path file
+            string filename = $@"{Directory.GetParent(dllfile)}\Themes\" + themename;
+
+            string path_end = $@"{Directory.GetParent(dllfile) }\Themes\";
+
+            try
+            {
+                if (!Directory.Exists(filename))
+                {
+                    MessageBox.Show("Use the words Light or Dark as theme names.\r\n" + themename + " does not exist.\r\nPath examined is:\r\n" + path_end + "\r\nChange Code to specify another one.");
+                    return;
+                }
+
+                var pp = Directory.GetFiles(filename);
+
+                // Every .xaml file in the theme folder is loaded; when two files share a key, the
+                // file read later wins.
+                foreach (var aa in pp.Where(a => a.EndsWith(".xaml")))
+                {
+                    using (System.IO.FileStream xz = new System.IO.FileStream(aa, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                    {
+                        ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(xz);
+
+                        foreach (System.Collections.DictionaryEntry re in dct)
+                        {
+                            // Keys are written one by one into the application resources, so keys
+                            // missing from the theme keep their earlier values.
+                            Application.Current.Resources[re.Key] = re.Value;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,728 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media.Imaging;
+using System.Linq;
+using System.Windows.Media.Animation;
+using System.Reactive.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Media;
+using System.Windows;
+using OneCommander.Properties;
+using System.Windows.Shell;
+using Microsoft.Win32;
+using System.Windows.Interop;
+using TagLib;
+using System.Runtime.CompilerServices;
+using Alphaleonis.Win32.Filesystem;
+using System.Management;
+
+namespace OneCommander
+{
+    /// <summary>
+    /// Returns an embedded thumbnail when the file has one, otherwise a decode scaled to 90 pixels
+    /// high. Any failure while opening or decoding yields null.
+    /// </summary>
+    public class UriToBitmapConverter2 : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+                return null;
+
+            var ext = Alphaleonis.Win32.Filesystem.Path.GetExtension(value.ToString()).ToLower();
+            if (ext != ".jpg" && ext != ".jpeg" && ext != ".png" && ext != ".bmp" && ext != ".gif")
+                return null;
+
+            try
+            {
+                var fs = new System.IO.FileStream(value.ToString(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                // When the embedded thumbnail is used, the stream is closed before returning and
+                // the scaled decode is skipped.
+                var thumb = BitmapFrame.Create(fs);
+                if (thumb.Thumbnail != null)
+                {
+                    fs.Close();
+                    return thumb.Thumbnail;
+                }
+
+                var image = new BitmapImage();
+
+                try
+                {
+                    image.BeginInit();
+                    image.DecodePixelHeight = 90;
+                    image.CacheOption = BitmapCacheOption.OnLoad;
+                    image.StreamSource = fs;
+                    // BitmapFrame.Create has already read from the stream, so it is rewound before
+                    // the second decode.
+                    image.StreamSource.Seek(0, System.IO.SeekOrigin.Begin);
+                    image.EndInit();
+                    // Freezing makes the bitmap usable from threads other than the one that built
+                    // it.
+                    image.Freeze();
+                    return image;
+                }
+                finally
+                {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                        fs.Dispose();
+                    }
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+    }
+
+    [ValueConversion(typeof(DateTime), typeof(String))]
+    public class DateConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            DateTime date = (DateTime)value;
+            return date.ToLongDateString() + " " + date.ToShortTimeString();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string strValue = value as string;
+            DateTime resultDateTime;
+            if (DateTime.TryParse(strValue, out resultDateTime))
+            {
+                return resultDateTime;
+            }
+
+            // Text that does not parse leaves the source value unchanged instead of writing a
+            // default date.
+            return System.Windows.DependencyProperty.UnsetValue;
+        }
+    }
+
+    /// <summary>
+    /// Short relative age: minutes ("m") or hours ("u") for today, "yesterday", then days, months
+    /// or years. For example, a date 100 days back gives daydiff 101 and 100 / 30.5, so "3m".
+    /// </summary>
+    [ValueConversion(typeof(DateTime), typeof(String))]
+    public class DateConverterAbstract : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+
+            DateTime date = (DateTime)value;
+            DateTime yesterday = DateTime.Now;
+            yesterday = yesterday.AddDays(-1);
+            TimeSpan span = DateTime.Now - date;
+            // Counts inclusively: a date 5 days and some hours back gives span.Days 5, so "6d".
+            int daydiff = span.Days + 1;
+            var resultstring = "";
+            if (DateTime.Today.Date == date.Date)
+            {
+                if (span.TotalMinutes < 60)
+                {
+                    // Applies only to today's dates within the last hour. A date in the future
+                    // also lands here, with a negative span.
+                    resultstring = span.ToString("m\\m");
+                }
+                else
+                {
+                    resultstring = span.ToString(@"h\u");
+                }
+            }
+            else if ((DateTime.Today - date.Date) == TimeSpan.FromDays(1))
+            {
+                resultstring = "yesterday";
+            }
+            else if (daydiff > 62 && daydiff <= 365)
+            {
+                // The month count uses span.Days, not daydiff. For example, 63 days back gives 62
+                // / 30.5 = 2.03, so "2m".
+                resultstring = ((int)(span.Days / 30.5)) + "m";
+            }
+            else if (daydiff > 365)
+            {
+                // Integer division: 730 days back gives daydiff 731 and 731 / 365, so "2y".
+                resultstring = (daydiff / 365) + "y";
+            }
+            else
+            {
+                resultstring = daydiff + "d";
+            }
+
+            return resultstring;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    [ValueConversion(typeof(double), typeof(String))]
+    public class FileSizeConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            double size = (double)value;
+            var result = size.ToString("0.0 MB");
+
+            return result;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    [ValueConversion(typeof(double), typeof(GridLength))]
+    public class ViewWidthConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            double width = (double)value;
+            // The first 38 units of width are not shared between the columns.
+            width -= 38; //subtract extra space
+
+            // The width is divided into as many whole 250-unit columns as fit, then 5 is taken off
+            // each. For example, 1038 gives 1000, then 4 columns of 245. Below 288 the floor is 0
+            // and the division by zero yields infinity.
+            var dif = width / 250;
+            var dif2 = Math.Floor(dif);
+            var factor = (width / dif2) - 5;
+
+            return factor;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    [ValueConversion(typeof(string), typeof(string))]
+    public class PathConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                var directory = (string)value;
+
+                var dirtext = "";
+                // Empty segments are dropped, so a leading or doubled separator adds no part.
+                // Paths with fewer than 3 parts are returned unchanged.
+                var directoryParts = directory.Split(new char[] { System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+
+                if (directoryParts.Length < 3)
+                    return directory;
+
+                dirtext = directoryParts[0];
+
+                // Adds one marker per part except the last, then only the last name. For example,
+                // C:\a\b\c gives "C:› › › c".
+                for (int i = 0; i < (directoryParts).Count() - 1; i++)
+                {
+                    dirtext += "› ";
+                }
+
+                dirtext += (directoryParts)[(directoryParts).Count() - 1];
+                return dirtext;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// Tries ever shorter forms of the path until one fits 188 units at the item font size. The
+    /// final form is returned even if it does not fit.
+    /// </summary>
+    [ValueConversion(typeof(string), typeof(string))]
+    public class ShortFolderConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                var width = 188;
+                var path = (string)value;
+
+                if (CanStringFit(path, width))
+                    return path;
+
+                var txt2 = ShortenName(path, 5);
+
+                if (CanStringFit(txt2, width))
+                    return txt2;
+
+                // Both patterns only match segments followed by a backslash, so the last name is
+                // always kept whole. Forward-slash paths are mostly left unchanged.
+                var txt = Regex.Replace(path, @"(?<=[\\/][^,.\\/\s]+[.]?)[^.\\/]+[.]?(?=\\)", @"›");
+                txt = Regex.Replace(txt, @"(?<![\\/])[^,.\\/\s]+[.]*(?=\\)", @"›");
+
+                var txt3 = ShortenName(txt, 5);
+                if (CanStringFit(txt3, width))
+                    return txt3;
+
+                txt3 = ShortenName(txt, 4);
+                if (CanStringFit(txt3, width))
+                    return txt3;
+
+                txt3 = ShortenName(txt, 4, true);
+
+                return txt3;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+
+        /// <summary>
+        /// Splitting after each separator keeps the separator on the end of every piece. The first
+        /// piece (the root) is kept whole unless shortenFirstWord is set.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string ShortenName(string mypath, int maxchar = 5, bool shortenFirstWord = false)
+        {
+            var str3 = "";
+            var pathArray = Regex.Split(mypath, @"(?<=[\\/])");
+
+            int from;
+            if (shortenFirstWord && pathArray.Length > 1)
+            {
+                from = 0;
+                str3 = "";
+            }
+            else
+            {
+                from = 1;
+                str3 = pathArray[0] ?? "";
+            }
+
+            for (int j = from; j < pathArray.Count(); j++)
+            {
+                // Pieces made only of digits are kept whole at any length. A piece that ends in a
+                // separator has a non-digit, so this does not apply to it.
+                if (IsAllDigits(pathArray[j]))
+                {
+                    str3 += pathArray[j];
+                    continue;
+                }
+                else if (pathArray[j].Length > maxchar && !IsAllDigits(pathArray[j]))
+                {
+                    // Long pieces keep 3 characters, or 4 if they start with a dot. For example,
+                    // "Documents\" becomes "Doc›".
+                    if (pathArray[j].Substring(0, 1) == ".")
+                    { str3 += pathArray[j].Substring(0, 4); }
+                    else
+                    { str3 += pathArray[j].Substring(0, 3); }
+
+                    str3 += "›";
+                }
+                else
+                {
+                    str3 += pathArray[j];
+                }
+            }
+
+            // Every backslash is stripped at the end, so the shortened text has no separators
+            // left. For example, C:\Documents\x.txt with maxchar 5 gives "C:Doc›x.txt".
+            str3 = str3.Replace(@"\", "");
+            return str3;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanStringFit(String str, double w)
+        {
+            // Measures with Segoe UI at the user's item font size. This must match the font the
+            // views use, or the fit test is off.
+            var fontsize = OneCommander.Properties.Settings.Default.ItemFontSize;
+            var formattedString = new FormattedText(str, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
+            var ff = formattedString.Width;
+
+            if (ff > w)
+                return false;
+
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsAllDigits(string text)
+        {
+            foreach (var c in text)
+            {
+                if (c < '0' || c > '9')
+                    return false;
+            }
+            return true;
+        }
+
+    }
+
+    /// <summary>
+    /// Returns a colour string chosen by how old the date is: orange for today, fading from green
+    /// through cyan to blue over the year, grey past a year, magenta for future dates.
+    /// </summary>
+    [ValueConversion(typeof(DateTime), typeof(String))]
+    public class dateColorConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var modifyDate = (DateTime)value;
+            var yesterday = DateTime.Now;
+            yesterday = yesterday.AddDays(-1);
+            byte r = 1;
+            byte g = 1;
+            byte b = 1;
+
+            var span = (DateTime.Now - modifyDate);
+            // Counted like DateConverterAbstract: anything under 24 hours back gives 1.
+            var daydiff = span.Days + 1;
+
+            if (daydiff <= 1 && daydiff > 0)
+            {
+
+                if (span.Hours <= 24)
+                {
+                    if (DateTime.Today.Date == modifyDate.Date)
+                    {
+                        r = 255;
+                        var nowtime = DateTime.Now.Hour;
+                        var olddate = modifyDate.Hour;
+                        // Green falls from 128 toward 1 as the modified hour nears the current
+                        // hour. For example, 6 at hour 12 gives 64. At hour 0 the division is 0/0
+                        // (NaN), so the cast gives no defined green.
+                        g = (byte)(128 - (127 * ((double)olddate / (double)nowtime)));
+
+                        if (span.Hours < 0)
+                        {
+                            g = 0;
+                            b = 255;
+                        }
+
+                    }
+                    else
+                    {
+                        r = 255;
+                        var nowtime = DateTime.Now.Hour;
+                        var olddate = modifyDate.Hour;
+
+                        // Within 24 hours but on the previous calendar day. For example, modified
+                        // at 22 and now at 10 gives 127 + 127 * 12/24, so 190.
+                        g = (byte)(127 + (127 * (((24 - olddate + DateTime.Now.Hour) / 24.0))));
+                    }
+                }
+            }
+            else if (daydiff >= 2 && daydiff <= 7)
+            {
+                g = 255;
+                // Red fades from 255 at 2 days to 0 at 7. For example, 4 days gives 153.
+                r = (byte)(255 - (255 * (((double)daydiff - 2.0) / 5.0)));
+            }
+            else if (daydiff > 7 && daydiff <= 31)
+            {
+                g = 255;
+                // Blue grows from 0 at 8 days to 255 at 31 days.
+                b = (byte)(255 * (((double)daydiff - 7.0) / 24.0));
+
+            }
+            else if (daydiff > 31 && daydiff <= 365)
+            {
+                b = 255;
+                // Green falls from 255 to 115 across the rest of the year.
+                g = (byte)(255 - (140 * (((double)daydiff - 31.0) / 334.0)));
+
+            }
+            else if (daydiff > 365)
+            {
+                r = 127; g = 127; b = 127;
+            }
+            else if (daydiff < 0)
+            {
+                r = 255;
+                g = 0;
+                b = 255;
+            }
+            var c = Color.FromRgb((r), (g), (b));
+            return c.ToString();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// Looks for the note at the given path, otherwise with the extension switched to .txtt, or
+    /// from .txtt to .txttt. Shows the note text, or the file name if the note is empty, or
+    /// "undone" if there is no note or reading fails.
+    /// </summary>
+    [ValueConversion(typeof(String), typeof(string))]
+    public class ToDoReader : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+
+                var path = (string)value;
+                if (Alphaleonis.Win32.Filesystem.File.Exists(path))
+                {
+                    using (StreamReader reader = new StreamReader(path))
+                    {
+                        string text = reader.ReadToEnd();
+                        if (text != "")
+                        {
+                            return text;
+                        }
+                        else
+                        {
+                            return Alphaleonis.Win32.Filesystem.Path.GetFileName(path);
+                        }
+                    }
+                }
+                else
+                {
+                    string ext = Alphaleonis.Win32.Filesystem.Path.GetExtension(path);
+                    string state;
+                    if (ext == ".txtt")
+                    {
+                        state = Alphaleonis.Win32.Filesystem.Path.ChangeExtension(path, ".txttt");
+                    }
+                    else
+                    {
+                        state = Alphaleonis.Win32.Filesystem.Path.ChangeExtension(path, ".txtt");
+                    }
+
+                    if (Alphaleonis.Win32.Filesystem.File.Exists(state))
+                    {
+                        using (StreamReader reader = new StreamReader(state))
+                        {
+                            string text = reader.ReadToEnd();
+                            if (text != "")
+                            {
+                                return text;
+                            }
+                            else
+                            {
+                                return Alphaleonis.Win32.Filesystem.Path.GetFileName(state);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        return "undone";
+                    }
+                }
+            }
+            catch
+            {
+                return "undone";
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    [ValueConversion(typeof(String), typeof(double))]
+    public class TextToWidthConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+
+                var fontsize = 15.0;
+                var MyStringToFitInTextBlock = (string)value;
+                var formattedString = new FormattedText(MyStringToFitInTextBlock, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
+                var result = formattedString.Width;
+
+                // Text narrower than 300 gets 10 extra. Wider text gets a third of its width, kept
+                // within 200 to 300 by the quarter-width checks. For example, 900 gives 300 and
+                // 1000 gives 250.
+                if (result < 300)
+                    return result + 10;
+
+                if (result / 4 > 300)
+                    return 300;
+
+                if (result / 4 < 200)
+                    return 200;
+
+                return result / 3;
+            }
+            catch
+            {
+                return 200;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+
+        }
+    }
+
+    [ValueConversion(typeof(Boolean), typeof(Visibility))]
+    public class BoolToVisRev : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var myBool = (bool)value;
+
+            if (myBool)
+            {
+                return Visibility.Collapsed;
+            }
+            else
+            {
+                return Visibility.Visible;
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Visibility.Visible;
+        }
+    }
+
+    [ValueConversion(typeof(int), typeof(String))]
+    public class FoldersTotal : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var folCount = (int)value;
+            if (folCount <= 0)
+            {
+                return "";
+            }
+            // Two is taken off any positive count, so a count of 1 shows "-1".
+            var ff = folCount - 2;
+            return ff.ToString();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+
+    [ValueConversion(typeof(string), typeof(string))]
+    public class HasSubfoldersConverter : IValueConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var hassubfile = true;
+            var val2 = value.ToString();
+
+            if (val2 == "")
+            {
+                return false;
+            }
+
+            // The check is made on the root only. A root starting with a backslash counts as a
+            // network path and always reports subfolders, so it is never enumerated.
+            var uncpath = Alphaleonis.Win32.Filesystem.Path.GetPathRoot(val2);
+
+            if (isUNCPath(uncpath))
+            {
+                return true;
+            }
+
+            var d = new Alphaleonis.Win32.Filesystem.DriveInfo(uncpath);
+            // Only fixed and removable drives are enumerated. Other drive types always report
+            // true.
+            if (d.DriveType == System.IO.DriveType.Fixed || d.DriveType == System.IO.DriveType.Removable)
+            {
+                hassubfile = HasSubfolders(val2);
+            }
+
+            if (hassubfile)
+                return true;
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasSubfolders(string path)
+        {
+            try
+            {
+                var subfolders = Alphaleonis.Win32.Filesystem.Directory.EnumerateDirectories(path);
+                // Any() stops at the first folder found. Access errors report false.
+                return (subfolders != null) && (subfolders.Any());
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool isUNCPath(string mypath)
+        {
+            // A root of "" (a relative path) makes Substring throw, so the call must get a rooted
+            // path.
+            if (mypath.Substring(0, 1) == @"\")
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+}

@@ -1,0 +1,34 @@
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using Cryptography.Utilities;
+
+namespace OneCommander
+{
+    public class Win32API
+    {
+
+        [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
+        public static extern long FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string FindExecutable(string pv_strFilename)
+        {
+            StringBuilder lv_strResult = new StringBuilder(1024); // BUFFER FOR RESULTING EXE
+            long lv_lngResult = 0;  // RESULT FROM API 
+
+            lv_lngResult = FindExecutableA(pv_strFilename, string.Empty, lv_strResult);
+
+            // FindExecutable reports success with values of 32 or more; smaller values are error
+            // codes.
+            if (lv_lngResult >= 32)
+            {
+                return lv_strResult.ToString();
+            }
+            else
+            {
+                return string.Format(CryptoHelper.LookupString( 40214), lv_lngResult);
+            }
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+using System.IO;
+using System.Windows;
+using OneCommander;
+using OneCommander.Properties;
+using Formatting;
+using Cryptography.Utilities;
+using System.Runtime.CompilerServices;
+
+namespace Presenters
+{
+    internal class DrivePresenter
+    {
+        private string driveType;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool LoadDrives(ObservableCollection<object> __DriveCollection)
+        {
+            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+
+            string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+
+            if (Settings.Default.SettingsSaveLocal)
+            {
+                if (File.Exists(sFilePath))
+                {
+                    foreach (string folder in File.ReadAllLines(sFilePath))
+                    {
+                        SpecialDrive drive = new SpecialDrive();
+                        drive.IsPermanent = false;
+                        drive.FolderName = AncestorFinder.GetFolderName(folder);
+                        drive.FolderPath = folder;
+                        drive.DriveType = driveType;
+                        __DriveCollection.Add(drive);
+                    }
+
+                    return true;
+                }
+            }
+            else
+            {
+                List<string> aFolderList = Settings.Default.ListFavorites.Split(new[] { '|' }).ToList();
+                aFolderList.RemoveAll(string.IsNullOrWhiteSpace);
+                foreach (string s in aFolderList)
+                {
+                    SpecialDrive drive = new SpecialDrive();
+                    drive.IsPermanent = false;
+                    drive.FolderName = AncestorFinder.GetFolderName(s);
+                    drive.FolderPath = s;
+                    drive.DriveType = driveType;
+                    __DriveCollection.Add(drive);
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool SaveDrives(ObservableCollection<object> __DriveCollection)
+        {
+            List<string> aList = new List<string>();
+
+            foreach(object o in __DriveCollection)
+            {
+                if (o.GetType() == typeof(SpecialDrive))
+                {
+                    SpecialDrive _in = (SpecialDrive)o;
+                    if (!_in.IsPermanent)
+                    {
+                        if(!_in.IsTab) aList.Add(_in.FolderPath);
+                    }
+                }
+            }
+            
+            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+
+            if (Settings.Default.SettingsSaveLocal)
+            {
+                try
+                {
+                    string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+
+                    File.WriteAllLines(sFilePath, aList);
+                }catch
+                {
+                    string savefolders = string.Join(CryptoHelper.LookupString(1328), aList.ToArray());
+
+                    Settings.Default.ListFavorites = savefolders;
+                    Settings.Default.Save();
+
+                    return false;
+                }
+            }
+            else
+            {
+                string savefolders = string.Join(CryptoHelper.LookupString(1328), aList.ToArray());
+
+                Settings.Default.ListFavorites = savefolders;
+                Settings.Default.Save();
+
+                return true;
+            }
+
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DrivePresenter()
+        {
+            driveType = CryptoHelper.LookupString(1334);
+        }
+    }
+}

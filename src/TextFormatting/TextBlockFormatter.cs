@@ -1,0 +1,160 @@
+namespace TextFormatting
+{
+    using System;
+    using System.Globalization;
+    using System.Linq;
+    using System.Text.RegularExpressions;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Documents;
+    using System.Windows.Media;
+
+    internal class TextBlockFormatter
+    {
+        public static readonly DependencyProperty TextFormattingProperty =
+    DependencyProperty.RegisterAttached("TextFormatting", typeof(string), typeof(TextBlockFormatter), new PropertyMetadata(null, OnTextFormattingChanged));
+
+        /// <summary>
+        /// Runs are appended without clearing Inlines, so each change to the property adds to the
+        /// text already there.
+        /// </summary>
+        private static void OnTextFormattingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var textblockOnDigits1 = d as TextBlock;
+
+            if (textblockOnDigits1 != null)
+            {
+                // Whitespace runs collapse to one space first, so a lone space is the only
+                // whitespace value a match could hold.
+                var formatedString1 = Regex.Replace((string)e.NewValue, @"\s+", " ");
+                // Matches a quoted string with doubled quotes as escapes, a run of non-digit,
+                // non-space, non-comma characters, or a run of digits.
+                var regex = @"""([^""]|"""")*""|[^\d\s,]+|\d+";
+
+                foreach (Match match in Regex.Matches(formatedString1, regex))
+                {
+                    if (match.Length > 0)
+                    {
+                        // Only the first character is tested, so a match counts as digits only
+                        // when it comes from the digit alternative.
+                        if (match.Value[0] < '0' || match.Value[0] > '9')
+                        {
+                            if (match.Value == " ")
+                            {
+                                var newRun = new Run(" ");
+                                newRun.FontSize = 7;
+                                textblockOnDigits1.Inlines.Add(newRun);
+                            }
+                            else if (match.Value == " ")
+                            {
+                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                            }
+                            else
+                            {
+                                // Every non-space token gets a trailing size-9 space of its own,
+                                // since the pattern leaves spaces and commas unmatched.
+                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                                var newRun = new Run(" ");
+                                newRun.FontSize = 9;
+                                textblockOnDigits1.Inlines.Add(newRun);
+                            }
+                        }
+                        else
+                        {
+                            // Digit runs are shown bold at size 16, each followed by a size-9
+                            // space, so numbers stand out from the words around them.
+                            var newBold = new Bold();
+                            newBold.FontSize = 16;
+                            newBold.Inlines.Add(match.Value);
+                            textblockOnDigits1.Inlines.Add(newBold);
+
+                            var newRun = new Run(" ");
+                            newRun.FontSize = 9;
+                            textblockOnDigits1.Inlines.Add(newRun);
+                        }
+                    }
+                }
+            }
+        }
+
+        private bool HasOnlyDigits(string value)
+        {
+            foreach (char c in value)
+            {
+                if (c < '0' || c > '9')
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        public static void SetTextFormatting(TextBlock textBlock, string value)
+        {
+            textBlock.SetValue(TextFormattingProperty, value);
+        }
+
+        public static string GetTextFormatting(TextBlock textBlock)
+        {
+            return (string)textBlock.GetValue(TextFormattingProperty);
+        }
+
+        public string Convert(string someText)
+        {
+            string formatedString = "";
+            // Splitting on whitespace joins the words with no separator; words longer than five
+            // characters are cut to three characters, or to four when they start with "A".
+            string[] words = Regex.Split(someText, @"\s+");
+            formatedString = words[0] + "";
+            for (int i = 1; i < (words.Count()); i++)
+            {
+                if (HasOnlyDigits(words[i]))
+                {
+                    formatedString = formatedString + words[i];
+                }
+                else if ((words[i].Length > 5) && (HasOnlyDigits(words[i]) == false))
+                {
+                    if (words[i].Substring(0, 1) == "A")
+                    {
+                        formatedString = formatedString + words[i].Substring(0, 4);
+                    }
+                    else
+                    {
+                        formatedString = formatedString + words[i].Substring(0, 3);
+                    }
+                    formatedString = formatedString + "";
+                }
+                else
+                {
+                    formatedString = formatedString + words[i];
+                }
+            }
+
+            // Every "000" is removed from the joined text, so "5000" becomes "5" and "1000000"
+            // becomes "1".
+            formatedString = formatedString.Replace("000", "");
+
+            return formatedString;
+        }
+
+        public bool IsTextContainedHere(string sasas, double widthAvailable)
+        {
+            // Width is measured in Tahoma at size 15, so the result holds only for text drawn with
+            // that font and size.
+            System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText(
+                sasas,
+                CultureInfo.GetCultureInfo("en-us"),
+                FlowDirection.LeftToRight,
+                new Typeface("Tahoma"),
+                15,
+                Brushes.Black);
+
+            if (formattedText.Width > widthAvailable)
+            {
+                return false;
+            }
+            return true;
+        }
+    }
+}

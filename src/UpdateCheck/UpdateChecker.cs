@@ -1,0 +1,188 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Cache;
+using System.Reflection;
+using System.Windows;
+using System.Xml;
+using OneCommander;
+using Properties = OneCommander.Properties;
+
+namespace UpdateCheck
+{
+  internal class UpdateChecker
+  {
+    internal static Version LatestVersion;
+    internal static Version CurrentVersion;
+
+    private bool CheckIfUpdaterIsBusy()
+    {
+      string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+      string path = Path.Combine(directoryName, "OneCommanderUpdate.exe");
+      FileInfo fileInfo = new FileInfo(path);
+      if (!fileInfo.Exists)
+        return false;
+      FileStream fileStream = (FileStream) null;
+      try
+      {
+        fileStream = fileInfo.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+      }
+      catch (IOException ex)
+      {
+        return true;
+      }
+      finally
+      {
+        fileStream?.Close();
+      }
+      return false;
+    }
+
+    public string CheckForUpdate()
+    {
+      if (this.CheckIfUpdaterIsBusy())
+        return string.Empty;
+      Assembly entryAssembly = Assembly.GetEntryAssembly();
+      UpdateChecker.CurrentVersion = entryAssembly.GetName().Version;
+      WebRequest webRequest = WebRequest.Create("https://updates.example/update.xml");
+      webRequest.CachePolicy = (RequestCachePolicy)new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
+      try
+      {
+        if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
+          webRequest.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+      }
+      catch
+      {
+      }
+      WebResponse response = (WebResponse) null;
+      try
+      {
+        response = webRequest.GetResponse();
+      }
+      catch (Exception ex)
+      {
+        return string.Empty;
+      }
+      XmlDocument xmlDocument = new XmlDocument();
+      xmlDocument.XmlResolver = (XmlResolver) null;
+      try
+      {
+        Stream responseStream = response.GetResponseStream();
+        if (responseStream != null)
+          xmlDocument.Load(responseStream);
+        else
+          return string.Empty;
+      }
+      catch (Exception ex)
+      {
+        return string.Empty;
+      }
+      string address = (string) null;
+      XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/versions/version");
+      if (xmlNodeList != null)
+      {
+        foreach (XmlNode xmlNode in xmlNodeList)
+        {
+          XmlNode xmlNode1 = xmlNode.SelectSingleNode("versionnumber");
+          if (xmlNode1 != null)
+          {
+            string str = xmlNode1.InnerText;
+            UpdateChecker.LatestVersion = new Version(str);
+            XmlNode xmlNode2 = xmlNode.SelectSingleNode("versionshortdesc");
+            if (xmlNode2 != null)
+            {
+              string innerText = xmlNode2.InnerText;
+            }
+            XmlNode xmlNode3 = xmlNode.SelectSingleNode("versionlongdesc");
+            if (xmlNode3 != null)
+            {
+              string innerText = xmlNode3.InnerText;
+            }
+            XmlNode xmlNode4 = xmlNode.SelectSingleNode("url");
+            address = xmlNode4 != null ? xmlNode4.InnerText : "";
+          }
+        }
+      }
+      if (UpdateChecker.LatestVersion > UpdateChecker.CurrentVersion)
+      {
+        if ((bool) new WindowUpdater().ShowDialog())
+        {
+          WebClient webClient = new WebClient();
+          try
+          {
+            if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
+              webClient.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+          }
+          catch
+          {
+          }
+          Uri address1 = new Uri(address);
+          try
+          {
+            string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string str = Path.Combine(directoryName, "OneCommanderUpdate.exe");
+            webClient.DownloadFile(address1, str);
+            FileInfo fileInfo = new FileInfo(str);
+            if (fileInfo.Length < 300000L)
+            {
+              MessageBox.Show("Error while downloading update");
+              return "Error while downloading update";
+            }
+            try
+            {
+              foreach (Process processesByName in Process.GetProcessesByName("WinExplorerNG.UPDATE"))
+                processesByName.Kill();
+            }
+            catch (Exception ex)
+            {
+            }
+            try
+            {
+              using (ZipArchive zipArchive = ZipFile.OpenRead(str))
+              {
+                foreach (ZipArchiveEntry entry in zipArchive.Entries)
+                {
+                  if (entry.FullName.ToLower().Contains(".exe"))
+                  {
+                    try
+                    {
+                      entry.ExtractToFile(Path.Combine(directoryName, entry.FullName), true);
+                    }
+                    catch (Exception ex)
+                    {
+                      MessageBox.Show("Error while updating " + (object) ex + "Oherwise, run update manually");
+                    }
+                  }
+                }
+              }
+            }
+            catch (Exception ex)
+            {
+            }
+            string path2 = Path.Combine(directoryName, "OneCommanderUpdate.exe");
+            try
+            {
+              Process.Start(path2);
+            }
+            catch
+            {
+              MessageBox.Show("Could not start updater. Please run updater manually from OneCommander.exe directory");
+            }
+          }
+          catch (Exception ex)
+          {
+            MessageBox.Show(ex.ToString());
+          }
+        }
+        else
+          return "false";
+        return string.Empty;
+      }
+      Properties.Settings.Default.DayUpdateChecked = DateTime.Today.Day;
+      return "Newest version available";
+    }
+  }
+}

@@ -491,7 +491,7 @@ namespace OneCommander
 
             ExitQuickCopy();
             // The bookmarks are saved after every drag attempt, including one that was cancelled.
-            DriveListPersister.SaveCustomDrives(driveItems);
+            drivePresenter.SaveDrives(driveItems);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

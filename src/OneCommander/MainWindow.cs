@@ -23,6 +23,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Cryptography.Utilities;
 using FileBrowser;
+using Presenters;
 
 namespace OneCommander
 {

@@ -494,7 +494,7 @@ namespace OneCommander {
                 }
                 
                 MessageText.ToolTip = tooltip;
-                Tabs.DWuVxNJhfx = TabList2.SelectedItem;
+                Tabs.LastSelectedTab = TabList2.SelectedItem;
                 InsertTab(folderListBoxes[(folderListBoxes.Count - 1)].mPath, true);
                 GridSplitterFolders.Visibility = System.Windows.Visibility.Collapsed;
                 lstQuickCopy.Focus();
@@ -573,16 +573,16 @@ namespace OneCommander {
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RemoveTempTab()
         {
-            if ((Tabs.kqDVPHmkqc().Count < 1))
+            if ((Tabs.GetTabs().Count < 1))
             {
                 return;
             }
             
-            foreach (TabData tab in Tabs.kqDVPHmkqc())
+            foreach (TabData tab in Tabs.GetTabs())
             {
                 if (tab.IsTempTab)
                 {
-                    Tabs.kqDVPHmkqc().Remove(tab);
+                    Tabs.GetTabs().Remove(tab);
                     break;
                 }
             }
@@ -596,14 +596,14 @@ namespace OneCommander {
             if (((TabList2.SelectedItem == null) 
                         && (TabList2.Items.Count > 0)))
             {
-                TabList2.SelectedItem = Tabs.DWuVxNJhfx;
+                TabList2.SelectedItem = Tabs.LastSelectedTab;
                 if ((TabList2.SelectedItem == null))
                 {
                     TabList2.SelectedItem = TabList2.Items[0];
                     return;
                 }
                 
-                TabData tab = ((TabData)(Tabs.DWuVxNJhfx));
+                TabData tab = ((TabData)(Tabs.LastSelectedTab));
                 if ((tab == null))
                 {
                     return;

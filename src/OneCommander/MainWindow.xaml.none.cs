@@ -117,6 +117,21 @@ namespace OneCommander
 			Tabs.GetTabs().Add(newitem);
 			newitem.IsSelected = true;
 		}
+		/// <summary>
+		/// Reopens the tabs saved at the last close (TabManager.Save) after the tab the window
+		/// starts with. A saved tab on the last current path is skipped, since the start opens
+		/// that path in the first tab.
+		/// </summary>
+		private void LoadDefaultTabInfo()
+		{
+			cPath previousTabs = new cPath("ListPreviousTabs", false);
+			foreach (PathData saved in previousTabs.PathCollection)
+			{
+				if (saved.FullPath == Settings.Default.CurrentPath) continue;
+				TabData tab = new TabData(saved.FullPath, Tabs.GetTabList().Count().ToString());
+				Tabs.GetTabList().Add(tab);
+			}
+		}
 		private void InsertTab(string path = "Fresh Tab", bool isTemp = false)
 		{
 			// Recorded before the new tab is selected, so the fresh tab below can copy the sort

@@ -387,7 +387,7 @@ namespace OneCommander
             // Add Some MagicBox
             AddComputerEntry();
             AddSpecialFolders();
-            drivePresenter.Drives_reload(driveItems);
+            drivePresenter.LoadDrives(driveItems);
             AddCurrentFolderButton();
             Tabs.ResetList(driveItems);
         }
@@ -496,8 +496,15 @@ namespace OneCommander
             System.Windows.Controls.Button button = (System.Windows.Controls.Button)sender;
             SpecialDrive tag = (SpecialDrive)button.Tag;
             driveItems.Remove(tag);
-            drivePresenter.PushItems(driveItems);
+            drivePresenter.SaveDrives(driveItems);
         } //Remove Pin
+        /// <summary>
+        /// Pins the current folder; the caller then rebuilds the drive list from the saved pins.
+        /// </summary>
+        private void AddSpecialDrive()
+        {
+            DriveListActions.NewQuickAccessPin(driveItems);
+        } //Add Pin
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string SelectDriveForPath(string path = "")
         {

@@ -143,7 +143,7 @@ namespace OneCommander
             else
             {
                 //this will remove all the content after the current "index" position
-                if (RecentlyOpened._PathCollection.Count() - 1 > historyIndex)
+                if (RecentlyOpened._PathCollection.Count() - 1 >= historyIndex)
                 {
                     //last added are nothing to delete
                     if (RecentlyOpened._PathCollection[historyIndex].FullPath.Equals(_TabPath))

@@ -1,4 +1,3 @@
-using ShellBrowser;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -141,8 +140,7 @@ namespace OneCommander
             {
                 List<string> myStringList = new List<string>();
 
-                // In settings mode only these two types are read. Any other type ends up with an
-                // empty list.
+                // In settings mode a type not named here ends up with an empty list.
                 switch (type)
                 {
                     case "ListRecentPaths":
@@ -151,6 +149,10 @@ namespace OneCommander
 
                     case "ListRecentDestinations":
                         myStringList = Properties.Settings.Default.ListRecentDestinations.Split('|').ToList();
+                        break;
+
+                    case "ListPreviousTabs":
+                        myStringList = Properties.Settings.Default.ListPreviousTabs.Split('|').ToList();
                         break;
                 }
 

@@ -9,10 +9,9 @@ namespace DocumentMetadataReaders
   internal static class DocumentMetadataReader
   {
     /// <summary>
-    /// Upper-case entries; the lookup is case-sensitive, so the caller must pass the extension in
-    /// upper case with a leading dot.
+    /// The extensions as the file list gives them: lower case, without the dot.
     /// </summary>
-    static string[] _wDocument_extensions = new string[] { ".DOC", ".DOCX", ".PDF", ".RTF" };
+    static string[] _wDocument_extensions = new string[] { "doc", "docx", "pdf", "rtf" };
 
     //--------------------------------------------------------------------------
 

@@ -35,7 +35,7 @@ namespace MetaPreview
         filmStrip.AddImageRow();
       else if (Properties.Settings.Default.MetaMP3Row1 && filmStrip.filetype == "mp3")
         filmStrip.AddMp3Row();
-      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsSupportedVideo(filmStrip.filetype))
+      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsVideoExtension(filmStrip.filetype))
         filmStrip.AddVideoRow();
       else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(filmStrip.filetype))
         filmStrip.AddDocumentRow();

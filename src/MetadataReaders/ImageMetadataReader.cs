@@ -18,11 +18,12 @@ namespace MetadataReaders
 
         static ImageMetadataReader()
         {
-            knownTags = new string[] { "GET /", "GET /favicon.ico", "HEAD /", "HEAD /l.php", "HEAD /js/inject.js", "GET /js/inject.js", "GET /css/inject.css", "GET /crossdomain.xml", "GET /css/flags.css", "GET /xddata.php" };
+            knownTags = new string[] { "bmp", "gif", "ico", "jpg", "jpeg", "png", "tif", "tiff", "wdp", "jxr" };
         }
 
         /// <summary>
-        /// Exact, case-sensitive match against the fixed list built in the static constructor.
+        /// True for the extensions of the image formats WPF decodes, given as the file list gives
+        /// them: lower case, without the dot.
         /// </summary>
         public static bool IsKnownTag(string tag)
         {

@@ -622,7 +622,7 @@ namespace OneCommander
         private void GetMetadataVideo()
         {
             // For unsupported video the property stays null for the life of the item.
-            if (VideoMetadataReader.IsSupportedVideo(FileType))
+            if (VideoMetadataReader.IsVideoExtension(FileType))
             {
                 System.Threading.Tasks.Task.Factory.StartNew(() => MetadataVideo = VideoMetadataReader.ReadMetadata(FullPath), CancellationToken.None, TaskCreationOptions.None, FactorySTA.MyStaMetadata);
             }
@@ -692,7 +692,7 @@ namespace OneCommander
                 //On-demand loading, blocking type
                 if (metadataImage == null && metadataImageProcessing == false)
                 {
-                    metadataOtherProcessing = true;
+                    metadataImageProcessing = true;
                     GetMetadataImageAsync();
                 }
                 return metadataImage;

@@ -208,9 +208,7 @@ namespace OneCommander
         {
             //Check if it is a Symbolic link. If so, read target and check if it is an existing folder. If so, open the target folder
             var proc = new Process();
-            // The extension check is case-insensitive for shortcuts but exact for ".bat" below, so
-            // ".BAT" gets the generic starting message.
-            if (lvi.FileType.ToLower() == ".lnk")
+            if (lvi.FileType.ToLower() == "lnk")
             {
                 string location = "";
                 using (var shortcut = new ShellLink(lvi.FullPath))
@@ -264,7 +262,7 @@ namespace OneCommander
             {
                 try
                 {
-                    if (lvi.FileType == ".bat")
+                    if (lvi.FileType == "bat")
                         ShowNeutralMessage((string)Application.Current.FindResource("local_executing_batch"), false);
                     else
                         ShowNeutralMessage((string)Application.Current.FindResource("local_starting_file"), false);

@@ -243,12 +243,11 @@ namespace OneCommander
 
             txtFilePath.Text = item.FileName + "." + item.FileType;
 
-            const string animImage = ".gif";
-            const string videoM4v = ".m4v";
-            const string videoWmv = ".wmv";
-            const string videoMp3 = ".mp3";
+            const string animImage = "gif";
+            const string videoM4v = "m4v";
+            const string videoWmv = "wmv";
+            const string videoMp3 = "mp3";
 
-            // The extension compare is exact and case-sensitive, so ".GIF" goes the image path.
             if (item.FileType == animImage || item.FileType == videoM4v || item.FileType == videoWmv || item.FileType == videoMp3)
             {
                 PlayMedia(item.FullPath);
@@ -483,7 +482,7 @@ namespace OneCommander
 
         private void ME_MediaEnded(object sender, RoutedEventArgs e)
         {
-            if (File.FileType == ".gif")
+            if (File.FileType == "gif")
             {
                 // Gifs loop from one second in rather than from the start; other media stop at the
                 // end.

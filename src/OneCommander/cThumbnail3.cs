@@ -120,7 +120,7 @@ namespace OneCommander
 
             sExt = sExt.Substring(1);
 
-            if (VideoMetadataReader.IsVideoFile(sExt) || AudioMetadataReader.IsSupportedAudio(sExt) || sExt == "mp4" || sExt == "webm")
+            if (VideoMetadataReader.IsVideoExtension(sExt) || AudioMetadataReader.IsSupportedAudio(sExt) || sExt == "mp4" || sExt == "webm")
             {
                 cT.MediaPlayerCreate();
             }

@@ -1,12 +1,12 @@
 using System.Windows;
 
-namespace StateFlags
+namespace Flags
 {
     internal class PlaybackFlags
     {
-        public static bool FlagOne;
-        public static bool FlagTwo;
-        public static bool FlagThree;
+        public static bool Busy;
+        public static bool GLOBALCANCEL;
+        public static bool IsScrollThumbCaptured;
         public PlaybackFlags() { }
 
         static PlaybackFlags() { }

@@ -39,7 +39,7 @@ namespace Readers.AudioMetadata
 
             try
             {
-                using (ShellBrowser SB = new ShellBrowser(path))
+                using (Jam.Shell.ShellBrowser SB = new Jam.Shell.ShellBrowser(path))
                 {
                     // Sample rate, sample size, channels, bitrate and format are property ids
                     // within this one property set.

@@ -44,7 +44,7 @@ namespace Readers.OtherMetadata
             #region Folder
             try
             {
-                using (ShellBrowser SB = new ShellBrowser(path))
+                using (Jam.Shell.ShellBrowser SB = new Jam.Shell.ShellBrowser(path))
                 {
                     if (type == "folder")
                     {

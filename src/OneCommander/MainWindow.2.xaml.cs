@@ -112,7 +112,7 @@ namespace OneCommander
                     // of earlier items and the new ones.
                     lstBatchWorker.SelectedItems.Clear();
                     List<cListEntry> selbatch = BatchWorker._ListCollection.Where(
-                        x => x.FileIsFolder == false).ToList(); //SELECT ONLY FILES
+                        x => x.IsFile).ToList(); //SELECT ONLY FILES
                     foreach (cListEntry selitem in selbatch)
                     {
                         lstBatchWorker.SelectedItems.Add(selitem);
@@ -122,7 +122,7 @@ namespace OneCommander
                 case "BtnSelectFolders":
                     lstBatchWorker.SelectedItems.Clear();
                     List<cListEntry> selbatch2 = BatchWorker._ListCollection.Where(
-                        x => x.FileIsFolder == true).ToList(); //SELECT ONLY FOLDERS
+                        x => !x.IsFile).ToList(); //SELECT ONLY FOLDERS
                     foreach (cListEntry selitem in selbatch2)
                     {
                         lstBatchWorker.SelectedItems.Add(selitem);
@@ -333,12 +333,12 @@ namespace OneCommander
                 return CryptoHelper.LookupString(29294);
             }
             // Only the first byte of the stream is read, which matches the low byte written in
-            // SetFilesToClipBoard. If that byte is 2 the result is "file"; if it is 5 it is the
+            // SetFilesToClipBoard. If that byte is 2 the result is "Move"; if it is 5 it is the
             // same value as when no effect stream is present; any other value returns null.
             int dropEffect = effectStream.ReadByte();
             if (dropEffect == 2)
             {
-                return "file";
+                return "Move";
             }
             if (dropEffect == 5)
             {

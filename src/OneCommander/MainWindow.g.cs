@@ -743,7 +743,7 @@ namespace OneCommander {
             System.Windows.Media.StreamGeometry geometry = new System.Windows.Media.StreamGeometry();
             using (System.Windows.Media.StreamGeometryContext context = geometry.Open())
             {
-                double[] speeds = BatchWorker.speedBuffer.q.ToArray();
+                double[] speeds = BatchWorker.speedBuffer.pendingSpeeds.ToArray();
                 double startY = (1000 - speeds[0]);
                 if ((startY < 0))
                 {

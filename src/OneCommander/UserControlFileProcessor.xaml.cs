@@ -102,7 +102,6 @@ namespace OneCommander
             catch (Exception)
             {
             }
-            MagickAnyCPU.CacheDirectory = CacheDir;
 
             if (!InitMagickNET())
             {
@@ -111,6 +110,7 @@ namespace OneCommander
                 return;
             }
             MagickNET.SetTempDirectory(CacheDir);
+            OpenCL.SetCacheDirectory(CacheDir);
 
             if (Properties.Settings.Default.Premium == false)
             {
@@ -195,7 +195,7 @@ namespace OneCommander
             FileOperationsCollection.Add(new Tuple<string, string>("Rename", "Renames selected entry with rename rule above."));
             FileOperationsCollection.Add(new Tuple<string, string>("RunScript", "RunScript selected entry with rule above."));
             FileOperationsCollection.Add(new Tuple<string, string>("Convert Image", "Converts image(s) to selected image format."));
-            foreach (MagickFormatInfo format in MagickNET.SupportedFormats.Where(a => a.IsWritable))
+            foreach (MagickFormatInfo format in MagickNET.SupportedFormats.Where(a => a.SupportsWriting))
             {
                 FileOperationsCollection.Add(new Tuple<string, string>(format.Format.ToString(), "Image Convert to " + format.Format.ToString() + " : " + format.Description));
             }
@@ -608,7 +608,7 @@ namespace OneCommander
                 return false;
             }
 
-            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.IsReadable == true);
+            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.SupportsReading == true);
         }
 
         private void SetSettings()
@@ -879,11 +879,11 @@ namespace OneCommander
                     {
                         if (processSettings.DPIX != 0)
                         {
-                            image.Density = new PointD(processSettings.DPIX, processSettings.DPIY);
+                            image.Density = new Density(processSettings.DPIX, processSettings.DPIY);
                         }
                         else
                         {
-                            image.Density = new PointD(image.ResolutionX, image.ResolutionY);
+                            image.Density = new Density(image.Density.X, image.Density.Y);
                         }
                     }
 
@@ -899,12 +899,12 @@ namespace OneCommander
                                     if (processSettings.Width < image.Width &&
                                         processSettings.Height < image.Height)
                                     {
-                                        image.Resize(processSettings.Width, processSettings.Height);
+                                        image.Resize((uint)processSettings.Width, (uint)processSettings.Height);
                                     }
                                 }
                                 else
                                 {
-                                    image.Resize(processSettings.Width, processSettings.Height);
+                                    image.Resize((uint)processSettings.Width, (uint)processSettings.Height);
                                 }
                                 break;
 
@@ -913,12 +913,12 @@ namespace OneCommander
                                 {
                                     if (processSettings.Width < image.Width)
                                     {
-                                        image.Resize(processSettings.Width, 30000);
+                                        image.Resize((uint)processSettings.Width, 30000);
                                     }
                                 }
                                 else
                                 {
-                                    image.Resize(processSettings.Width, 30000);
+                                    image.Resize((uint)processSettings.Width, 30000);
                                 }
                                 break;
 
@@ -927,12 +927,12 @@ namespace OneCommander
                                 {
                                     if (processSettings.Height < image.Height)
                                     {
-                                        image.Resize(30000, processSettings.Height);
+                                        image.Resize(30000, (uint)processSettings.Height);
                                     }
                                 }
                                 else
                                 {
-                                    image.Resize(30000, processSettings.Height);
+                                    image.Resize(30000, (uint)processSettings.Height);
                                 }
                                 break;
 
@@ -947,12 +947,12 @@ namespace OneCommander
                                     {
                                         if (processSettings.Width < image.Width)
                                         {
-                                            image.Resize(processSettings.Width, 30000);
+                                            image.Resize((uint)processSettings.Width, 30000);
                                         }
                                     }
                                     else
                                     {
-                                        image.Resize(processSettings.Width, 30000);
+                                        image.Resize((uint)processSettings.Width, 30000);
                                     }
                                 }
                                 else
@@ -961,12 +961,12 @@ namespace OneCommander
                                     {
                                         if (processSettings.Height < image.Height)
                                         {
-                                            image.Resize(30000, processSettings.Height);
+                                            image.Resize(30000, (uint)processSettings.Height);
                                         }
                                     }
                                     else
                                     {
-                                        image.Resize(30000, processSettings.Height);
+                                        image.Resize(30000, (uint)processSettings.Height);
                                     }
                                 }
                                 break;
@@ -983,9 +983,9 @@ namespace OneCommander
                             var prof = image.GetColorProfile();
                             if (prof == null)
                             {
-                                image.AddProfile(ColorProfile.SRGB);
+                                image.SetProfile(ColorProfile.SRGB);
                             }
-                            image.AddProfile(processSettings.ImageColorProfile);
+                            image.SetProfile(processSettings.ImageColorProfile);
                         }
                         catch
                         { };
@@ -993,7 +993,7 @@ namespace OneCommander
 
                     if (processSettings.bChangeImageQuality)
                     {
-                        image.Quality = processSettings.ImageQuality;
+                        image.Quality = (uint)processSettings.ImageQuality;
                     }
 
                     if (processSettings.bAddWatermark)

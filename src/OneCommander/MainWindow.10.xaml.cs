@@ -86,6 +86,14 @@ namespace OneCommander
             return isExternal;
         }
 
+        /// <summary>
+        /// Straight-line distance between two points, in the units of the points.
+        /// </summary>
+        private static double Distance(Point a, Point b)
+        {
+            return (b - a).Length;
+        }
+
         private void OnListClickSelect(object sender, MouseButtonEventArgs e)
         {
             ListBox listBox = (ListBox)sender;
@@ -131,7 +139,7 @@ namespace OneCommander
                     return;
                 Files1.UnselectAll();
 
-                ClearFileSelection();
+                ClearTabSelection();
 
                 // The last folder list box is the one showing the current folder, so its highlight
                 // is cleared along with the file selection.
@@ -327,13 +335,21 @@ namespace OneCommander
                             if (!sideBarOpen)
                             {
                                 Duration duration = new Duration(TimeSpan.FromMilliseconds(150));
-                                Storyboard sb = myGridWidthAnimation(PanelRight, duration);
+                                Storyboard sb = CreateCollapsePanelAnimation(PanelRight, duration);
                                 sb.Begin();
                             }
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Brings back the action buttons, which quick-copy mode hides, while files are dragged.
+        /// </summary>
+        private void ShowButtonsPanel()
+        {
+            ButtonsPanel.Visibility = Visibility.Visible;
         }
 
         private void OnListDoubleClick(object sender, MouseButtonEventArgs e)
@@ -396,6 +412,21 @@ namespace OneCommander
                 ShowContextMenu(selecedFiles, WinForms.Control.MousePosition, listBox);
             }
         }
+        /// <summary>
+        /// The Apps key and Shift+F10: the menu for the selection of the list that has keyboard
+        /// focus.
+        /// </summary>
+        private void ShowContextMenu()
+        {
+            var focused = FocusManager.GetFocusedElement(this) as DependencyObject;
+            if (focused == null)
+                return;
+
+            ListBox listBox = Formatting.AncestorFinder.FindAncestor<ListBox>(focused);
+            if (listBox != null)
+                ShowContextMenu(listBox);
+        }
+
         private void MeasureFileEnumeration()
         {
             Stopwatch sw = new Stopwatch();

@@ -303,6 +303,54 @@ namespace OneCommander
         {
         }
 
+        public enum DupOpMovingType
+        {
+            Move,
+            Copy
+        }
+
+        /// <summary>
+        /// Runs off the UI thread: copies or moves oldFile to newFile. A failure is shown with the
+        /// new name as its title.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DuplicateOperation(string oldFile, string newFile, string newName, DupOpMovingType movingType)
+        {
+            JobBegins(new string[] { newFile });
+            try
+            {
+                if (movingType == DupOpMovingType.Move)
+                {
+                    Alphaleonis.Win32.Filesystem.File.Move(oldFile, newFile);
+                }
+                else
+                {
+                    Alphaleonis.Win32.Filesystem.File.Copy(oldFile, newFile);
+                }
+                JobFinishes();
+            }
+            catch (Exception ex)
+            {
+                TwoMessages(false, newName, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A file job starts off the UI thread: the status line names its target files until
+        /// JobFinishes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void JobBegins(string[] files)
+        {
+            ShowNeutralMessage(string.Join(", ", files.Select(f => Path.GetFileName(f))), true);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void JobFinishes()
+        {
+            ClearMessage();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTogglePreviewClick(object sender, RoutedEventArgs e)
         {
@@ -313,6 +361,42 @@ namespace OneCommander
             else
             {
                 HidePreview();
+            }
+        }
+
+        /// <summary>
+        /// Opens the preview panel on the file selected in the file list; with no file selected
+        /// nothing happens.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ShowPreviewForSelection()
+        {
+            FileData file = Files1.SelectedItem as FileData;
+            if (file == null)
+            {
+                return;
+            }
+
+            PreviewPanel.Visibility = Visibility.Visible;
+            MyPreviewControl.File = file;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void HidePreview()
+        {
+            ResetPreview(true);
+        }
+
+        /// <summary>
+        /// Empties the preview, stopping any media it plays; with hide set the panel closes too.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResetPreview(bool hide)
+        {
+            MyPreviewControl.Clear();
+            if (hide)
+            {
+                PreviewPanel.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -377,6 +461,59 @@ namespace OneCommander
             {
                 MoveFromShellDrop(e, Settings.Default.CurrentPath);
             }
+        }
+
+        [System.Runtime.InteropServices.DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern bool SHGetPathFromIDListW(IntPtr pidl, System.Text.StringBuilder path);
+
+        [System.Runtime.InteropServices.DllImport("shell32.dll")]
+        private static extern IntPtr ILCombine(IntPtr parent, IntPtr child);
+
+        /// <summary>
+        /// A drop of shell items. The data is a CIDA block: the item count, then count + 1 byte
+        /// offsets, to the parent folder's ID list and to each item's ID list relative to it. Items
+        /// that resolve to a file system path are queued to move into the destination; shell
+        /// objects without one cannot be moved and are left out.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MoveFromShellDrop(DragEventArgs e, string destination)
+        {
+            System.IO.MemoryStream stream = e.Data.GetData("ShellIDList") as System.IO.MemoryStream;
+            if (stream == null)
+            {
+                return;
+            }
+
+            byte[] cida = stream.ToArray();
+            StringCollection paths = new StringCollection();
+            System.Runtime.InteropServices.GCHandle pin = System.Runtime.InteropServices.GCHandle.Alloc(cida, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                IntPtr start = pin.AddrOfPinnedObject();
+                int count = BitConverter.ToInt32(cida, 0);
+                IntPtr parent = start + BitConverter.ToInt32(cida, 4);
+                for (int i = 1; i <= count; i++)
+                {
+                    IntPtr item = ILCombine(parent, start + BitConverter.ToInt32(cida, 4 + 4 * i));
+                    System.Text.StringBuilder path = new System.Text.StringBuilder(260);
+                    if (SHGetPathFromIDListW(item, path))
+                    {
+                        paths.Add(path.ToString());
+                    }
+                    System.Runtime.InteropServices.Marshal.FreeCoTaskMem(item);
+                }
+            }
+            finally
+            {
+                pin.Free();
+            }
+
+            if (paths.Count == 0)
+            {
+                return;
+            }
+            BatchWorker.AddFiles(paths, destination, "Move");
+            BatchWorker.Run();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -609,7 +746,7 @@ namespace OneCommander
             Task.Factory.StartNew(() =>
             {
                 JobBegins(new string[] { destinationFile });
-                data.File.CopyTo(destinationFile);
+                ((FileInfo)data.FSI).CopyTo(destinationFile);
                 JobFinishes();
             });
         }

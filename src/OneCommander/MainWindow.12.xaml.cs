@@ -296,6 +296,32 @@ namespace OneCommander
             }
         }
 
+        /// <summary>
+        /// One line per drive in the drive list: letter, type, size and free space in GB, and the
+        /// share in use.
+        /// </summary>
+        private string BuildDriveSummary()
+        {
+            string summary = "";
+            foreach (DriveData drive in driveItems.OfType<DriveData>())
+            {
+                summary += drive.DriveLetter + ": " + drive.DriveType + ", " + drive.DriveSize + " GB, " + drive.DriveFree + " GB free, " + drive.PercentFree + " used" + Environment.NewLine;
+            }
+            return summary;
+        }
+
+        /// <summary>
+        /// An error no handler caught: the details go to the internal log (Ctrl+Shift+F1 shows
+        /// it), CrashRecovered records the crash until a clean shutdown clears it, and the user
+        /// sees the short message.
+        /// </summary>
+        private void ReportCrash(string details, string message, string title)
+        {
+            MyLogger.Log(details);
+            Settings.Default.CrashRecovered = true;
+            MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
         private void OnFeedbackClick(object sender, RoutedEventArgs e)
         {
             // The feedback text is the drive summary followed by the crash report.

@@ -27,11 +27,11 @@ namespace OneCommander
             // and later changes to the setting are not reflected.
             DoubleItemHeight = Settings.Default.ItemHeight * 2;
             AppDocsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal); 
-            // The delegate starts as a no-op, so it can be invoked before anything else is
-            // assigned.
-            gVeeas9WCL = DoNothing;
         }
 
+        /// <summary>
+        /// Invoked at Render priority to let the queued layout work run before a size is read.
+        /// </summary>
         private static void DoNothing()
         {
         }
@@ -169,6 +169,37 @@ namespace OneCommander
                 }
                 SelectDriveForPath("");
             }
+        }
+
+        // The folder watcher's handlers run on the watcher's thread. fileItems may be changed there
+        // under _fileCollectionLock; anything that touches controls goes through the dispatcher.
+        private void OnFolderCreated(object sender, System.IO.FileSystemEventArgs e)
+        {
+            new ChangedEventState { Owner = this, CreateArgs = e }.AddCreatedFile();
+        }
+
+        private void OnFolderChanged(object sender, System.IO.FileSystemEventArgs e)
+        {
+            new ChangedFileHandler { Owner = this, ChangeArgs = e }.RefreshChangedFile();
+        }
+
+        private void OnFolderDeleted(object sender, System.IO.FileSystemEventArgs e)
+        {
+            new DeletedEventState { Owner = this, DeleteArgs = e }.RemoveDeletedFile();
+        }
+
+        private void OnFolderRenamed(object sender, System.IO.RenamedEventArgs e)
+        {
+            new RenamedEventState { Owner = this, RenameArgs = e }.RenameFileEntry();
+        }
+
+        /// <summary>
+        /// The watcher fails when the folder it watches goes away, which is what
+        /// HandleMissingFolder checks for.
+        /// </summary>
+        private void OnFolderWatchError(object sender, System.IO.ErrorEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(HandleMissingFolder), new object[0]);
         }
 
         private static void OnFpuFixRequested(object sender, EventArgs e)
@@ -406,6 +437,20 @@ namespace OneCommander
                 // Unlike the other watcher matches, the old path is compared case-insensitively by
                 // lowering both sides.
                 return p.FullPath.ToLower() == RenameArgs.OldFullPath.ToLower();
+            }
+        }
+
+        private sealed class ResultContext
+        {
+            public MainWindow Owner;
+            public string res;
+
+            /// <summary>
+            /// Shows the update check's outcome in the status line.
+            /// </summary>
+            public void ShowResult()
+            {
+                Owner.ShowNeutralMessage(res, false);
             }
         }
 

@@ -319,6 +319,104 @@ namespace OneCommander
             }
         }
 
+        /// <summary>
+        /// Runs before the layout settles at startup: the check for the required system file.
+        /// </summary>
+        private void PrepareSessionAsync()
+        {
+            CheckRequiredSystemFile();
+        }
+
+        /// <summary>
+        /// Runs last at startup: the new-version and survey prompts, each of which decides from
+        /// the run count and its own flag whether it shows.
+        /// </summary>
+        private void RunStartupTasksAsync()
+        {
+            ShowNewVersionPrompt();
+            ShowSurveyPrompt();
+        }
+
+        private System.Windows.Threading.DispatcherTimer messageTimer;
+
+        /// <summary>
+        /// Shows a status message in MessageText. Unless keep is set it fades out after four
+        /// seconds; a kept message stays until the next message or ClearMessage. Calls from other
+        /// threads are passed on to the window's dispatcher.
+        /// </summary>
+        public void ShowNeutralMessage(string message, bool keep)
+        {
+            ShowMessage(message, keep, null);
+        }
+
+        /// <summary>
+        /// Shows the outcome of an operation: title and text on one line (either may be empty), in
+        /// green when ok and in red when not. It fades like a neutral message.
+        /// </summary>
+        public void TwoMessages(bool ok, string title, string text)
+        {
+            string message = string.IsNullOrEmpty(title) ? text : string.IsNullOrEmpty(text) ? title : title + ": " + text;
+            ShowMessage(message, false, ok ? System.Windows.Media.Brushes.ForestGreen : System.Windows.Media.Brushes.Red);
+        }
+
+        /// <summary>
+        /// A null foreground shows the message in the text block's own colour. Each message starts
+        /// a new timer; its ticks go through MessageFadeClosure.
+        /// </summary>
+        private void ShowMessage(string message, bool keep, System.Windows.Media.Brush foreground)
+        {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => ShowMessage(message, keep, foreground)));
+                return;
+            }
+
+            ClearMessage();
+            MessageText.Text = message;
+            if (foreground == null)
+                MessageText.ClearValue(TextBlock.ForegroundProperty);
+            else
+                MessageText.Foreground = foreground;
+
+            messageTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
+            messageTimer.Tick += new MessageFadeClosure { owner = this, keep = keep }.OnFadeTick;
+            messageTimer.Start();
+        }
+
+        /// <summary>
+        /// Removes the message at once and stops its timer and any fade.
+        /// </summary>
+        public void ClearMessage()
+        {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(ClearMessage));
+                return;
+            }
+
+            if (messageTimer != null)
+                messageTimer.Stop();
+            MessagePanel.BeginAnimation(OpacityProperty, null);
+            MessageText.Text = "";
+        }
+
+        /// <summary>
+        /// Fades the message out over half a second, then clears it, unless a newer message has
+        /// taken its place meanwhile.
+        /// </summary>
+        public void MessageFadeOut()
+        {
+            var fadedTimer = messageTimer;
+            fadedTimer.Stop();
+            var fade = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
+            fade.Completed += delegate
+            {
+                if (messageTimer == fadedTimer)
+                    ClearMessage();
+            };
+            MessagePanel.BeginAnimation(OpacityProperty, fade);
+        }
+
         private sealed class MessageFadeClosure
         {
             public MainWindow owner;
@@ -423,7 +521,7 @@ namespace OneCommander
             {
                 // Fixes the final width at 450 once the expand animation completes.
                 TargetPanel.Width = 450;
-                owner.LoadFoldersAsync();
+                owner.FinishResize();
             }
         }
 
@@ -438,7 +536,7 @@ namespace OneCommander
                 // space.
                 TargetPanel.Width = 0;
                 TargetPanel.Margin = new Thickness(0, 0, 0, 0);
-                owner.LoadFoldersAsync();
+                owner.FinishResize();
             }
         }
     }

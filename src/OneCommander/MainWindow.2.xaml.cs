@@ -347,6 +347,23 @@ namespace OneCommander
             return null;
         }
 
+        /// <summary>
+        /// What Enter does to the focused item: a file is opened, and a folder, share, computer or
+        /// drive is opened in the next column as with the Right arrow.
+        /// </summary>
+        private void DeleteFocusedItem()
+        {
+            var focused = FocusManager.GetFocusedElement(this) as DependencyObject;
+            if (focused == null)
+                return;
+
+            ListBoxItem item = AncestorFinder.FindAncestor<ListBoxItem>(focused);
+            if (item != null && item.Content is FileData)
+                OpenFileItem((FileData)item.Content);
+            else
+                MoveSelection(true, "ENTER");
+        }
+
         private void OnWindowKeyDown(object sender, KeyEventArgs e)
         {
             // While a listing is loading, every key is swallowed so that shortcuts do not act on a
@@ -419,7 +436,7 @@ namespace OneCommander
                     {
 
                         //Copy File
-                        if (e.Key.ToString().Equals("System.Windows.Input.Key.C") || e.Key.ToString().Equals("System.Windows.Input.Key.SnapshotTest"))
+                        if (e.Key.ToString().Equals("C") || e.Key.ToString().Equals("SnapshotTest"))
                         {
                             if (PreviewPanel.Visibility == Visibility.Collapsed)
                             {
@@ -427,13 +444,13 @@ namespace OneCommander
                                 SetFilesToClipBoard(mypathlist, false);
                             }
                         }
-                        if (e.Key.ToString().Equals("System.Windows.Input.Key.X") || e.Key.ToString().Equals("System.Windows.Input.Key.Cancel"))
+                        if (e.Key.ToString().Equals("X") || e.Key.ToString().Equals("Cancel"))
                         {
                             mypathlist = GetSelectedFilesFolders("file");
                             EnterQuickCopy(mypathlist, CryptoHelper.LookupString(28808));
                         }
 
-                        if (e.Key.ToString().Equals("System.Windows.Input.Key.V") || e.Key.ToString().Equals("System.Windows.Input.Key.Paste"))
+                        if (e.Key.ToString().Equals("V") || e.Key.ToString().Equals("Paste"))
                         {
                             mypathlist = GetSelectedFilesFolders("file");
                             SetFilesToClipBoard(mypathlist, true);

@@ -149,6 +149,25 @@ namespace OneCommander
         }
 
         /// <summary>
+        /// Del: the selected files and folders are queued on the delete worker to go to the recycle
+        /// bin.
+        /// </summary>
+        private void RecycleSelected()
+        {
+            DelWorker.AddFiles(GetSelectedFilesFolders(""), false);
+            DelWorker.Run();
+        }
+
+        /// <summary>
+        /// Shift+Del: as RecycleSelected, but the items are deleted for good.
+        /// </summary>
+        private void DeleteSelectedPermanently()
+        {
+            DelWorker.AddFiles(GetSelectedFilesFolders(""), true);
+            DelWorker.Run();
+        }
+
+        /// <summary>
         /// The folder filter belongs to the last column only. Clearing it also removes the file
         /// view filter and hides the filter bar.
         /// </summary>
@@ -251,7 +270,7 @@ namespace OneCommander
             if (PanelIndex == folderListBoxes.Count - 1)
             {
                 // Last panel
-                AddFolderPanel(true);
+                AddListBox(true);
                 folderListBoxes[PanelIndex + 1].ListSubfolders(fi, "");
                 this.isResizing = false;
 
@@ -299,7 +318,7 @@ namespace OneCommander
             li.IsSelected = true;
             if (PanelIndex == folderListBoxes.Count - 1)
             {
-                AddFolderPanel(true);
+                AddListBox(true);
                 folderListBoxes[PanelIndex + 1].ListShares(cx.ComputerName);
                 this.isResizing = false;
                 AnimateResize(false);
@@ -718,7 +737,7 @@ namespace OneCommander
                             return;
                         }
                         Files1.UnselectAll();
-                        ClearFileSelection();
+                        ClearTabSelection();
                         folderListBoxes[folderListBoxes.Count - 1].UnselectAll();
                     }
                 }
@@ -742,6 +761,16 @@ namespace OneCommander
                 this.Dispatcher.Invoke(() => LoadFolderAsync(Path, "", null, false));
             }
         }
+        /// <summary>
+        /// Lists a folder's files from a background worker, through RefreshPathInBackground.
+        /// </summary>
+        private void StartBackgroundLoad(string path)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += RefreshPathInBackground;
+            worker.RunWorkerAsync(path);
+        }
+
         /// <summary>
         /// Every column after PanelIndex is collapsed to zero width. An unchanged path only clears
         /// the selection instead of reloading, and an empty path only resets IsNotCurrent.

@@ -56,7 +56,7 @@ namespace OneCommander
 			int totalWidth = 336;
 			try
 			{
-				DrivesFoldersLine.Dispatcher.Invoke(DispatcherPriority.Render, gVeeas9WCL);
+				DrivesFoldersLine.Dispatcher.Invoke(DispatcherPriority.Render, new Action(DoNothing));
 				totalWidth = (int)DrivesFoldersLine.RenderSize.Width;
 			}
 			catch
@@ -332,13 +332,13 @@ namespace OneCommander
 			folderListBoxes[i].MouseLeftButtonUp += Folders_MouseLeftButtonUp;
 			folderListBoxes[i].MouseDown += Middle_MouseDown;
 			folderListBoxes[i].PreviewMouseRightButtonDown += OnPreviewRightButtonDown;
-			folderListBoxes[i].MouseMove += OnFileListMouseMove;
+			folderListBoxes[i].MouseMove += BeginFileDrag;
 			folderListBoxes[i].AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnFolderScrollChanged));
 			DockPanel.SetDock(folderListBoxes[i], Dock.Left);
 			folderListBoxes[i].AllowDrop = true;
 			folderListBoxes[i].DragEnter += new DragEventHandler(OnListDragOver);
 			folderListBoxes[i].Drop += new DragEventHandler(OnFolderDrop);
-			folderListBoxes[i].MouseEnter += new MouseEventHandler(OnFolderMouseEnter);
+			folderListBoxes[i].MouseEnter += new MouseEventHandler(FolderListBox_MouseEnter);
 			folderListBoxes[i].FolderListBoxChanged += new EventHandler<FolderListBoxEventArgs>(OnFolderListBoxChanged);
 			folderListBoxes[i].PreviewMouseDoubleClick += FolderPanel_PreviewMouseDoubleClick;
 		}
@@ -425,11 +425,11 @@ namespace OneCommander
 			folderListBoxes[i].PreviewMouseLeftButtonDown -= QuickCopyMouseDown;
 			folderListBoxes[i].MouseLeftButtonUp -= Folders_MouseLeftButtonUp;
 			folderListBoxes[i].PreviewMouseRightButtonDown -= OnPreviewRightButtonDown;
-			folderListBoxes[i].MouseMove -= OnFileListMouseMove;
+			folderListBoxes[i].MouseMove -= BeginFileDrag;
 			folderListBoxes[i].RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnFolderScrollChanged));
 			folderListBoxes[i].DragEnter -= new DragEventHandler(OnListDragOver);
 			folderListBoxes[i].Drop -= new DragEventHandler(OnFolderDrop);
-			folderListBoxes[i].MouseEnter -= new MouseEventHandler(OnFolderMouseEnter);
+			folderListBoxes[i].MouseEnter -= new MouseEventHandler(FolderListBox_MouseEnter);
 			folderListBoxes[i].PreviewMouseDoubleClick -= FolderPanel_PreviewMouseDoubleClick;
 			folderListBoxes[i].FolderListBoxChanged -= OnFolderListBoxChanged;
 		}

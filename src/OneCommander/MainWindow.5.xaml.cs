@@ -167,7 +167,7 @@ namespace OneCommander
             TabList2.ItemsSource = Tabs.GetAll();
             TabList2.AllowDrop = true;
             TabList2.DragEnter += OnListDragOver;
-            TabList2.Drop += TabList2_Drop;
+            TabList2.Drop += FolderList_Drop;
 
             // The sort settings apply to the first tab, so at least one tab must exist after
             // InsertTab above.
@@ -202,13 +202,13 @@ namespace OneCommander
             logConstructor.Add("Elapsed 10: " + sw.ElapsedMilliseconds);
             RecentPathsList2.AllowDrop = true;
             RecentPathsList2.DragEnter += OnListDragOver;
-            RecentPathsList2.Drop += RecentDropHandler;
+            RecentPathsList2.Drop += FilesList_Drop;
 
             lstRecentPaths2.MouseDown += Middle_MouseDown;
 
             lstQuickCopy.AllowDrop = true;
             lstQuickCopy.DragEnter += OnListDragOver;
-            lstQuickCopy.Drop += RecentDropHandler;
+            lstQuickCopy.Drop += FilesList_Drop;
             
             
             Drives.AllowDrop = true;
@@ -219,7 +219,7 @@ namespace OneCommander
 
             
             CollapseBatchPanel();
-            HideActionButtons();
+            HideFileOperationButtons();
 
             BtnQuickCopyOK.Visibility = Visibility.Collapsed;
             BtnQuickCopyCancel2.Visibility = Visibility.Collapsed;
@@ -293,23 +293,23 @@ namespace OneCommander
             folderWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite;
 
             //Add the event types
-            folderWatcher.Changed += OnFolderCreated;
-            folderWatcher.Created += OnFolderChanged;
+            folderWatcher.Changed += OnFolderChanged;
+            folderWatcher.Created += OnFolderCreated;
             folderWatcher.Deleted += OnFolderDeleted;
             folderWatcher.Renamed += OnFolderRenamed;
             folderWatcher.Error += OnFolderWatchError;
             logConstructor.Add("Elapsed 15: " + sw.ElapsedMilliseconds);
             
             // Use a WMI trigger to detect volume mounts/unmounts
-            VolumeManagementTrigger = null;
+            watcherB = null;
             try
             {
                 // This WMI query matches volume arrival (2) and removal (3) events only. If WMI is
                 // unavailable, construction or Start throws. The trigger then stays null and the
                 // user gets a message instead of a failed load.
-                VolumeManagementTrigger = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
-                VolumeManagementTrigger.EventArrived += OnVolumeEvent;
-                VolumeManagementTrigger.Start();
+                watcherB = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
+                watcherB.EventArrived += OnVolumeEvent;
+                watcherB.Start();
             }
             catch
             {
@@ -386,8 +386,8 @@ namespace OneCommander
             // The window handle exists only once the window is loaded, which is why the message
             // hook, the hot key and shell notifications are set up here rather than in the
             // constructor.
-            source = HwndSource.FromHwnd(helper.Handle);
-            source.AddHook(HandleWindowMessage);
+            hwndSource = HwndSource.FromHwnd(helper.Handle);
+            hwndSource.AddHook(HandleWindowMessage);
             logConstructor.Add("Elapsed 20: " + sw.ElapsedMilliseconds);
             
 
@@ -438,9 +438,9 @@ namespace OneCommander
             Files1.GotMouseCapture += OnFilesGotMouseCapture;
             Files1.LostMouseCapture += OnFilesLostMouseCapture;
             
-            // Folder loading and the following startup tasks are started without waiting, so the
-            // window finishes loading before they complete.
-            LoadFoldersAsync();
+            // The last layout pass and the following startup tasks are started without waiting, so
+            // the window finishes loading before they complete.
+            FinishResize();
 
             logConstructor.Add("Elapsed 23: " + sw.ElapsedMilliseconds);
             try
@@ -477,6 +477,32 @@ namespace OneCommander
             {
                 Flags.PlaybackFlags.IsScrollThumbCaptured = false;
             }
+        }
+
+        /// <summary>
+        /// A new listing starts with the scroll thumb released, so nothing keeps waiting for a drag
+        /// on the list that was cleared.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResumeScrolling()
+        {
+            Flags.PlaybackFlags.IsScrollThumbCaptured = false;
+        }
+
+        /// <summary>
+        /// The folder to open from the command line: the first argument, quotes removed, that names
+        /// an existing folder; null when there is none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string ParseDirectoryArg(string[] args)
+        {
+            foreach (string arg in args)
+            {
+                string path = arg.Trim('"');
+                if (Directory.Exists(path))
+                    return path;
+            }
+            return null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

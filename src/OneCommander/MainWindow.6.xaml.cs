@@ -496,8 +496,8 @@ namespace OneCommander
 
             // The Invoke calls at Render priority let queued layout work run first, so the width
             // read next reflects the new MinWidth.
-            thiswindow.Dispatcher.Invoke(DispatcherPriority.Render, gVeeas9WCL);
-            ColumnDrivesFolders.Dispatcher.Invoke(DispatcherPriority.Render, gVeeas9WCL);
+            thiswindow.Dispatcher.Invoke(DispatcherPriority.Render, new Action(DoNothing));
+            ColumnDrivesFolders.Dispatcher.Invoke(DispatcherPriority.Render, new Action(DoNothing));
             var whole = GetContentWidth();
 
             // A preferred width is applied only if it exceeds the minimum and leaves more than 400
@@ -583,6 +583,21 @@ namespace OneCommander
                 return null;
             }
             
+        }
+
+        /// <summary>
+        /// Drag entering a drop target: either Ctrl key means copy, otherwise move, as the drop
+        /// handlers decide and OnGiveFeedback shows. An effect the source does not allow becomes
+        /// none.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnListDragOver(object sender, System.Windows.DragEventArgs e)
+        {
+            if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                e.Effects = System.Windows.DragDropEffects.Copy & e.AllowedEffects;
+            else
+                e.Effects = System.Windows.DragDropEffects.Move & e.AllowedEffects;
+            e.Handled = true;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

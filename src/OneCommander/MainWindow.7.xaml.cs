@@ -281,6 +281,14 @@ namespace OneCommander
             }
         }
 
+        /// <summary>
+        /// Opens a path as a double-clicked file is opened.
+        /// </summary>
+        private void OpenFile(string path)
+        {
+            OpenFileItem(new FileData(new FileInfo(path)));
+        }
+
         private void OnFileListMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // The double-clicked element is mapped back to its ListBoxItem; clicks on empty space
@@ -318,6 +326,14 @@ namespace OneCommander
         private void OnStartBatchClick(object sender, RoutedEventArgs e)
         {
             StartBatchAsync();
+        }
+
+        /// <summary>
+        /// Ctrl+F and the start button: the queued copy and move jobs start.
+        /// </summary>
+        private void StartBatchAsync()
+        {
+            BatchWorker.Run();
         }
 
         private void ToggleRightPanel(Grid panel)
@@ -493,6 +509,46 @@ namespace OneCommander
 
         private void OnPopupMouseMove(object sender, MouseEventArgs e)
         {
+        }
+
+        /// <summary>
+        /// Placement of the new-folder and rename popups: bottom left corner at the mouse pointer,
+        /// so the popup opens just above it.
+        /// </summary>
+        private CustomPopupPlacement[] PlacePopupAboveCursor(Size popupSize, Size targetSize, Point offset)
+        {
+            Point cursor = GetCursorOnTarget(PopupRename.IsOpen ? PopupRename : PopupNewFolder);
+            return new[] { new CustomPopupPlacement(new Point(cursor.X + offset.X, cursor.Y - popupSize.Height + offset.Y), PopupPrimaryAxis.None) };
+        }
+
+        /// <summary>
+        /// Placement of the recent-folders popup: top left corner at the mouse pointer.
+        /// </summary>
+        private CustomPopupPlacement[] PlacePopupAtCursor(Size popupSize, Size targetSize, Point offset)
+        {
+            Point cursor = GetCursorOnTarget(PopupRecentFolders);
+            return new[] { new CustomPopupPlacement(new Point(cursor.X + offset.X, cursor.Y + offset.Y), PopupPrimaryAxis.None) };
+        }
+
+        /// <summary>
+        /// Placement of the to-do and duplicate popups: right of the target, or below it when the
+        /// screen has no room on the right.
+        /// </summary>
+        private CustomPopupPlacement[] PlacePopupNearTarget(Size popupSize, Size targetSize, Point offset)
+        {
+            return new[]
+            {
+                new CustomPopupPlacement(new Point(targetSize.Width + offset.X, offset.Y), PopupPrimaryAxis.Horizontal),
+                new CustomPopupPlacement(new Point(offset.X, targetSize.Height + offset.Y), PopupPrimaryAxis.Vertical)
+            };
+        }
+
+        /// <summary>
+        /// The mouse position relative to the popup's target, the space custom placements use.
+        /// </summary>
+        private Point GetCursorOnTarget(Popup popup)
+        {
+            return Mouse.GetPosition(popup.PlacementTarget ?? this);
         }
 
         #region "Add new Folder"

@@ -44,7 +44,7 @@ namespace OneCommander
             }
             else
             {
-                PopNewFolderVerify();
+                PopNewOkCreate();
             }
         }
 
@@ -52,7 +52,7 @@ namespace OneCommander
         {
             // The folder is opened only when verification succeeds, so a rejected name never
             // navigates.
-            if (PopNewFolderVerify())
+            if (PopNewOkCreate())
             {
                 OpenPath(Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, PopNewFolderTextbox.Text));
             }
@@ -65,7 +65,7 @@ namespace OneCommander
 
             // The selection is read before the name is checked, so a rejected name leaves the
             // gathered paths unused and queues nothing.
-            if (!PopNewFolderVerify()) return;
+            if (!PopNewOkCreate()) return;
 
             // The new folder goes inside the folder of the last panel, and the whole selection is
             // queued to move into it, then the batch is started at once.
@@ -439,6 +439,63 @@ namespace OneCommander
                 ColumnFiles.MinWidth = 400;
             }
         }
+        #endregion
+
+        #region - Selection -
+
+        /// <summary>
+        /// Full paths of the files selected in the file list.
+        /// </summary>
+        private List<string> GetSelectedFiles()
+        {
+            return Files1.SelectedItems.OfType<FileData>().Select(f => f.FullPath).ToList();
+        }
+
+        /// <summary>
+        /// Full paths of the folders selected in the current (last) column.
+        /// </summary>
+        private List<string> GetSelectedFolders()
+        {
+            if (folderListBoxes.Count == 0)
+                return new List<string>();
+            return folderListBoxes[folderListBoxes.Count - 1].SelectedItems.OfType<FolderData>().Select(f => f.FullPath).ToList();
+        }
+
+        /// <summary>
+        /// What the file operations act on: the selected files, then the selected folders. The
+        /// operation the caller is about to run does not change which items are taken.
+        /// </summary>
+        private StringCollection GetSelectedFilesFolders(string operation)
+        {
+            StringCollection paths = new StringCollection();
+            paths.AddRange(GetSelectedFiles().ToArray());
+            paths.AddRange(GetSelectedFolders().ToArray());
+            return paths;
+        }
+
+        /// <summary>
+        /// Alt+Enter: the selection is held for the operation while the user picks the destination
+        /// folder (quick-copy mode).
+        /// </summary>
+        private void ProcessSelectedToFolder(string operation)
+        {
+            EnterQuickCopy(GetSelectedFilesFolders(operation), operation);
+        }
+
+        /// <summary>
+        /// Copies the marked (selected) files and/or folders to a destination the user picks next
+        /// (quick-copy mode). Ctrl+X holds the selection the same way for a move.
+        /// </summary>
+        private void CopyBookmarked(bool files, bool folders)
+        {
+            StringCollection paths = new StringCollection();
+            if (files)
+                paths.AddRange(GetSelectedFiles().ToArray());
+            if (folders)
+                paths.AddRange(GetSelectedFolders().ToArray());
+            EnterQuickCopy(paths, CryptoHelper.LookupString(28796));
+        }
+
         #endregion
 
         #region - Batch Util Popup -

@@ -166,6 +166,15 @@ namespace OneCommander
         #endregion
 
 
+        /// <summary>
+        /// The file list's selection changed: the action buttons follow it.
+        /// </summary>
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            UpdateButtonVisibility();
+        }
+
+
         #region Remember and Restore Your Window Position
 
         private void SaveWindowSettings()
@@ -221,11 +230,11 @@ namespace OneCommander
             // leaves all state untouched.
             if (CanShutdown())
             {
-                if (mewWatcher != null)
+                if (watcherB != null)
                 {
                     try
                     {
-                        mewWatcher.Stop();
+                        watcherB.Stop();
                     }
                     catch (Exception)
                     {
@@ -309,6 +318,11 @@ namespace OneCommander
 
 
         #region Custom License Prompt
+
+        /// <summary>
+        /// The licence text shown for acceptance, a file beside the executable.
+        /// </summary>
+        private const string LocationOfLicense = "License.txt";
 
         /// <summary>
         /// Returns early once accepted. Without a licence file nothing is shown and acceptance is
@@ -494,6 +508,69 @@ namespace OneCommander
         }
 
 
+        #region Open a Path
+
+        /// <summary>
+        /// Shows a folder: one column per level from the root down to the folder itself, each
+        /// with the next level selected, then its files in the file list, with the names in
+        /// selection selected. Columns left over from a deeper path collapse. Returns false, and
+        /// changes nothing, for an empty path or one that is not a folder.
+        /// </summary>
+        public bool OpenPath(string path, List<string> selection = null)
+        {
+            if (string.IsNullOrWhiteSpace(path))
+                return false;
+            // "C:\Users\" is shown as "C:\Users", while a drive keeps its root: "C:" and "C:\" are
+            // both "C:\".
+            path = path.TrimEnd('\\');
+            if (path.EndsWith(":"))
+                path += @"\";
+            if (!Directory.Exists(path))
+            {
+                TwoMessages(false, "", (string)Application.Current.FindResource("errNoFolderPath"));
+                return false;
+            }
+
+            List<string> levels = new List<string>();
+            for (string level = path; !string.IsNullOrEmpty(level); level = Path.GetDirectoryName(level))
+            {
+                levels.Insert(0, level);
+            }
+
+            // Columns still collapsing from an earlier navigation go first, so none is reused.
+            RemoveCollapsedFolders();
+            int last = levels.Count - 1;
+            for (int i = 0; i < last; i++)
+            {
+                if (i == folderListBoxes.Count)
+                    AddListBox(true);
+                folderListBoxes[i].IsNotCurrent = true;
+                if (folderListBoxes[i].mPath == levels[i])
+                    folderListBoxes[i].SelectByPath(levels[i + 1]);
+                else
+                    folderListBoxes[i].Open(levels[i], "", Path.GetFileName(levels[i + 1]));
+            }
+            if (last == folderListBoxes.Count)
+                AddListBox(true);
+            PrepareFolderPanel(last, path, false);
+
+            SelectDriveForPath(path);
+            LoadFolderAsync(path, "", selection, false);
+            return true;
+        }
+
+        /// <summary>
+        /// Opens the folder above path with path selected in the last column.
+        /// </summary>
+        private void OpenParentPath(string path)
+        {
+            if (OpenPath(Path.GetDirectoryName(path)))
+                folderListBoxes[folderListBoxes.Count - 1].SelectByPath(path);
+        }
+
+        #endregion
+
+
         #region Navigate Back/Forth for use by Events
 
         // Tab Navigation - Back
@@ -665,6 +742,14 @@ namespace OneCommander
             shellMenuList.Add(sender);
 
             ShowContextMenu(shellMenuList, System.Windows.Forms.Control.MousePosition, sender0);
+        }
+
+        /// <summary>
+        /// Only an existing file counts; folders, drives and missing paths do not.
+        /// </summary>
+        private static bool IsFile(string path)
+        {
+            return File.Exists(path);
         }
 
         private void ShowContextMenu(List<string> f, System.Drawing.Point p, object sender0 = null)

@@ -420,6 +420,19 @@ namespace OneCommander
         public static extern int DwmExtendFrameIntoClientArea(IntPtr hwnd, ref MainWindow.MARGINS pMarInset);
 
         /// <summary>
+        /// The frame widths, in pixels, that DwmExtendFrameIntoClientArea extends into the client
+        /// area. The field order is the native layout; -1 everywhere means the whole window.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct MARGINS
+        {
+            public int cxLeftWidth;
+            public int cxRightWidth;
+            public int cyTopHeight;
+            public int cyBottomHeight;
+        }
+
+        /// <summary>
         /// The result is written through an out bool. Check the returned HRESULT before trusting
         /// it.
         /// </summary>

@@ -458,7 +458,7 @@ namespace OneCommander {
                     isLoadingPreview = false;
                 }
                 
-                LoadEntriesAsync();
+                ExpandRightPanel();
                 System.Collections.Generic.List<System.Windows.UIElement> elements = new System.Collections.Generic.List<System.Windows.UIElement>();
                 System.Windows.FrameworkElement content = ((System.Windows.FrameworkElement)(thiswindow.Content));
                 System.Windows.Documents.AdornerLayer layer = System.Windows.Documents.AdornerLayer.GetAdornerLayer(content);
@@ -466,7 +466,7 @@ namespace OneCommander {
                 BtnQuickCopyOK.Tag = operation;
                 BtnQuickCopyOK.Visibility = System.Windows.Visibility.Visible;
                 BtnQuickCopyCancel2.Visibility = System.Windows.Visibility.Visible;
-                PanelHolder.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, gVeeas9WCL);
+                PanelHolder.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(DoNothing));
                 elements.Add(DrivesFolders);
                 elements.Add(PanelQuickCopy);
                 elements.Add(BtnRecentPaths);
@@ -500,7 +500,7 @@ namespace OneCommander {
                 lstQuickCopy.Focus();
                 ButtonsPanel.Visibility = System.Windows.Visibility.Collapsed;
                 favoritePaths = files;
-                TabList2.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, gVeeas9WCL);
+                TabList2.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(DoNothing));
             }
         }
         
@@ -626,7 +626,7 @@ namespace OneCommander {
             if ((isLoadingPreview == false))
             {
                 System.Windows.Duration duration = new System.Windows.Duration(System.TimeSpan.FromMilliseconds(150));
-                System.Windows.Media.Animation.Storyboard storyboard = F8bFseyNIO(PanelRight, duration);
+                System.Windows.Media.Animation.Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);
                 storyboard.Begin();
             }
             
@@ -658,7 +658,7 @@ namespace OneCommander {
             if ((isLoadingPreview == false))
             {
                 System.Windows.Duration duration = new System.Windows.Duration(System.TimeSpan.FromMilliseconds(150));
-                System.Windows.Media.Animation.Storyboard storyboard = F8bFseyNIO(PanelRight, duration);
+                System.Windows.Media.Animation.Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);
                 storyboard.Begin();
             }
             

@@ -49,19 +49,19 @@ namespace OneCommander
                     {
                         switch (tabd.SortFiles.SortBy)
                         {
-                            case "SortByName":
+                            case "Name":
                                 // The pattern is Filter followed by ".*", so a Filter of "report"
                                 // lists "report.*". ToArray completes the enumeration here, before
                                 // the loop below starts awaiting.
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Name).ToArray();
                                 break;
-                            case "SortByType":
+                            case "Date":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.LastWriteTime).ToArray();
                                 break;
-                            case "SortBySize":
+                            case "Size":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Length).ToArray();
                                 break;
-                            case "SortByExtension":
+                            case "Ext":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Extension).ToArray();
                                 break;
                             default:
@@ -73,16 +73,16 @@ namespace OneCommander
                     {
                         switch (tabd.SortFiles.SortBy)
                         {
-                            case "SortByName":
+                            case "Name":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Name).ToArray();
                                 break;
-                            case "SortByType":
+                            case "Date":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.LastWriteTime).ToArray();
                                 break;
-                            case "SortBySize":
+                            case "Size":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Length).ToArray();
                                 break;
-                            case "SortByExtension":
+                            case "Ext":
                                 files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Extension).ToArray();
                                 break;
                             default:

@@ -570,13 +570,13 @@ namespace OneCommander
             // only if Title still equals it.
             string tempstring = @"\\" + comp;
             // Strips every backslash, so "\\server" becomes "server" before it is passed to
-            // Net_Share_Enum.
+            // GetShares.
             comp = comp.Replace(@"\", "");
             mPath = @"\\" + comp;
             Title = tempstring;
             _FolderCollection.Clear();          // clear the list of shares
             var n = new NetworkScan.HostBrowser();
-            Task.Factory.StartNew(() => n.Net_Share_Enum(comp, yesPrompt))
+            Task.Factory.StartNew(() => n.GetShares(comp, yesPrompt))
                .ContinueWith(tsk =>
                {
                    this.Dispatcher.BeginInvoke((Action)delegate ()

@@ -27,6 +27,7 @@ namespace OneCommander
     using Path = Alphaleonis.Win32.Filesystem.Path;
     using File = Alphaleonis.Win32.Filesystem.File;
     using Directory = Alphaleonis.Win32.Filesystem.Directory;
+    using WinAPI;
 
 
     #endregion

@@ -25,6 +25,7 @@ using System.Security.AccessControl;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using MessageBox=System.Windows.Forms.MessageBox;
 using System.Windows.Forms;
+using WinAPI;
 
 namespace OneCommander
 {
@@ -809,7 +810,7 @@ namespace OneCommander
             // An id of 0 means no hot key was registered, so nothing is unregistered.
             if (registeredHotKeyId != 0)
             {
-                HotKeyApi.tW1Sw28oT2(rKaeSNAM4N.Handle, registeredHotKeyId);
+                HotKeyApi.UnregisterHotKey(rKaeSNAM4N.Handle, registeredHotKeyId);
             }
         }
 

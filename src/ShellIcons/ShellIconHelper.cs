@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ImageRendering;
+using OneCommander;
 using DrivesInfo = Alphaleonis.Win32.Filesystem.DriveInfo;
 
 namespace ShellIcons
@@ -38,15 +39,15 @@ namespace ShellIcons
             return fileIcon;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Icon GetFileTypeIconCopy(string path, Shell32.FileAttributes attributes)
+        internal static Icon GetFileTypeIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
             {
                 return null;
             }
-            // Only SmallIcon is passed, unlike GetIconCopy, so this asks the shell about the path
+            // Only the size is passed, unlike GetIconCopy, so this asks the shell about the path
             // itself rather than by file attributes.
-            var icoHandle = Shell32.GetFileIcon(path, Shell32.FileAttributes.SmallIcon); // Note: the specified path must be an absolute path
+            var icoHandle = Shell32.GetFileIcon(path, attributes); // Note: the specified path must be an absolute path
             if (icoHandle == IntPtr.Zero)
             {
                 return null;

@@ -28,7 +28,7 @@ namespace DriveStorage {
                     foreach (String path in paths) {
                         SpecialDrive drive = new SpecialDrive();
                         drive.IsPermanent = false;
-                        drive.FolderName = Utilities.PathNames.GetFileName(path);
+                        drive.FolderName = Formatting.AncestorFinder.GetFolderName(path);
                         drive.FolderPath = path;
                         drive.DriveType = this.driveFileName;
                         __DriveCollection.Add(drive);

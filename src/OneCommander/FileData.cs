@@ -171,7 +171,7 @@ namespace OneCommander
             get
             {
                 if (fileDateRelative != null) { return fileDateRelative; }
-                fileDateRelative = FileDate.FriendlyFileDate();
+                fileDateRelative = AncestorFinder.RelativeDate(FileDate);
                 return fileDateRelative;
             }
         }
@@ -185,7 +185,7 @@ namespace OneCommander
                 // Any exception leaves the colour null. The next read tries again.
                 try
                 {
-                    fileDateColor = FileDate.FriendlyFileDateColor();
+                    fileDateColor = AncestorFinder.GetColor(FileDate);
                 }
                 catch { }
                 return fileDateColor;

@@ -210,7 +210,7 @@ namespace OneCommander {
                     _textBlock.Text = this.ToDoContent;
                 }
                 
-                var lbi = Formatting.AncestorFinder.GetParent<ListBoxItem>(this);
+                var lbi = Formatting.AncestorFinder.FindAncestor<ListBoxItem>(this);
 
                 if (ToDoX) {
                     lbi.BorderBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF149F20");

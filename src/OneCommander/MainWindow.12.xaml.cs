@@ -35,7 +35,7 @@ namespace OneCommander
 
         private void OnFolderItemMouseDown(object a, MouseButtonEventArgs b)
         {
-            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindVisualParent<FolderListBox>((DependencyObject)a);
+            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindAncestor<FolderListBox>((DependencyObject)a);
             // The click may come from an element outside a folder list, in which case no menu is
             // shown.
             if (FolderListEntry == null) { return; }

@@ -155,7 +155,7 @@ namespace OneCommander
         {
             bool isOnFL = false;
             var focusedControl = FocusManager.GetFocusedElement(Application.Current.MainWindow);
-            ListBox lst = (focusedControl as DependencyObject).FindVisualParent<ListBox>();
+            ListBox lst = (focusedControl as DependencyObject).FindAncestor<ListBox>();
             if (lst != null && lst.Tag != null)
             {
                 if (lst.Tag.ToString() == "FileListBox")
@@ -504,7 +504,7 @@ namespace OneCommander
                         var selecteditemsFL = myit.SelectedItems;
                         var selecteditemsFiles1 = Files1.SelectedItems;
                         var currentFocus = FocusManager.GetFocusedElement(this);
-                        ListBox focusedControl = (currentFocus as DependencyObject).FindVisualParent<ListBox>();
+                        ListBox focusedControl = (currentFocus as DependencyObject).FindAncestor<ListBox>();
                         // Focus can sit outside any list box, or in one without a Tag; in both
                         // cases the key is left alone.
                         if (focusedControl == null)
@@ -655,7 +655,7 @@ namespace OneCommander
                     else if (e.Key == Key.Left) //the Key of the Arrow
                     {
                         var focusedControl = FocusManager.GetFocusedElement(this);
-                        var itm = (focusedControl as DependencyObject).FindVisualParent<FolderListBox>();
+                        var itm = (focusedControl as DependencyObject).FindAncestor<FolderListBox>();
                         if (itm == null)
                             return;
                         FocusLastPane();
@@ -683,7 +683,7 @@ namespace OneCommander
                     {
                         //Tab From File List Box
                         var focusedControl = FocusManager.GetFocusedElement(this);
-                        var mytaggedlistbox = (focusedControl as DependencyObject).FindVisualParent<FolderListBox>();
+                        var mytaggedlistbox = (focusedControl as DependencyObject).FindAncestor<FolderListBox>();
                         // Tab is ignored outside a folder list and in a folder list that is not
                         // the current one.
                         if (mytaggedlistbox == null || mytaggedlistbox.IsNotCurrent)
@@ -693,7 +693,7 @@ namespace OneCommander
                         var myelement = FocusManager.GetFocusedElement(this);
                         if (myelement != null)
                         {
-                            item = (myelement as DependencyObject).FindVisualParent<ListBoxItem>();
+                            item = (myelement as DependencyObject).FindAncestor<ListBoxItem>();
                             // The selection is cleared only when at most one item is selected, so
                             // a multiple selection is kept.
                             if (item != null && mytaggedlistbox.SelectedItems.Count < 2)

@@ -549,7 +549,7 @@ namespace OneCommander
                 TwoMessages(false, "", (string)Application.Current.FindResource("local_new_folder_name_empty"));
                 return false;
             }
-            if (AncestorFinder.IpHijUhbgw(PopNewFolderTextbox.Text))
+            if (AncestorFinder.IsInvalidFolderName(PopNewFolderTextbox.Text))
             {
                 TwoMessages(false, "", (string)Application.Current.FindResource("local_newfolder_name_invalid"));
                 return false;

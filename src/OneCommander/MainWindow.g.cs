@@ -24,7 +24,6 @@ namespace OneCommander {
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Media.Effects;
-    using System.Xml;
     
     
     /// <summary>
@@ -35,7 +34,7 @@ namespace OneCommander {
         private void MoveSelection(bool open, string direction = "")
         {
             System.Windows.IInputElement focused = System.Windows.Input.FocusManager.GetFocusedElement(this);
-            FolderListBox folderList = Formatting.AncestorFinder.p16iSJCFpc<FolderListBox>(focused);
+            FolderListBox folderList = Formatting.AncestorFinder.FindAncestor<FolderListBox>((System.Windows.DependencyObject)focused);
             
             if (folderList != null)
             {
@@ -44,7 +43,7 @@ namespace OneCommander {
                 System.Windows.IInputElement current = System.Windows.Input.FocusManager.GetFocusedElement(this);
                 if (current != null)
                 {
-                    item = Formatting.AncestorFinder.p16iSJCFpc<System.Windows.Controls.ListBoxItem>(current);
+                    item = Formatting.AncestorFinder.FindAncestor<System.Windows.Controls.ListBoxItem>((System.Windows.DependencyObject)current);
                     if (item != null)
                     {
                         if (folderList.SelectionMode == System.Windows.Controls.SelectionMode.Single)
@@ -219,7 +218,7 @@ namespace OneCommander {
             }
             else
             {
-                System.Windows.Controls.ListBox listBox = Formatting.AncestorFinder.p16iSJCFpc<System.Windows.Controls.ListBox>(focused);
+                System.Windows.Controls.ListBox listBox = Formatting.AncestorFinder.FindAncestor<System.Windows.Controls.ListBox>((System.Windows.DependencyObject)focused);
                 if (listBox == null)
                 {
                     return;
@@ -238,7 +237,7 @@ namespace OneCommander {
                     return;
                 }
                 
-                System.Windows.Controls.ListBoxItem driveItem = Formatting.AncestorFinder.p16iSJCFpc<System.Windows.Controls.ListBoxItem>(current);
+                System.Windows.Controls.ListBoxItem driveItem = Formatting.AncestorFinder.FindAncestor<System.Windows.Controls.ListBoxItem>((System.Windows.DependencyObject)current);
                 if (driveItem == null)
                 {
                     return;
@@ -707,7 +706,7 @@ namespace OneCommander {
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsDestinationValid()
         {
-            System.Collections.Generic.List<string> parts = Formatting.AncestorFinder.axkiRALCr7(folderListBoxes[(folderListBoxes.Count() - 1)].mPath);
+            System.Collections.Generic.List<string> parts = Formatting.AncestorFinder.SplitPath(folderListBoxes[(folderListBoxes.Count() - 1)].mPath);
             if ((parts == null))
             {
                 return false;

@@ -517,7 +517,7 @@ namespace OneCommander
 			}
 			PathData selectedData = (PathData)btnitem.DataContext;
 			if (selectedData == null) return;
-			var parent = Formatting.AncestorFinder.ParentFinder<ListBox>(btnitem);
+			var parent = Formatting.AncestorFinder.FindAncestor<ListBox>(btnitem);
 			if (parent != null)
 			{
 				object tag_ = parent.Tag;

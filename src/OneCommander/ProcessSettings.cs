@@ -51,4 +51,11 @@ namespace OneCommander
             Operation = new Tuple<string, string>("", "");
         }
     }
+
+    public enum ResizeModeEnum { FitWithin, MinimumSize, FixedWidth, FixedHeight }
+
+    /// <summary>
+    /// Each value is the clockwise turn in degrees that is handed to Rotate.
+    /// </summary>
+    public enum RotateModeEnum { R0 = 0, RLeft = -90, RRight = 90, R180 = 180 }
 }

@@ -229,4 +229,10 @@ namespace OneCommander
             }
         }
     }
+
+    /// <summary>
+    /// The rule kinds in the order of SelectedRuleTypeIndex. Simple is the default rule, which
+    /// fills in the name placeholders.
+    /// </summary>
+    public enum RuleTypeEnum { Simple, RegEx, MP3, Image, Video, Document }
 }

@@ -113,58 +113,13 @@ namespace OneCommander
         }
     }
 
-    /// <summary>
-    /// Short relative age: minutes ("m") or hours ("u") for today, "yesterday", then days, months
-    /// or years. For example, a date 100 days back gives daydiff 101 and 100 / 30.5, so "3m".
-    /// </summary>
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class DateConverterAbstract : IValueConverter
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-
-            DateTime date = (DateTime)value;
-            DateTime yesterday = DateTime.Now;
-            yesterday = yesterday.AddDays(-1);
-            TimeSpan span = DateTime.Now - date;
-            // Counts inclusively: a date 5 days and some hours back gives span.Days 5, so "6d".
-            int daydiff = span.Days + 1;
-            var resultstring = "";
-            if (DateTime.Today.Date == date.Date)
-            {
-                if (span.TotalMinutes < 60)
-                {
-                    // Applies only to today's dates within the last hour. A date in the future
-                    // also lands here, with a negative span.
-                    resultstring = span.ToString("m\\m");
-                }
-                else
-                {
-                    resultstring = span.ToString(@"h\u");
-                }
-            }
-            else if ((DateTime.Today - date.Date) == TimeSpan.FromDays(1))
-            {
-                resultstring = "yesterday";
-            }
-            else if (daydiff > 62 && daydiff <= 365)
-            {
-                // The month count uses span.Days, not daydiff. For example, 63 days back gives 62
-                // / 30.5 = 2.03, so "2m".
-                resultstring = ((int)(span.Days / 30.5)) + "m";
-            }
-            else if (daydiff > 365)
-            {
-                // Integer division: 730 days back gives daydiff 731 and 731 / 365, so "2y".
-                resultstring = (daydiff / 365) + "y";
-            }
-            else
-            {
-                resultstring = daydiff + "d";
-            }
-
-            return resultstring;
+            return Formatting.AncestorFinder.RelativeDate((DateTime)value);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -393,93 +348,13 @@ namespace OneCommander
 
     }
 
-    /// <summary>
-    /// Returns a colour string chosen by how old the date is: orange for today, fading from green
-    /// through cyan to blue over the year, grey past a year, magenta for future dates.
-    /// </summary>
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class dateColorConverter : IValueConverter
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var modifyDate = (DateTime)value;
-            var yesterday = DateTime.Now;
-            yesterday = yesterday.AddDays(-1);
-            byte r = 1;
-            byte g = 1;
-            byte b = 1;
-
-            var span = (DateTime.Now - modifyDate);
-            // Counted like DateConverterAbstract: anything under 24 hours back gives 1.
-            var daydiff = span.Days + 1;
-
-            if (daydiff <= 1 && daydiff > 0)
-            {
-
-                if (span.Hours <= 24)
-                {
-                    if (DateTime.Today.Date == modifyDate.Date)
-                    {
-                        r = 255;
-                        var nowtime = DateTime.Now.Hour;
-                        var olddate = modifyDate.Hour;
-                        // Green falls from 128 toward 1 as the modified hour nears the current
-                        // hour. For example, 6 at hour 12 gives 64. At hour 0 the division is 0/0
-                        // (NaN), so the cast gives no defined green.
-                        g = (byte)(128 - (127 * ((double)olddate / (double)nowtime)));
-
-                        if (span.Hours < 0)
-                        {
-                            g = 0;
-                            b = 255;
-                        }
-
-                    }
-                    else
-                    {
-                        r = 255;
-                        var nowtime = DateTime.Now.Hour;
-                        var olddate = modifyDate.Hour;
-
-                        // Within 24 hours but on the previous calendar day. For example, modified
-                        // at 22 and now at 10 gives 127 + 127 * 12/24, so 190.
-                        g = (byte)(127 + (127 * (((24 - olddate + DateTime.Now.Hour) / 24.0))));
-                    }
-                }
-            }
-            else if (daydiff >= 2 && daydiff <= 7)
-            {
-                g = 255;
-                // Red fades from 255 at 2 days to 0 at 7. For example, 4 days gives 153.
-                r = (byte)(255 - (255 * (((double)daydiff - 2.0) / 5.0)));
-            }
-            else if (daydiff > 7 && daydiff <= 31)
-            {
-                g = 255;
-                // Blue grows from 0 at 8 days to 255 at 31 days.
-                b = (byte)(255 * (((double)daydiff - 7.0) / 24.0));
-
-            }
-            else if (daydiff > 31 && daydiff <= 365)
-            {
-                b = 255;
-                // Green falls from 255 to 115 across the rest of the year.
-                g = (byte)(255 - (140 * (((double)daydiff - 31.0) / 334.0)));
-
-            }
-            else if (daydiff > 365)
-            {
-                r = 127; g = 127; b = 127;
-            }
-            else if (daydiff < 0)
-            {
-                r = 255;
-                g = 0;
-                b = 255;
-            }
-            var c = Color.FromRgb((r), (g), (b));
-            return c.ToString();
+            return Formatting.AncestorFinder.GetColor((DateTime)value);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

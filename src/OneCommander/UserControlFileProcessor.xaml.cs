@@ -305,7 +305,7 @@ namespace OneCommander
 
                 textToProcess = Regex.Replace(textToProcess, rule.Pattern, rule.Replacement, options);
             }
-            else if (rule.RuleType == RuleTypeEnum.Normal)
+            else if (rule.RuleType == RuleTypeEnum.Simple)
             {
                 textToProcess = getRenameNormal(entry, textToProcess, rule);
             }
@@ -1203,7 +1203,7 @@ namespace OneCommander
             }
 
             // check if a button was clicked
-            Button clickedButton = Formatting.AncestorFinder.FindParent<Button>((DependencyObject)e.OriginalSource);
+            Button clickedButton = Formatting.AncestorFinder.FindAncestor<Button>((DependencyObject)e.OriginalSource);
             if (clickedButton != null)
             {
                 return;

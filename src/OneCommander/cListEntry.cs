@@ -369,7 +369,7 @@ namespace OneCommander
             if (FolderFrom == FolderTo && this.FileName == this.FileNameNew)
             {
                 Message = (string)System.Windows.Application.Current.FindResource("NoChange"); ;
-                IsOK = ((int)copyResult.Error).ToString();
+                IsOK = copyResult.Error.ToString();
                 return;
             }
 
@@ -378,7 +378,7 @@ namespace OneCommander
             if (this.FileNameNewExists && this.FileName.ToLower() != this.FileNameNew.ToLower())
             {
                 Message = (string)System.Windows.Application.Current.FindResource("FilenameAlreadyExists"); ;
-                IsOK = ((int)copyResult.Error).ToString();
+                IsOK = copyResult.Error.ToString();
                 return;
             }
 
@@ -395,16 +395,21 @@ namespace OneCommander
                 // Points the entry at the moved file so that FullPath, FileName and the bound
                 // views follow the new location.
                 this.SystemEntry = new FileInfo(this.FullPathNew);
-                IsOK = ((int)copyResult.OK).ToString();
+                IsOK = copyResult.OK.ToString();
             }
             catch (Exception e)
             {
                 // Trailing line breaks are removed so the system message fits on one line in the
                 // list.
                 string msg = e.Message.ToString().TrimEnd(new char[] { '\r', '\n' });
-                IsOK = ((int)copyResult.Error).ToString();
+                IsOK = copyResult.Error.ToString();
                 Message = msg;
             }
         }
     }
+
+    /// <summary>
+    /// The outcome of one job.
+    /// </summary>
+    public enum copyResult { OK, Error }
 }

@@ -12,6 +12,7 @@ namespace OneCommander
     {
         public List<string> ip_adresses_list_of_host;
     }
+    public delegate void PingProbeCompleted(object sender, PingProbeCompletedArguments e);
     public class PortScanner
     {
         public event PingProbeCompleted ProbeCompleted;

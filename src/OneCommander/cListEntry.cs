@@ -407,4 +407,9 @@ namespace OneCommander
             }
         }
     }
+
+    /// <summary>
+    /// The outcome of one job.
+    /// </summary>
+    public enum copyResult { OK, Error }
 }

@@ -71,6 +71,18 @@ namespace OneCommander {
         }
 
         /// <summary>
+        /// Cuts characters from the middle of the name, marking the cut with "…", until what is left
+        /// fits the width; a name that fits no cut comes back as its first character and the mark.
+        /// </summary>
+        private string TruncateLongString(double width, string name) {
+            for (int keep = name.Length - 1; keep > 1; keep--) {
+                string cut = name.Substring(0, keep - keep / 2) + "…" + name.Substring(name.Length - keep / 2);
+                if (GetStringSize(cut).Width < width) return cut;
+            }
+            return name.Substring(0, Math.Min(1, name.Length)) + "…";
+        }
+
+        /// <summary>
         /// The typeface, display formatting mode and ItemFontSize setting must match those used for
         /// the shown text, or the measured width will not agree with what is drawn.
         /// </summary>

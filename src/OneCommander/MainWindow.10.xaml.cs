@@ -525,8 +525,8 @@ namespace OneCommander
             var AAA = folderListBoxes;
             var BBB = (FolderListBox)AAA[folderListBoxes.Count() - 1];
 
-            var CCC = BBB.mCurrentFileExplorerFileData;
-            var ListBoxItemList = BBB.mObservableFileExplorerFileList;
+            var CCC = BBB.SelectedItem;
+            var ListBoxItemList = BBB.FolderCollection;
             if (CCC == null)
             {
                 // With no current item, focus falls back to the first entry. First throws if the

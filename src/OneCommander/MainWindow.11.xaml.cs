@@ -1,6 +1,4 @@
-using OneCommander.FileSystem.USN;
 using OneCommander.Properties;
-using OneCommander.Tools;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

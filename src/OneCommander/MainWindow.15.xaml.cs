@@ -457,7 +457,7 @@ namespace OneCommander
             {
                 // Matching is by substring on the lowercased format name, so the format field must
                 // be lowercase. Only readable formats match.
-                return x.Format.ToString().ToLowerInvariant().Contains(format) && x.IsReadable;
+                return x.Format.ToString().ToLowerInvariant().Contains(format) && x.SupportsReading;
             }
         }
 

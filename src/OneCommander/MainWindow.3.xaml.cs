@@ -563,7 +563,7 @@ namespace OneCommander
         private async void RunAsync()
         {
             var activePanel = folderListBoxes[folderListBoxes.Count - 1];
-            if (activePanel.IsSelectionEmpty && activePanel.SelectedFolder != "")
+            if (activePanel.SelectedItem == null && activePanel.SelectedFolder != "")
             {
                 int ix = activePanel.SelectedIndex;
                 // The item container is looked up by the last panel's SelectedIndex, captured

@@ -318,7 +318,7 @@ namespace OneCommander
             logConstructor.Add("Elapsed 15.1: " + sw.ElapsedMilliseconds);
             var appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var appIconPath = Path.Combine(appPath, "Icons/OneCommander.ico");
-            ShellIcon.GetSmallIcon(appIconPath);
+            ShellIcons.ShellIconHelper.LoadFileIcon(appIconPath);
             var windowsDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
             FolderIconDefault = ShellIcons.ShellIconHelper.LoadFileIcon(windowsDirectoryPath);
             logConstructor.Add("Elapsed 16: " + sw.ElapsedMilliseconds);

@@ -813,7 +813,7 @@ namespace OneCommander
                                 }
                                 else
                                 {
-                                    if (sender0.GetType() == typeof(tspath))
+                                    if (sender0.GetType() == typeof(PathTrimControl))
                                     {
                                         Properties.Settings.Default.LastSelect = "";
                                         OpenPath(f[0]);

@@ -1,5 +1,4 @@
 namespace OneCommander {
-    using AlphaFS_Test.FileSystemControl;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;

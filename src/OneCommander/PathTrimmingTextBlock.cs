@@ -91,6 +91,18 @@ namespace OneCommander {
             return true;
         }
 
+        /// <summary>
+        /// Cuts characters from the middle of the text, marking the cut with "<" (which
+        /// ApplyTrimmedText draws small), until CanStringFit accepts it for the width.
+        /// </summary>
+        private string TrimPath(double width, string text) {
+            for (int keep = text.Length; keep > 1; keep--) {
+                string cut = keep == text.Length ? text : text.Substring(0, keep - keep / 2) + "<" + text.Substring(text.Length - keep / 2);
+                if (CanStringFit(cut, width)) return cut;
+            }
+            return text.Substring(0, 1) + "<";
+        }
+
         private void ApplyTrimmedText(string trimmedText)
         {
             if (trimmedText.Substring(0, 1) == @"<" || trimmedText.Substring(0, 1) == "(") {

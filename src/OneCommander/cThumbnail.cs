@@ -56,7 +56,7 @@ namespace OneCommander
             format = format.ToLowerInvariant();
             // Match is by substring of the lowercased format name, so a short extension can match
             // several formats; only readable ones count.
-            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.IsReadable);
+            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.SupportsReading);
         }
 
 
@@ -99,7 +99,7 @@ namespace OneCommander
                         // Fits the image within 800 by 90 pixels, keeping its aspect ratio; for
                         // example, 1600x900 becomes 160x90.
                         image.Thumbnail(800, 90);
-                        imgSource = loadBitmap(image.ToBitmap());
+                        imgSource = loadBitmap(new System.Drawing.Bitmap(new MemoryStream(image.ToByteArray(MagickFormat.Bmp))));
                     }
 
                 }

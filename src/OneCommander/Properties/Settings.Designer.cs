@@ -1102,5 +1102,17 @@ namespace OneCommander.Properties {
                 this[Cryptography.Utilities.CryptoHelper.LookupString(15486)] = value;
             }
         }
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string LastSelect {
+            get {
+                return ((string)(this["LastSelect"]));
+            }
+            set {
+                this["LastSelect"] = value;
+            }
+        }
     }
 }

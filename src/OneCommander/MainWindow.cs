@@ -60,7 +60,7 @@ namespace OneCommander
 
         public ObservableCollection<FileData> NewFileCollection;
 
-        private cPath RecentDestinationsList = new cPath();
+        private cPath RecentDestinationsList = new cPath("ListRecentDestinations", true);
 
         private DrivePresenter drivePresenter;
 
@@ -185,211 +185,71 @@ namespace OneCommander
 
         private bool isResizingColumns;
 
-        internal MainWindow thiswindow;
-        internal Grid WholeWindow;
-        internal RowDefinition FirstRow;
-        internal RowDefinition BatchPanelRow;
-        internal Grid PanelRight;
-        internal RowDefinition FlyoutGridDropList;
-        internal RowDefinition FlyoutGridRecentDestinations;
-        internal RowDefinition FlyoutGridSearch;
-        internal Button btnFPOpen;
-        internal Button btnPanelRigthExpandSearch;
-        internal Button btnPanelRightExpand;
-        internal Button btnPanelRightContract;
-        internal Grid PanelMyList;
-        internal DockPanel PanelMyListTitle;
-        internal TextBlock lblClipboard;
-        internal TextBlock lblMyListNumber;
-        internal Button btnClipCopyTo;
-        internal Button btnClipMoveTo;
-        internal Button btnClrAll;
-        internal Button btnClrSel;
-        internal ListBox MyList;
-        internal Grid PanelQuickCopy;
-        internal Button RecentDestinationsClear;
-        internal ListBox lstQuickCopy;
-        internal Grid PanelSearch;
-        internal Button SearchClearBtn;
-        internal Button SearchStopBtn;
-        internal Button SearchStartBtn;
-        internal Button SearchSetSource;
-        internal TextBox SearchFileName;
-        internal FileListBox myFFBox;
-        internal ToggleButton RightPanelDockToggle;
-        internal GridSplitter GridSplitterRight1;
-        internal GridSplitter GridSplitterRight2;
-        internal DockPanel TabListHolder;
-        internal ToggleButton RichTabsToggle;
-        internal ListBox TabList2;
-        internal Button btnNewTab;
-        internal Rectangle Linija;
-        internal DockPanel holdergrid;
-        internal ColumnDefinition ColumnDrivesFolders;
-        internal ColumnDefinition resizer;
-        internal ColumnDefinition ColumnFiles;
-        internal Border cover2a;
-        internal Border cover3;
-        internal Border Files1Background;
-        internal Border CurrentPanelHeader;
-        internal Button BtnRecentPaths;
-        internal TextBlock txtPathCurrent;
-        internal StackPanel MessagePanel;
-        internal TextBlock MessageText;
-        internal Button btnAbout2;
-        internal Button btnSettings;
-        internal Button btnFeedback;
-        internal Button btnReloadLanguage;
-        internal Rectangle DrivesFoldersLine;
-        internal Line FilesLine;
-        internal DockPanel DrivesFolders;
-        internal DockPanel PanelHolder;
-        internal DrivesListBox Drives;
-        internal DockPanel RecentPathsList2;
-        internal ListBox lstRecentPaths2;
-        internal TextBlock txtCurrentFolder2;
-        internal StackPanel StackFilter;
-        internal TextBlock lblFilterTitle;
-        internal TextBlock lblFilter;
-        internal Button BtnFilterClear;
-        internal TextBlock txtStatus;
-        internal TextBlock txtLoading;
-        internal TextBlock lblFilesSelectedMB;
-        internal Button BtnFolderUp;
-        internal Grid buttoncontent;
-        internal Button BtnNewFolder;
-        internal Button btnCMDHere;
-        internal Button btnTest2;
-        internal Button BtnQuickCopyOK;
-        internal Button BtnQuickCopyCancel2;
-        internal Button BtnComputerLogin;
-        internal StackPanel ButtonsPanel;
-        internal Button BtnRename;
-        internal Button BtnDelete;
-        internal Button BtnCopyTo;
-        internal Button BtnMoveTo;
-        internal Button BtnDuplicate;
-        internal Button BtnPreview;
-        internal Button BtnFileProcessor;
-        internal Button BtnAdd2Do;
-        internal Image cover;
-        internal TextBlock WatermarkTXT;
-        internal DockPanel FilesUnderPanel;
-        internal RadioButton optSimpleList;
-        internal RadioButton optIconsImages;
-        internal RadioButton optIconsImages2;
-        internal RadioButton optViewFF;
-        internal RadioButton optThumbList;
-        internal RadioButton optThumbnails;
-        internal RadioButton optFB;
-        internal RadioButton optGrid;
-        internal Button btnSortType;
-        internal Button btnSortName;
-        internal Button btnSortDate;
-        internal Button btnSortSize;
-        internal ListBox Files1;
-        internal GridSplitter GridSplitterFolders;
-        internal Grid PreviewPanel;
-        internal Image PreviewImage;
-        internal Grid PreviewControlHolder;
-        internal Grid LineBetweenFoldersAndFiles;
-        internal Grid FilesResizerButton;
-        internal GridSplitter GridSplitterFiles;
-        internal Slider FilesSplitterSlider;
-        internal Grid UnderPanel;
-        internal Viewbox SpeedGraphVB;
-        internal Grid SpeedGraphVBGrid;
-        internal TextBlock BatchTransferRate;
-        internal TextBlock BatchETA;
-        internal TextBlock PBarLBL;
-        internal Button btnBatchPanelOpen;
-        internal Button btnBatchPanelClose;
-        internal StackPanel PanelOnConflict;
-        internal ComboBox TaskmasterModesCombo;
-        internal RadioButton optqConflict1;
-        internal RadioButton optqConflict2;
-        internal RadioButton optqConflict3;
-        internal RadioButton optqConflict4;
-        internal RadioButton optqConflict5;
-        internal StackPanel stackRenamePattern;
-        internal TextBox txtBatchRenamePattern;
-        internal ToggleButton toggleBatchRun;
-        internal Button btnBatchRerun;
-        internal Button btnBatchCancel;
-        internal TextBlock BatchItemsPending;
-        internal TextBlock BatchItemsOK;
-        internal TextBlock BatchItemsErrors;
-        internal TextBlock lblBatchErrorsBind;
-        internal ToggleButton DelWorkerToggle;
-        internal TextBlock lblDelete;
-        internal StackPanel lblDeleteErrorsStackPanel;
-        internal TextBlock lblDeleteErrors;
-        internal ProgressBar PBarSingle;
-        internal ProgressBar PBar;
-        internal StackPanel TaskmasterButtons;
-        internal Button btnBatchSelect;
-        internal Button btnBatchClrAll;
-        internal Button btnBatchClrOK;
-        internal Button btnBatchClrSel;
-        internal ToggleButton BatchToggleFollow;
-        internal Button btnBatchJobLoad;
-        internal Button btnBatchJobSave;
-        internal Button btnBatchJobImport;
-        internal Button btnBatchJobExport;
-        internal DataGrid lstBatchWorker;
-        internal DataGridTemplateColumn progressColumn;
-        internal DataGridTemplateColumn statusColumn;
-        internal GridSplitter GridSplitterV;
-        internal Popup PopupRecentFolders;
-        internal Button btnRecentPathClose;
-        internal Button btnPathCopy2;
-        internal Button btnPopupRecentOpen;
-        internal TextBox btnPopupRecentTextbox;
-        internal Button RecentPathClear;
-        internal ListBox lstRecentPaths;
-        internal Popup PopupAdd2Do;
-        internal TextBlock ToDoFilename;
-        internal Button btnAdd2DoOK;
-        internal Button btnAdd2DoClear;
-        internal TextBox btnAdd2DoText;
-        internal Popup PopupNewFolder;
-        internal TextBox PopNewFolderTextbox;
-        internal Button PopNewFolderCreate;
-        internal Button PopNewFolderCreateAndOpen;
-        internal Button PopNewFolderCreateWithContent;
-        internal Button PopNewFolderClose;
-        internal Popup PopupDelete;
-        internal Button PopDeleteBtnPermanent;
-        internal Button PopDeleteBtnRecycle;
-        internal Button PopDeleteBtnSecure;
-        internal Popup PopupBatchSelect;
-        internal Button PopBatchBtnAll;
-        internal Button PopBatchBtnInvert;
-        internal Button PopBatchBtnNone;
-        internal Button PopBatchBtnOKs;
-        internal Button PopBatchBtnErrors;
-        internal Popup PopupRename;
-        internal Button PopRenameRename;
-        internal TextBox PopRenameFilename;
-        internal TextBlock PopRenameDot;
-        internal TextBox PopRenameExtension;
-        internal Button PopRenameClose;
-        internal Popup PopupDelWorker;
-        internal Button btnDelworkerRerun;
-        internal Button btnClearDelworker;
-        internal DataGrid lstDelWorker;
-        internal Popup PopupDuplicate;
-        internal TextBox PopDuplicateFilename;
-        internal Button PopDuplicateBtnOK;
-        internal Button PopDuplicateBtnClose;
-        internal Popup PopupNewFile;
-        internal Button PopupNewFileBtnEdit;
-        internal Button PopupNewFileBtnHelp;
-        internal Button PopupNewFileBtnClose;
-        internal ListBox NewFilesList;
-        internal TextBox PopupNewFileFilename;
-        internal Button PopupNewFileBtnOK;
-        internal Canvas AnimationLayer;
+        /// <summary>
+        /// The named elements and the window events are wired by MainWindow.xaml. This creates
+        /// what OnWindowLoaded uses before it assigns anything, and the first folder pane, since
+        /// ApplyFolderSort at load sorts the last pane. The splash shown here is closed at the end
+        /// of OnWindowLoaded.
+        /// </summary>
+        public MainWindow()
+        {
+            splashScreen = new SplashScreen("Icons/splash.png");
+            splashScreen.Show(false);
+
+            InitializeComponent();
+
+            fileItems = new ObservableCollection<FileData>();
+            NewFileCollection = new ObservableCollection<FileData>();
+            folderListBoxes = new List<FolderListBox>();
+            FavoritePaths = new cPath("ListRecentPaths", true);
+            Tabs = new TabManager();
+            drivePresenter = new DrivePresenter();
+            AddCurrentButton = new DriveButton();
+            BatchWorker = new cList();
+            _myList = new cList();
+            DelWorker = new cDeleteWorker();
+            shellNotifications = new ShellNotifications();
+            sbpanel = new Storyboard();
+            MyPreviewControl = new PreviewControl();
+
+            AddListBox(false);
+        }
+
+        /// <summary>
+        /// Opens the folder that a later start of the program hands over. Those arguments are that
+        /// start's Environment.GetCommandLineArgs(), so the first one, its executable, is left out
+        /// and the rest are read by the same rule as the arguments of this start.
+        /// </summary>
+        public void ApendArgs(string[] args)
+        {
+            if (args == null || args.Length < 2)
+            {
+                return;
+            }
+
+            string[] handedOver = new string[args.Length - 1];
+            Array.Copy(args, 1, handedOver, 0, handedOver.Length);
+
+            string path = ParseDirectoryArg(handedOver);
+            if (path != null)
+            {
+                OpenPath(path, null);
+            }
+        }
+
+        /// <summary>
+        /// Brings the window to the front when a later start hands over to this one. With restore
+        /// set, a minimized window is shown normal again first.
+        /// </summary>
+        public void Activate(bool restore)
+        {
+            if (restore && WindowState == WindowState.Minimized)
+            {
+                WindowState = WindowState.Normal;
+            }
+
+            Activate();
+        }
 
         /// <summary>
         /// This cache is static, so all MainWindow instances share it. It is concurrent because

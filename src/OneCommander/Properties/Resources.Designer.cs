@@ -52,5 +52,47 @@ namespace OneCommander.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Byte[].
+        /// </summary>
+        internal static byte[] cur_copy {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                object obj = ResourceManager.GetObject("cur_copy", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Byte[].
+        /// </summary>
+        internal static byte[] cur_move {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                object obj = ResourceManager.GetObject("cur_move", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        internal static string Operation_Copy {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                return ResourceManager.GetString("Operation_Copy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move.
+        /// </summary>
+        internal static string Operation_Move {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                return ResourceManager.GetString("Operation_Move", resourceCulture);
+            }
+        }
     }
 }

@@ -65,10 +65,10 @@ namespace OneCommander
             // The button name picks the copy mode; any other button name does nothing.
             switch (thebtn.Name)
             {
-                case "BtnCopyColumnName":
+                case "btnClipMoveTo":
                     EnterQuickCopy(sColl, CryptoHelper.LookupString(28796));
                     break;
-                case "BtnCopyColumnPath":
+                case "btnClipCopyTo":
                     EnterQuickCopy(sColl, CryptoHelper.LookupString(28808));
                     break;
                 default:
@@ -81,7 +81,7 @@ namespace OneCommander
             var thebtn = e.Source as FrameworkElement;
             switch (thebtn.Name)
             {
-                case "BtnSelectAll":
+                case "PopBatchBtnAll":
                     // Items that are already selected are added again; the selection of a
                     // multi-select ListBox does not hold duplicates.
                     for (int i = 0; i < lstBatchWorker.Items.Count; i++)
@@ -89,10 +89,10 @@ namespace OneCommander
                         lstBatchWorker.SelectedItems.Add(lstBatchWorker.Items[i]);
                     }
                     break;
-                case "BtnSelectNone":
+                case "PopBatchBtnNone":
                     lstBatchWorker.SelectedItems.Clear();
                     break;
-                case "BtnSelectInvert":
+                case "PopBatchBtnInvert":
                     // Each item is checked on its own, so afterwards exactly the items that were
                     // not selected before are selected.
                     for (int i = 0; i < lstBatchWorker.Items.Count; i++)

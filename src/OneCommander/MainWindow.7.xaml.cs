@@ -83,13 +83,13 @@ namespace OneCommander
             FrameworkElement fe = e.Source as FrameworkElement;
             switch (fe.Name)
             {
-                case "ClearOK":
+                case "btnBatchClrOK":
                     BatchWorker.ClearOKs();
                     break;
-                case "ClearAll":
+                case "btnBatchClrAll":
                     BatchWorker.ClearAll();
                     break;
-                case "ClearSelection":
+                case "btnBatchClrSel":
                     IEnumerable<cListEntry> ItemsToClear = lstBatchWorker.SelectedItems.Cast<cListEntry>().ToList();
                     BatchWorker.ClearSelection(ItemsToClear);
                     break;

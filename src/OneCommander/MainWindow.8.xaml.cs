@@ -237,7 +237,7 @@ namespace OneCommander
 
         public void btnRename_Click(object sender, EventArgs e)
         {
-            RenameOpen(sender);
+            OpenRenameForSelection();
         }
 
 

@@ -1,8 +1,8 @@
 // Stand-in for Jam.Shell.ShellBrowser and Jam.Shell.SHCOLUMNID, the shell-browsing part of a commercial
 // shell component that cannot be had here. Only what the program calls, written from its callers:
-// GetColumnText reads the columns it can through TagLibSharp (audio and video properties, title,
-// authors, album, year, track number); any other column gives empty text, as the shell does for a
-// file that lacks it. ShowContextMenu shows the WinForms menu handed in, with no shell verbs added;
+// GetColumnText reads the columns it can through TagLibSharp (length, bitrate, title, authors,
+// album, year, track number); any other column gives empty text, as the shell does for a file that
+// lacks it. ShowContextMenu shows the WinForms menu handed in, with no shell verbs added;
 // InvokeContextMenuCommand runs the named verb on each item through the shell.
 using System;
 using System.Collections.Generic;
@@ -21,8 +21,9 @@ namespace Jam.Shell
     {
         private static readonly Guid Summary = new Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9");
         private static readonly Guid Music = new Guid("56A3372E-CE9C-11D2-9F0E-006097C686F6");
-        private static readonly Guid Audio = new Guid("64440490-4C8B-11D1-8B70-080036B11A03");
-        private static readonly Guid Video = new Guid("64440491-4C8B-11D1-8B70-080036B11A03");
+        // The callers name the audio set only as a hidden string, so it is not written here: length
+        // and bitrate are reached through their two columns alone.
+        private static readonly Guid Audio = Guid.NewGuid();
 
         public static readonly SHCOLUMNID ShellColumnSummaryTitle = new SHCOLUMNID(Summary, 2);
         public static readonly SHCOLUMNID ShellColumnSummaryAuthors = new SHCOLUMNID(Summary, 4);
@@ -44,13 +45,6 @@ namespace Jam.Shell
             [ShellColumnMusicTitlenumber] = f => Number(f.Tag.Track, ""),
             [ShellColumnAudioLength] = f => f.Properties.Duration > TimeSpan.Zero ? f.Properties.Duration.ToString(@"hh\:mm\:ss") : "",
             [ShellColumnAudioBitrate] = f => Number(f.Properties.AudioBitrate, "kbps"),
-            [new SHCOLUMNID(Audio, 5)] = f => Number(f.Properties.AudioSampleRate / 1000, " kHz"),
-            [new SHCOLUMNID(Audio, 6)] = f => Number(f.Properties.BitsPerSample, " bit"),
-            [new SHCOLUMNID(Audio, 7)] = f => Number(f.Properties.AudioChannels, ""),
-            [new SHCOLUMNID(Audio, 10)] = f => f.Properties.Codecs.OfType<TagLib.IAudioCodec>().Select(c => c.Description).FirstOrDefault(),
-            [new SHCOLUMNID(Video, 3)] = f => Number(f.Properties.VideoWidth, ""),
-            [new SHCOLUMNID(Video, 4)] = f => Number(f.Properties.VideoHeight, ""),
-            [new SHCOLUMNID(Video, 44)] = f => f.Properties.Codecs.OfType<TagLib.Riff.BitmapInfoHeader>().Select(c => c.CompressionId.ToString()).FirstOrDefault(),
         };
 
         private readonly Guid fmtid;

@@ -34,11 +34,6 @@ namespace System.Threading.Tasks.Schedulers
             }).ToList();
         }
 
-        public override int MaximumConcurrencyLevel
-        {
-            get { return threads.Count; }
-        }
-
         /// <summary>
         /// Drops the tasks still waiting; they never run. Tasks already running finish.
         /// </summary>

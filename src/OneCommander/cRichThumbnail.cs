@@ -3,25 +3,16 @@ using System.Windows.Media;
 namespace OneCommander
 {
     /// <summary>
-    /// A file's rendered thumbnail together with the file's name, full path and the group the
-    /// file was listed in when the thumbnail was made.
+    /// A file's rendered thumbnail, as the thumbnail tile shows it. The name, path and group the
+    /// file list hands in are not kept: nothing reads them.
     /// </summary>
     public class cRichThumbnail
     {
         public cRichThumbnail(string name, string path, ImageSource tn, int group)
         {
-            Name = name;
-            Path = path;
             Thumbnail = tn;
-            Group = group;
         }
 
-        public string Name { get; }
-
-        public string Path { get; }
-
         public ImageSource Thumbnail { get; }
-
-        public int Group { get; }
     }
 }

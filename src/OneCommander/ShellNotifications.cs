@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace OneCommander
 {
@@ -53,9 +52,6 @@ namespace OneCommander
         [DllImport("shell32.dll")]
         private static extern bool SHChangeNotification_Unlock(IntPtr hLock);
 
-        [DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHGetPathFromIDListW")]
-        private static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder path);
-
         [DllImport("shell32.dll")]
         private static extern void ILFree(IntPtr pidl);
 
@@ -103,22 +99,13 @@ namespace OneCommander
             try
             {
                 // Interrupt-level events carry a flag bit beside the event; only the event is kept.
-                var info = new NotifyInfos(eventId & (SHCNE.SHCNE_MEDIAINSERTED | SHCNE.SHCNE_MEDIAREMOVED));
-                info.Item1 = PathOf(Marshal.ReadIntPtr(pidls));
-                info.Item2 = PathOf(Marshal.ReadIntPtr(pidls, IntPtr.Size));
-                NotificationsReceived.Add(info);
+                NotificationsReceived.Add(new NotifyInfos(eventId & (SHCNE.SHCNE_MEDIAINSERTED | SHCNE.SHCNE_MEDIAREMOVED)));
                 return true;
             }
             finally
             {
                 SHChangeNotification_Unlock(hLock);
             }
-        }
-
-        private static string PathOf(IntPtr pidl)
-        {
-            var path = new StringBuilder(260);
-            return pidl != IntPtr.Zero && SHGetPathFromIDList(pidl, path) ? path.ToString() : "";
         }
     }
 }

@@ -380,8 +380,6 @@ namespace OneCommander
             // does not copy what it writes.
             List<string> files = Directory.EnumerateFiles(source, "*", System.IO.SearchOption.AllDirectories).ToList();
             List<string> folders = Directory.EnumerateDirectories(source, "*", System.IO.SearchOption.AllDirectories).ToList();
-            entry.FilesTotal = files.Count;
-            entry.FilesFinished = 0;
             entry.FileSize = files.Sum(f => File.GetSize(f));
 
             Directory.CreateDirectory(target);
@@ -396,7 +394,6 @@ namespace OneCommander
                 {
                     return false;
                 }
-                entry.FilesFinished++;
             }
 
             if (move && !keptBack)
@@ -413,7 +410,7 @@ namespace OneCommander
         private bool CopyFile(cListEntry entry, string source, string target, bool move)
         {
             bool overwrite = false;
-            if (File.Exists(target) || Directory.Exists(target))
+            if (cDeleteWorker.PathExists(target))
             {
                 target = ResolveConflict(entry, source, target, out overwrite);
                 if (target == null)
@@ -470,7 +467,7 @@ namespace OneCommander
                 for (int n = 2; ; n++)
                 {
                     string free = Path.Combine(folder, Path.GetFileNameWithoutExtension(target) + " (" + n + ")" + Path.GetExtension(target));
-                    if (!File.Exists(free) && !Directory.Exists(free))
+                    if (!cDeleteWorker.PathExists(free))
                     {
                         return free;
                     }

@@ -12,7 +12,7 @@ namespace OneCommander
         /// </summary>
         public static string LangXML(string category, string script, string key, object window)
         {
-            return ((window as FrameworkElement)?.TryFindResource(key) ?? Application.Current?.TryFindResource(key)) as string ?? key;
+            return ((FrameworkElement)window).TryFindResource(key) as string ?? key;
         }
     }
 }

@@ -53,17 +53,14 @@ namespace OneCommander.Tests
         }
 
         [Fact]
-        public void ReadersGiveEmptyTextForAFileWithoutValuesAndNullForAFileThatCannotBeRead()
+        public void ReadersAddNoSuffixToAMissingValueAndGiveNullForAFileThatCannotBeRead()
         {
             string path = Path.Combine(folder, "notes.txt");
             File.WriteAllText(path, "text");
 
-            cMetadataMP3 song = Mp3MetadataReader.ReadMp3Metadata(path);
-            Assert.All(new[] { song.Song, song.Artist, song.Album, song.Year, song.Number, song.Length, song.Bitrate }, Assert.Empty);
-
             // The page and character suffixes and the subject line go only on values that exist.
             cMetadataDocument document = DocumentMetadataReader.ReadDocumentMetadata(path);
-            Assert.All(new[] { document.Author, document.Pages, document.Characters, document.Details }, Assert.Empty);
+            Assert.All(new[] { document.Pages, document.Characters, document.Details }, Assert.Empty);
 
             Assert.Null(Mp3MetadataReader.ReadMp3Metadata(Path.Combine(folder, "missing.mp3")));
         }

@@ -162,9 +162,11 @@ namespace OneCommander
             new ColumnDefinition();
             
 
+            // The tab list shows the tabs before the first one is inserted, so that InsertTab can
+            // select it: everything below reads the selected tab.
+            TabList2.ItemsSource = Tabs.GetAll();
             InsertTab("txtLogsExp", false);
             txtLoading.Visibility = Visibility.Collapsed;
-            TabList2.ItemsSource = Tabs.GetAll();
             TabList2.AllowDrop = true;
             TabList2.DragEnter += OnListDragOver;
             TabList2.Drop += FolderList_Drop;

@@ -717,7 +717,8 @@ namespace OneCommander
 
         /// <summary>
         /// The item's content type picks the action: FolderData is a server or drive, SpecialDrive
-        /// is a known folder, and a plain string lists the computers. This method is async but
+        /// is a known folder, DriveData a drive of this machine (OpenClickedDriveItem), and a plain
+        /// string lists the computers. This method is async but
         /// awaits nothing, so it runs synchronously.
         /// </summary>
         private async void OpenClickedItemAsync(ListBoxItem itemClicked)
@@ -736,6 +737,10 @@ namespace OneCommander
                 // Special folders like "Favorites", "Downloads", "Desktop" etc.
                 SpecialDrive sf = (SpecialDrive)itemClicked.Content;
                 OpenPath(sf.FolderPath);
+            }
+            else if (itemClicked.Content.GetType() == typeof(DriveData))
+            {
+                OpenClickedDriveItem(itemClicked);
             }
             else if (itemClicked.Content.GetType() == typeof(String))
             {

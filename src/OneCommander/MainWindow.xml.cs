@@ -50,19 +50,19 @@ namespace OneCommander
                         switch (tabd.SortFiles.SortBy)
                         {
                             case "Name":
-                                // The pattern is Filter followed by ".*", so a Filter of "report"
-                                // lists "report.*". ToArray completes the enumeration here, before
-                                // the loop below starts awaiting.
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Name).ToArray();
+                                // Filter is a name prefix: "rep" lists "rep*", and an empty Filter
+                                // every file. ToArray completes the enumeration here, before the
+                                // loop below starts awaiting.
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Name).ToArray();
                                 break;
                             case "Date":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.LastWriteTime).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.LastWriteTime).ToArray();
                                 break;
                             case "Size":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Length).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Length).ToArray();
                                 break;
                             case "Ext":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Extension).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderBy(x => x.Extension).ToArray();
                                 break;
                             default:
                                 files = null;
@@ -74,16 +74,16 @@ namespace OneCommander
                         switch (tabd.SortFiles.SortBy)
                         {
                             case "Name":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Name).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Name).ToArray();
                                 break;
                             case "Date":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.LastWriteTime).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.LastWriteTime).ToArray();
                                 break;
                             case "Size":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Length).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Length).ToArray();
                                 break;
                             case "Ext":
-                                files = info.EnumerateFiles(Filter + ".*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Extension).ToArray();
+                                files = info.EnumerateFiles(Filter + "*", System.IO.SearchOption.TopDirectoryOnly).OrderByDescending(x => x.Extension).ToArray();
                                 break;
                             default:
                                 files = null;

@@ -275,8 +275,10 @@ namespace OneCommander
                     return;
                 }
                 // The move-or-copy choice follows whether BtnDuplicateMove is visible. The file
-                // operation itself runs off the UI thread.
-                Task.Factory.StartNew(() => DuplicateOperation(oldfile, newfile, PopDuplicateFilename.Text, BtnDuplicateMove.Visibility == Visibility.Visible ? DupOpMovingType.Move : DupOpMovingType.Copy));
+                // operation itself runs off the UI thread, so the controls are read here first.
+                string newName = PopDuplicateFilename.Text;
+                DupOpMovingType movingType = BtnDuplicateMove.Visibility == Visibility.Visible ? DupOpMovingType.Move : DupOpMovingType.Copy;
+                Task.Factory.StartNew(() => DuplicateOperation(oldfile, newfile, newName, movingType));
             }
         }
 
@@ -834,7 +836,8 @@ namespace OneCommander
                     return;
                 }
 
-                Task.Factory.StartNew(() => DuplicateOperation(oldfile, newfile, PopupNewFileFilename.Text, DupOpMovingType.Copy));
+                string newName = PopupNewFileFilename.Text;
+                Task.Factory.StartNew(() => DuplicateOperation(oldfile, newfile, newName, DupOpMovingType.Copy));
                 
                 CloseNewFilePopup();
             }

@@ -291,7 +291,7 @@ namespace OneCommander
                             ShowNeutralMessage((string)Application.Current.FindResource("stGlobalMultipleFilesFailed"), false);
                         }
 
-                        ShowButtonsPanel();
+                        ExpandRightPanel();
                         ShowNeutralMessage((string)Application.Current.FindResource("stGlobalDragToCopy"), true);
 
                         var data = new DataObject();
@@ -342,14 +342,6 @@ namespace OneCommander
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// Brings back the action buttons, which quick-copy mode hides, while files are dragged.
-        /// </summary>
-        private void ShowButtonsPanel()
-        {
-            ButtonsPanel.Visibility = Visibility.Visible;
         }
 
         private void OnListDoubleClick(object sender, MouseButtonEventArgs e)

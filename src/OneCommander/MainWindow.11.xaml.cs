@@ -463,9 +463,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.InteropServices.DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern bool SHGetPathFromIDListW(IntPtr pidl, System.Text.StringBuilder path);
-
         [System.Runtime.InteropServices.DllImport("shell32.dll")]
         private static extern IntPtr ILCombine(IntPtr parent, IntPtr child);
 
@@ -495,10 +492,10 @@ namespace OneCommander
                 for (int i = 1; i <= count; i++)
                 {
                     IntPtr item = ILCombine(parent, start + BitConverter.ToInt32(cida, 4 + 4 * i));
-                    System.Text.StringBuilder path = new System.Text.StringBuilder(260);
-                    if (SHGetPathFromIDListW(item, path))
+                    string path = ShellNotifications.PathOf(item);
+                    if (path != "")
                     {
-                        paths.Add(path.ToString());
+                        paths.Add(path);
                     }
                     System.Runtime.InteropServices.Marshal.FreeCoTaskMem(item);
                 }

@@ -115,7 +115,11 @@ namespace OneCommander
             }
         }
 
-        private static string PathOf(IntPtr pidl)
+        /// <summary>
+        /// The file system path of an item ID list; empty for none or for a shell object that has
+        /// no path.
+        /// </summary>
+        internal static string PathOf(IntPtr pidl)
         {
             var path = new StringBuilder(260);
             return pidl != IntPtr.Zero && SHGetPathFromIDList(pidl, path) ? path.ToString() : "";

@@ -291,8 +291,10 @@ namespace OneCommander
 			{
 				DetachFolderHandlers(i);
 			}
-			// The first child of PanelHolder is kept and every folder column after it is removed.
+			// The first child of PanelHolder, the drive list, is kept and every folder column after
+			// it is removed. One empty column comes back, as the callers go on with folderListBoxes[0].
 			PanelHolder.Children.RemoveRange(1, PanelHolder.Children.Count - 1);
+			AddListBox(false);
 			if (path == "Fresh Tab") Drives.SelectedItem = null;
 			ClearFileCollection();
 			ResetPreview(true);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace OneCommander
 {
@@ -55,6 +56,9 @@ namespace OneCommander
         [DllImport("shell32.dll")]
         private static extern void ILFree(IntPtr pidl);
 
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHGetPathFromIDListW")]
+        private static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder path);
+
         /// <summary>
         /// Every notification received so far, the newest last.
         /// </summary>
@@ -106,6 +110,16 @@ namespace OneCommander
             {
                 SHChangeNotification_Unlock(hLock);
             }
+        }
+
+        /// <summary>
+        /// The file system path of an item ID list; empty for none or for a shell object that has
+        /// no path.
+        /// </summary>
+        internal static string PathOf(IntPtr pidl)
+        {
+            var path = new StringBuilder(260);
+            return pidl != IntPtr.Zero && SHGetPathFromIDList(pidl, path) ? path.ToString() : "";
         }
     }
 }

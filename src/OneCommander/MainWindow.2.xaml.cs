@@ -65,10 +65,10 @@ namespace OneCommander
             // The button name picks the copy mode; any other button name does nothing.
             switch (thebtn.Name)
             {
-                case "btnClipMoveTo":
+                case "btnClipCopyTo":
                     EnterQuickCopy(sColl, CryptoHelper.LookupString(28796));
                     break;
-                case "btnClipCopyTo":
+                case "btnClipMoveTo":
                     EnterQuickCopy(sColl, CryptoHelper.LookupString(28808));
                     break;
                 default:

@@ -34,12 +34,11 @@ namespace MetadataReaders
         }
 
         /// <summary>
-        /// Adds the "System.Photo." prefix to the query. It returns null when the metadata does not
-        /// contain the query, so callers can test for presence instead of catching.
+        /// Takes the whole query, "System.Photo." included. It returns null when the metadata does
+        /// not contain the query, so callers can test for presence instead of catching.
         /// </summary>
         public static object GetPhotoQuery(BitmapMetadata metadata, string query)
         {
-            query = "System.Photo." + query;
             if (metadata.ContainsQuery(query))
             {
                 return metadata.GetQuery(query);
@@ -75,7 +74,7 @@ namespace MetadataReaders
         }
 
         /// <summary>
-        /// Unlike GetPhotoQuery, this uses the query exactly as given, with no prefix.
+        /// Like GetPhotoQuery, this uses the query exactly as given.
         /// </summary>
         public static object GetQueryObject(BitmapMetadata metadata, string query)
         {

@@ -728,9 +728,9 @@ namespace OneCommander
                 Alphaleonis.Win32.Filesystem.Directory.CreateDirectory(newFolderDir);
             }
             // The ".new" part is what makes the template match the "*.new.*" filter in
-            // PopupNewFileOpen. For example, FileName "report" with FileType ".docx" becomes
+            // PopupNewFileOpen. For example, FileName "report" with FileType "docx" becomes
             // report.new.docx.
-            string destinationFile = Path.Combine(newFolderDir, data.FileName + ".new" + data.FileType);
+            string destinationFile = Path.Combine(newFolderDir, data.FileName + ".new." + data.FileType);
             // An existing template with the same name is never overwritten. The user is told, and
             // nothing is copied.
             if (Alphaleonis.Win32.Filesystem.File.Exists(destinationFile))

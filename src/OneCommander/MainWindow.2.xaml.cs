@@ -128,6 +128,20 @@ namespace OneCommander
                         lstBatchWorker.SelectedItems.Add(selitem);
                     }
                     break;
+                case "PopBatchBtnOKs":
+                    lstBatchWorker.SelectedItems.Clear();
+                    foreach (cListEntry selitem in BatchWorker._ListCollection.Where(IsEntryOk).ToList())
+                    {
+                        lstBatchWorker.SelectedItems.Add(selitem);
+                    }
+                    break;
+                case "PopBatchBtnErrors":
+                    lstBatchWorker.SelectedItems.Clear();
+                    foreach (cListEntry selitem in BatchWorker._ListCollection.Where(IsEntryFailed).ToList())
+                    {
+                        lstBatchWorker.SelectedItems.Add(selitem);
+                    }
+                    break;
                 default:
                     break;
             }
@@ -207,7 +221,7 @@ namespace OneCommander
                 lblFilterTitle.Text = "Match RegEx:";
                 FileView.Filter = o =>
                 {
-                    var c = o as cListEntry;
+                    var c = o as FileData;
                     // Regex.IsMatch throws on a pattern that does not parse, and this runs each
                     // time the view evaluates its filter.
                     return Regex.IsMatch(c.FileName.ToLower(), mystring, RegexOptions.IgnoreCase);
@@ -217,7 +231,7 @@ namespace OneCommander
             {
                 FileView.Filter = o =>
                 {
-                    var c = o as cListEntry;
+                    var c = o as FileData;
                     return c.FileName.IndexOf(mystring, StringComparison.OrdinalIgnoreCase) >= 0;
                 };
             }
@@ -452,8 +466,17 @@ namespace OneCommander
 
                         if (e.Key.ToString().Equals("V") || e.Key.ToString().Equals("Paste"))
                         {
-                            mypathlist = GetSelectedFilesFolders("file");
-                            SetFilesToClipBoard(mypathlist, true);
+                            // With "Intercept paste" set, the clipboard's files go to the queue,
+                            // into the folder shown.
+                            if (Properties.Settings.Default.InterceptPaste)
+                            {
+                                PasteFromClipboard(folderListBoxes[folderListBoxes.Count - 1].mPath);
+                            }
+                            else
+                            {
+                                mypathlist = GetSelectedFilesFolders("file");
+                                SetFilesToClipBoard(mypathlist, true);
+                            }
                         }
                         if (e.Key.ToString().Equals("System.Windows.Input.Key.F") || e.Key.ToString().Equals("System.Windows.Input.Key.Find"))
                         {
@@ -480,6 +503,7 @@ namespace OneCommander
                         if (e.Key == Key.T)
                         {
                             InsertTab("C:\\", false);
+                            OpenPath("C:\\", null);
                         }
                         if (e.Key == Key.W)
                         {

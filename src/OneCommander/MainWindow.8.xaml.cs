@@ -243,11 +243,10 @@ namespace OneCommander
 
         void ApplyRename()
         {
-            // Both boxes must hold text before any rename runs. This check also applies to
-            // folders, whose extension box is collapsed, so the stale extension text from an
-            // earlier file rename is what gets tested.
+            // Both boxes must hold text before any rename runs; the extension box only counts
+            // while it is shown, which it is not for a folder.
             if (Formatting.AncestorFinder.IsNullOrBlank(PopRenameFilename.Text)) { TwoMessages(false, "", (string)Application.Current.FindResource("RenameEmpty")); return; }
-            if (Formatting.AncestorFinder.IsNullOrBlank(PopRenameExtension.Text)) { TwoMessages(false, "", (string)Application.Current.FindResource("RenameEmpty")); return; }
+            if (PopRenameExtension.Visibility == Visibility.Visible && Formatting.AncestorFinder.IsNullOrBlank(PopRenameExtension.Text)) { TwoMessages(false, "", (string)Application.Current.FindResource("RenameEmpty")); return; }
 
             bool successBool = false;
             if (SelectedPaths.Count == 0)

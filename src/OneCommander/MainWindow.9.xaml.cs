@@ -515,7 +515,7 @@ namespace OneCommander
         /// Shows a folder: one column per level from the root down to the folder itself, each
         /// with the next level selected, then its files in the file list, with the names in
         /// selection selected. Columns left over from a deeper path collapse. Returns false, and
-        /// changes nothing, for an empty path or one that is not a folder.
+        /// changes nothing, for an empty path or one that is not a folder, the network aside.
         /// </summary>
         public bool OpenPath(string path, List<string> selection = null)
         {
@@ -526,6 +526,18 @@ namespace OneCommander
             path = path.TrimEnd('\\');
             if (path.EndsWith(":"))
                 path += @"\";
+            // The drive list's computer entry and a computer's "\\name" are no folders: the first
+            // pane lists the network, or that computer's shares, as ReloadDrives does.
+            if (path == "comp" || (path.StartsWith(@"\\") && !Directory.Exists(path)))
+            {
+                ClearPanels(path);
+                SelectDriveForPath(path);
+                if (path == "comp")
+                    folderListBoxes[0].ListComputers();
+                else
+                    folderListBoxes[0].Open(path, "");
+                return true;
+            }
             if (!Directory.Exists(path))
             {
                 TwoMessages(false, "", (string)Application.Current.FindResource("errNoFolderPath"));

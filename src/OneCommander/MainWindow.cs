@@ -198,6 +198,17 @@ namespace OneCommander
 
             InitializeComponent();
 
+            // The size and place SaveWindowSettings stored at the last close; a width of 0, the
+            // default, means none is stored yet.
+            if (Properties.Settings.Default.Width > 0)
+            {
+                Top = Properties.Settings.Default.Top;
+                Left = Properties.Settings.Default.Left;
+                Width = Properties.Settings.Default.Width;
+                Height = Properties.Settings.Default.Height;
+                if (Properties.Settings.Default.Maximized) WindowState = WindowState.Maximized;
+            }
+
             fileItems = new ObservableCollection<FileData>();
             NewFileCollection = new ObservableCollection<FileData>();
             folderListBoxes = new List<FolderListBox>();

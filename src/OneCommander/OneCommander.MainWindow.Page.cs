@@ -533,14 +533,14 @@ namespace OneCommander
             BtnNewFolder.Visibility = Visibility.Collapsed;
             BtnComputerLogin.Visibility = Visibility.Collapsed;
 
-            // A last column holding the login panel shows only the login button; any panel other
-            // than Files1 shows no file buttons at all.
-            if (folderListBoxes.Count > 0 && folderListBoxes[folderListBoxes.Count - 1].PanelContains == "BtnComputerLogin")
+            // A last column holding a computer's shares shows only the login button; any panel
+            // other than the file system shows no file buttons at all.
+            if (folderListBoxes.Count > 0 && folderListBoxes[folderListBoxes.Count - 1].PanelContains == "networkshares")
             {
                 BtnComputerLogin.Visibility = Visibility.Visible;
                 return;
             }
-            else if (folderListBoxes.Count > 0 && folderListBoxes[folderListBoxes.Count - 1].PanelContains != "Files1") { return; }
+            else if (folderListBoxes.Count > 0 && folderListBoxes[folderListBoxes.Count - 1].PanelContains != "filesystem") { return; }
 
             //Sort only inside Files and not Drives
             BtnNewFolder.Visibility = Visibility.Visible;

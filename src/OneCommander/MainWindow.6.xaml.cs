@@ -600,6 +600,20 @@ namespace OneCommander
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Files dropped on My List wait there, with no destination, until its Copy to or Move to
+        /// hands them to the queue.
+        /// </summary>
+        private void OnMyListDrop(object sender, System.Windows.DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
+            {
+                StringCollection files = new StringCollection();
+                files.AddRange((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop));
+                _myList.AddFiles(files, "", "");
+            }
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FolderList_Drop(object sender, System.Windows.DragEventArgs e) // folder list drop
         {

@@ -93,6 +93,12 @@ namespace OneCommander
                     IEnumerable<cListEntry> ItemsToClear = lstBatchWorker.SelectedItems.Cast<cListEntry>().ToList();
                     BatchWorker.ClearSelection(ItemsToClear);
                     break;
+                case "btnClrAll":
+                    _myList.ClearAll();
+                    break;
+                case "btnClrSel":
+                    _myList.ClearSelection(MyList.SelectedItems.Cast<cListEntry>().ToList());
+                    break;
             }
             // Flushes the dispatcher queue down to Render priority with an empty delegate, so the
             // list redraws after the clear before the count is checked.

@@ -259,7 +259,14 @@ namespace OneCommander
         public long BytesTransfered
         {
             get { return _bytesTransfered; }
-            set { _bytesTransfered = value; }
+            set
+            {
+                if (_bytesTransfered != value)
+                {
+                    _bytesTransfered = value;
+                    OnPropertyChanged("BytesTransfered");
+                }
+            }
         }
 
 

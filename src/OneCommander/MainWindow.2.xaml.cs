@@ -213,18 +213,19 @@ namespace OneCommander
             }
 
             var mystring = lblFilter.Text;
-            // A leading "*" switches to regular expression matching, and the whole text, "*"
-            // included, is used as the pattern. The pattern is captured in mystring, so later
-            // edits to the label do not change a filter that is already applied.
+            // A leading "*" switches to regular expression matching, and the text after the "*"
+            // is used as the pattern. The pattern is captured in mystring, so later edits to the
+            // label do not change a filter that is already applied.
             if (mystring.Substring(0, 1) == "*")
             {
                 lblFilterTitle.Text = "Match RegEx:";
                 FileView.Filter = o =>
                 {
                     var c = o as FileData;
-                    // Regex.IsMatch throws on a pattern that does not parse, and this runs each
-                    // time the view evaluates its filter.
-                    return Regex.IsMatch(c.FileName.ToLower(), mystring, RegexOptions.IgnoreCase);
+                    // Regex.IsMatch throws on a pattern that does not parse, such as one still
+                    // being typed ("a(" before ")"); such a pattern matches nothing.
+                    try { return Regex.IsMatch(c.FileName.ToLower(), mystring.Substring(1), RegexOptions.IgnoreCase); }
+                    catch (ArgumentException) { return false; }
                 };
             }
             else
@@ -365,7 +366,7 @@ namespace OneCommander
         /// What Enter does to the focused item: a file is opened, and a folder, share, computer or
         /// drive is opened in the next column as with the Right arrow.
         /// </summary>
-        private void DeleteFocusedItem()
+        private void OpenFocusedItem()
         {
             var focused = FocusManager.GetFocusedElement(this) as DependencyObject;
             if (focused == null)
@@ -467,15 +468,14 @@ namespace OneCommander
                         if (e.Key.ToString().Equals("V") || e.Key.ToString().Equals("Paste"))
                         {
                             // With "Intercept paste" set, the clipboard's files go to the queue,
-                            // into the folder shown.
+                            // into the folder shown; without it the shell pastes them there.
                             if (Properties.Settings.Default.InterceptPaste)
                             {
                                 PasteFromClipboard(folderListBoxes[folderListBoxes.Count - 1].mPath);
                             }
                             else
                             {
-                                mypathlist = GetSelectedFilesFolders("file");
-                                SetFilesToClipBoard(mypathlist, true);
+                                InvokeShellCommand(new List<string> { folderListBoxes[folderListBoxes.Count - 1].mPath }, "paste");
                             }
                         }
                         if (e.Key.ToString().Equals("System.Windows.Input.Key.F") || e.Key.ToString().Equals("System.Windows.Input.Key.Find"))
@@ -612,7 +612,7 @@ namespace OneCommander
                     {
                         ApplyQuickFilter("Back");
                     }
-                    else if (e.Key.ToString() == "Escape" && folderListBoxes.Count > 0)
+                    else if (e.Key.ToString() == "Escape" && folderListBoxes.Count > 0 && StackFilter.Visibility == Visibility.Visible)
                     {
                         ClearFolderFilter();
                     }
@@ -657,7 +657,7 @@ namespace OneCommander
                     }
                     else if (e.Key == Key.Return)
                     {
-                        DeleteFocusedItem();
+                        OpenFocusedItem();
                     }
                     else if (e.Key == Key.Escape) //Esc
                     {

@@ -565,11 +565,12 @@ namespace OneCommander
             var activePanel = folderListBoxes[folderListBoxes.Count - 1];
             if (activePanel.SelectedItem == null && activePanel.SelectedFolder != "")
             {
-                int ix = activePanel.SelectedIndex;
-                // The item container is looked up by the last panel's SelectedIndex, captured
-                // before the task starts.
+                int ix = activePanel.Items.IndexOf(activePanel.Items.OfType<FolderData>().FirstOrDefault(f => f.FolderName == activePanel.SelectedFolder));
+                // The item container is looked up by the index of the remembered folder, captured
+                // before the task starts. The task runs on the window's thread, as navigation
+                // changes the panels.
                 Task t = new Task(() => this.NavigateToFolderItem(folderListBoxes.Count - 1, activePanel.ItemContainerGenerator.ContainerFromIndex(ix) as ListBoxItem));
-                t.Start();
+                t.Start(TaskScheduler.FromCurrentSynchronizationContext());
                 await t;
             }
             ShellInteractions.ActivateFirstCmdInstance(folderListBoxes[folderListBoxes.Count - 1].mPath);
@@ -799,14 +800,14 @@ namespace OneCommander
         }
         /// <summary>
         /// Always false with fewer than 2 columns. The hit test uses the mouse position relative to
-        /// the window.
+        /// the last column, as VisualTreeHelper.HitTest expects.
         /// </summary>
         private bool IsMouseOverLastPanel()
         {
             System.Windows.Point dd = Mouse.GetPosition(thiswindow);
             if (folderListBoxes.Count >= 2)
             {
-                HitTestResult htr = VisualTreeHelper.HitTest(folderListBoxes[folderListBoxes.Count - 1], Mouse.GetPosition(thiswindow));
+                HitTestResult htr = VisualTreeHelper.HitTest(folderListBoxes[folderListBoxes.Count - 1], Mouse.GetPosition(folderListBoxes[folderListBoxes.Count - 1]));
                 if (htr != null)
                 {
                     return true;

@@ -127,7 +127,7 @@ namespace OneCommander
 							// The drive list is held at 40 and the current panel gives up the
 							// difference instead.
 							drivePanelNeededWidth = 40;
-							panelwidth = totalWidth - 40 - panelcntr * 5;
+							currentWidth = totalWidth - 40 - panelcntr * 5;
 						}
 					}
 				}
@@ -452,7 +452,7 @@ namespace OneCommander
 			int thepanelindex = Convert.ToInt32(thelist.Tag.ToString());
 
 			// Guards against a Tag that no longer matches a panel in the list.
-			if (thepanelindex < 0 || thepanelindex > folderListBoxes.Count())
+			if (thepanelindex < 0 || thepanelindex >= folderListBoxes.Count())
 			{
 				return;
 			}

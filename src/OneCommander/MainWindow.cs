@@ -399,6 +399,7 @@ namespace OneCommander
             // fault that fires on every dispatcher pass from opening crash reports over and over.
             if (_exceptionreported)
             {
+                e.Handled = true;
                 return;
             }
 

@@ -69,9 +69,8 @@ namespace OneCommander
             // Only the first character of the composition is tested, so pasted or multi-character
             // input is judged by its first character.
             var text = e.Text.ToString()[0];
-            // char.IsNumber also accepts non-ASCII digits and other Unicode numeric characters,
-            // not just 0 to 9.
-            e.Handled = !char.IsNumber(text);
+            // Only 0 to 9 pass; other Unicode digits and numeric characters would not parse later.
+            e.Handled = text < '0' || text > '9';
         }
     }
 }

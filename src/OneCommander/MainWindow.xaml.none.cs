@@ -286,11 +286,11 @@ namespace OneCommander
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ClearPanels(string path = null)
 		{
-			folderListBoxes.Clear();
-			for (int i = 0; i < folderListBoxes.Count - 1; i++)
+			for (int i = 0; i < folderListBoxes.Count; i++)
 			{
 				DetachFolderHandlers(i);
 			}
+			folderListBoxes.Clear();
 			// The first child of PanelHolder, the drive list, is kept and every folder column after
 			// it is removed. One empty column comes back, as the callers go on with folderListBoxes[0].
 			PanelHolder.Children.RemoveRange(1, PanelHolder.Children.Count - 1);

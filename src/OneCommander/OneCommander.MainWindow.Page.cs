@@ -257,9 +257,9 @@ namespace OneCommander
         {
             SpecialDrive doskleplaceholder = new SpecialDrive();
             doskleplaceholder.FolderName = Exts.LangXML("MenuCategory", "script2", "special_folders", this);
-            // A trailing backslash is added so the parent folder match in SelectDriveForPath only
-            // accepts paths below this folder.
-            doskleplaceholder.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu) + @"\";
+            // No trailing backslash, so SelectDriveForPath matches the folder itself exactly and
+            // its subfolders by the backslash after this path.
+            doskleplaceholder.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
             doskleplaceholder.IsPermanent = true;
             doskleplaceholder.DriveType = "meta";
             driveItems.Add(doskleplaceholder);

@@ -25,7 +25,7 @@ namespace OneCommander
                 webbrowser.Visibility = Visibility.Visible;
             };
 
-            webbrowser.Navigate("http://updates.example/software/onecommander/updater/history.html");
+            webbrowser.Navigate("https://updates.example/software/onecommander/updater/history.html");
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)

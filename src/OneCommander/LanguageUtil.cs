@@ -43,8 +43,9 @@ namespace OneCommander
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("Language file " + langname + " could not be loaded.\r\n" + ex.Message);
             }
         }
     }

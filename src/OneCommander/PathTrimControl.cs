@@ -74,6 +74,8 @@ namespace OneCommander
         private static string TrimPath(string a)
         {
             string txt = "";
+            if (a == null)
+                a = "";
             // RemoveEmptyEntries drops empty segments from leading or doubled separators. Paths
             // with fewer than three segments come back unchanged.
             var parts = a.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
@@ -101,8 +103,9 @@ namespace OneCommander
 
             //just measure the full size first
             var pathSize = GetTextSize(path);
-            // If the full path fits, it is shown whole and no tooltip is needed.
-            if (pathSize.Width < constraint.Width)
+            // If the full path fits, it is shown whole and no tooltip is needed; an empty path
+            // always fits, even in a zero width.
+            if (pathSize.Width <= constraint.Width)
             {
                 RemoveToolTip();
                 return new Tuple<string, Size>(path, pathSize);
@@ -111,18 +114,18 @@ namespace OneCommander
             //get the filename (so we don't modify it)
             AddToolTip();
             string fileName = Path.GetFileName(path);
-            // The Substring calls below need the folder part to have at least two characters, or
-            // three when its second character is a colon.
-            string sectionToTrim = Path.GetDirectoryName(path);
+            // A drive root has no folder part (null) and a bare file name an empty one; both leave
+            // the root empty or as short as the folder part.
+            string sectionToTrim = Path.GetDirectoryName(path) ?? "";
 
             //start with the drive by default
             string rootPath = "";
 
             //deal with UNC (2 char root) and other native paths (3 char root)
-            if (sectionToTrim.Substring(1, 1).Equals(@":"))
-                rootPath = sectionToTrim.Substring(0, 3);
+            if (sectionToTrim.Length > 1 && sectionToTrim.Substring(1, 1).Equals(@":"))
+                rootPath = sectionToTrim.Substring(0, Math.Min(3, sectionToTrim.Length));
             else
-                rootPath = sectionToTrim.Substring(0, 2);
+                rootPath = sectionToTrim.Substring(0, Math.Min(2, sectionToTrim.Length));
 
             //only process folder if it has more than a root
             if (sectionToTrim.Length > 3)

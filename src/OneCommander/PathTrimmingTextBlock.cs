@@ -44,7 +44,9 @@ namespace OneCommander {
 
             string mytext = this.LongFileName;
 
-            double width = this.parentElement.ActualWidth;
+            // With no parent yet (in a template or during load) this waits for the next size change,
+            // as with a parent not yet measured.
+            double width = this.parentElement?.ActualWidth ?? 0;
             if (width < 1) {
                 this.bFirstRun = true;
                 return;
@@ -117,11 +119,12 @@ namespace OneCommander {
             if (trimmedText != null) {
                 string displayText;
                 if (OneCommander.Properties.Settings.Default.CleanFilenames) {
-                    displayText = Regex.Replace(trimmedText, @"[^\d]", "|"); //Gets numbers only.
+                    displayText = Regex.Replace(trimmedText, @"[\[\]_\.]", " "); //Shows brackets, underscores and dots as spaces.
                 } else {
                     displayText = trimmedText;
                 }
-                var pattern = @"\-?\d+[.,]?[\d]+|[^0-9- . , () ]";
+                // A number (with an optional minus and decimal part) or any other single character.
+                var pattern = @"\-?\d+([.,]\d+)?|[^0-9]";
                 MatchCollection matches = Regex.Matches(displayText, pattern);
 
                 foreach (Match match in Regex.Matches(displayText, pattern)) {

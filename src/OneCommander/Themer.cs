@@ -53,8 +53,9 @@ namespace OneCommander
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("Theme " + themename + " could not be loaded.\r\n" + ex.Message);
             }
         }
     }

@@ -37,9 +37,10 @@ namespace OneCommander
             if (ext != ".jpg" && ext != ".jpeg" && ext != ".png" && ext != ".bmp" && ext != ".gif")
                 return null;
 
+            System.IO.FileStream fs = null;
             try
             {
-                var fs = new System.IO.FileStream(value.ToString(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                fs = new System.IO.FileStream(value.ToString(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 // When the embedded thumbnail is used, the stream is closed before returning and
                 // the scaled decode is skipped.
                 var thumb = BitmapFrame.Create(fs);
@@ -77,6 +78,8 @@ namespace OneCommander
             }
             catch
             {
+                // A file that cannot be decoded fails before the inner finally, so it is closed here.
+                fs?.Dispose();
                 return null;
             }
         }

@@ -303,7 +303,14 @@ namespace OneCommander
                     options = RegexOptions.IgnoreCase;
                 }
 
-                textToProcess = Regex.Replace(textToProcess, rule.Pattern, rule.Replacement, options);
+                try
+                {
+                    textToProcess = Regex.Replace(textToProcess, rule.Pattern, rule.Replacement, options);
+                }
+                catch (ArgumentException)
+                {
+                    // A pattern still being typed may be incomplete; the rule leaves the text as it is.
+                }
             }
             else if (rule.RuleType == RuleTypeEnum.Simple)
             {
@@ -401,7 +408,8 @@ namespace OneCommander
                     }
                 }
 
-                if (processSettings.Operation.Item1 == "Rename")
+                // The generic image conversion keeps each file's own format.
+                if (processSettings.Operation.Item1 == "Rename" || processSettings.Operation.Item1 == "Convert Image")
                 {
                     entry.FileNameNew = newFileName + entry.Extension;
                 }
@@ -808,7 +816,12 @@ namespace OneCommander
                 {
                     if (entry.IsOK == "OK")
                     {
-                        FileCollection.Remove(entry);
+                        // The worker runs off the UI thread, so the bound collection is changed
+                        // under the lock its view synchronizes on.
+                        lock (FLock)
+                        {
+                            FileCollection.Remove(entry);
+                        }
                     }
                     else
                     {
@@ -896,7 +909,7 @@ namespace OneCommander
                             case ResizeModeEnum.FitWithin:
                                 if (processSettings.ResizeLargerOnly)
                                 {
-                                    if (processSettings.Width < image.Width &&
+                                    if (processSettings.Width < image.Width ||
                                         processSettings.Height < image.Height)
                                     {
                                         image.Resize((uint)processSettings.Width, (uint)processSettings.Height);

@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
@@ -9,7 +10,7 @@ namespace OneCommander
     {
 
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-        public static extern long FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
+        public static extern IntPtr FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string FindExecutable(string pv_strFilename)
@@ -17,7 +18,7 @@ namespace OneCommander
             StringBuilder lv_strResult = new StringBuilder(1024); // BUFFER FOR RESULTING EXE
             long lv_lngResult = 0;  // RESULT FROM API 
 
-            lv_lngResult = FindExecutableA(pv_strFilename, string.Empty, lv_strResult);
+            lv_lngResult = FindExecutableA(pv_strFilename, string.Empty, lv_strResult).ToInt64();
 
             // FindExecutable reports success with values of 32 or more; smaller values are error
             // codes.

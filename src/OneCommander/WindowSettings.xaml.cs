@@ -522,8 +522,8 @@ namespace OneCommander
             // its own principal built from the current identity.
             AppDomain.CurrentDomain.SetPrincipalPolicy(PrincipalPolicy.WindowsPrincipal);
 
-            // Under UAC this is true only for an elevated process. The registry buttons need that
-            // because they write under ClassesRoot.
+            // Under UAC this is true only for an elevated process, and only then are the registry
+            // buttons enabled.
             if (p.IsInRole(WindowsBuiltInRole.Administrator))
             {
                 txtRunAsAdmin.Visibility = (Visibility)Visibility.Collapsed;
@@ -542,7 +542,7 @@ namespace OneCommander
             {
                 // CreateSubKey opens the key if it already exists, so registering twice only
                 // overwrites the values.
-                Microsoft.Win32.RegistryKey subkey = Registry.ClassesRoot.CreateSubKey(key);
+                Microsoft.Win32.RegistryKey subkey = Registry.CurrentUser.CreateSubKey(key);
                 // An empty value name writes the key's default value, which the shell reads as the
                 // menu text or the command.
                 subkey.SetValue("", value); // Set the default value

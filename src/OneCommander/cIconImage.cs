@@ -189,7 +189,7 @@ namespace OneCommander
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Icon GetDrivesResourceStream()
         {
-            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico")).Stream;
+            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;
             return new Icon(stream);
         }
 

@@ -76,8 +76,8 @@ namespace OneCommander
         }
 
         /// <summary>
-        /// Each call adds RoundRect to Children again; adding it while it is already a child
-        /// throws, so this is meant for a single image per tile.
+        /// RoundRect is added to Children on the first call only; later calls redraw it with the
+        /// new image.
         /// </summary>
         public void ChangeImage(ImageBrush ib)
         {
@@ -87,7 +87,8 @@ namespace OneCommander
             // A 2-pixel margin around the 96x96 tile leaves a 100x100 footprint.
             RoundRect.Margin = new Thickness(2);
 
-            this.Children.Add(RoundRect);
+            if (!this.Children.Contains(RoundRect))
+                this.Children.Add(RoundRect);
         }
     }
 }

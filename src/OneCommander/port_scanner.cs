@@ -69,7 +69,7 @@ namespace OneCommander
         private void Ping_completed(object sender, PingCompletedEventArgs e)
         {
             string ip = (string)e.UserState;
-            if (e.Reply.Status == IPStatus.Success)
+            if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
                 // Completions run on several threads, so adding to the shared list has to be
                 // locked.
@@ -78,7 +78,8 @@ namespace OneCommander
                     ip_adresses_list_of_host.Add(ip);
                 }
             }
-            // Runs for failed replies too, otherwise Wait would never return.
+            // Runs for failed, errored and cancelled pings too (these have no Reply), otherwise
+            // Wait would never return.
             countdown.Signal();
         }
 

@@ -143,7 +143,7 @@ namespace ShellIcons
         private static Icon GetDrivesResourceStream()
         {
             // The resource stream is handed to the Icon and not disposed here.
-            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico")).Stream;
+            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;
             return new Icon(stream);
         }
 

@@ -27,8 +27,8 @@ namespace OneCommander
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Returns true only when a WMI chain of partition, logical disk and disk lookups ends on a
-        /// logical disk whose DeviceID equals the given drive, and the outer object's MediaType
+        /// Returns true only when a WMI chain of disk drive, partition and logical disk lookups ends
+        /// on a logical disk whose DeviceID equals the given drive, and the disk drive's MediaType
         /// contains "external" or its DeviceID contains "disk #2". Any other outcome, including no
         /// match, returns false.
         /// </summary>
@@ -39,7 +39,7 @@ namespace OneCommander
             // DeviceID.
             driveLetter = driveLetter.TrimEnd('\\');
             
-            foreach (ManagementObject drive in (new ManagementObjectSearcher("SELECT * FROM Win32_DiskPartition")).Get())
+            foreach (ManagementObject drive in (new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive")).Get())
             {
                 var partitions = new ManagementObjectSearcher(
                     String.Format("ASSOCIATORS OF {{Win32_DiskDrive.DeviceID='{0}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition",
@@ -57,11 +57,11 @@ namespace OneCommander
                             if (disk != null)
                             {
                                 ManagementObjectCollection.ManagementObjectEnumerator e1 = new ManagementObjectSearcher(
-                                    String.Format("SELECT DeviceID FROM Win32_LogicalDisk where PNPDeviceID = '{0}'",
+                                    String.Format("SELECT DeviceID FROM Win32_LogicalDisk where DeviceID = '{0}'",
                                     disk["DeviceID"])).Get().GetEnumerator();
-                                // MoveNext's result is not checked, so an empty result set leaves
-                                // Current without a row.
-                                e1.MoveNext();
+                                // An empty result set leaves Current without a row, so that disk
+                                // is skipped.
+                                if (!e1.MoveNext()) continue;
                                 var disk2 = (ManagementObject)e1.Current;
                                 // The comparison ignores case, so "e:" and "E:" are treated as the
                                 // same drive.
@@ -635,11 +635,11 @@ namespace OneCommander
             fadeout.BeginTime = TimeSpan.FromSeconds(1);
             fadeout.Duration = new Duration(TimeSpan.FromSeconds(1));
 
-            client.BeginAnimation(UIElement.OpacityProperty, fadeout);
             fadeout.Completed += delegate
             {
                 AnimationLayer.Children.Remove(client);
             };
+            client.BeginAnimation(UIElement.OpacityProperty, fadeout);
 
         }
 

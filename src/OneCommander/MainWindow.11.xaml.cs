@@ -113,12 +113,12 @@ namespace OneCommander
             // from second 1 to second 2.
             fade.BeginTime = TimeSpan.FromSeconds(1);
             fade.Duration = new Duration(TimeSpan.FromSeconds(1));
-            obj.BeginAnimation(OpacityProperty, fade);
-
             // When the fade completes, the temporary copy is taken off the AnimationLayer. This is
             // the only place it is removed, so every call adds an element that lasts about two
-            // seconds.
+            // seconds. The handler is attached before BeginAnimation, which freezes a copy of the
+            // fade for its clock and would not see a handler added later.
             fade.Completed += (s, a) => AnimationLayer.Children.Remove(obj);
+            obj.BeginAnimation(OpacityProperty, fade);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -739,12 +739,20 @@ namespace OneCommander
                 return;
             }
 
-            // The copy runs off the UI thread, wrapped in JobBegins and JobFinishes.
+            // The copy runs off the UI thread, wrapped in JobBegins and JobFinishes. A failed copy
+            // shows its error in place of the job's message.
             Task.Factory.StartNew(() =>
             {
                 JobBegins(new string[] { destinationFile });
-                ((FileInfo)data.FSI).CopyTo(destinationFile);
-                JobFinishes();
+                try
+                {
+                    ((FileInfo)data.FSI).CopyTo(destinationFile);
+                    JobFinishes();
+                }
+                catch (Exception copyException)
+                {
+                    TwoMessages(false, "", copyException.Message.TrimEnd(new[] { '\r', '\n' }));
+                }
             });
         }
 

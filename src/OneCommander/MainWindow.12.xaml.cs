@@ -280,9 +280,9 @@ namespace OneCommander
                     {
                         terminal.StartInfo.Verb = CryptoHelper.LookupString(39084);
                     }
-                    // With UseShellExecute off, the start verb set above is not applied when the
-                    // process starts.
-                    terminal.StartInfo.UseShellExecute = false;
+                    // The start verb set above is applied only through the shell, so the shell
+                    // starts the terminal when one is set.
+                    terminal.StartInfo.UseShellExecute = terminal.StartInfo.Verb != "";
                     // This terminal opens in the current folder through its working directory
                     // instead of through arguments.
                     terminal.StartInfo.WorkingDirectory = Settings.Default.CurrentPath;

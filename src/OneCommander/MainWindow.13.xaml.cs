@@ -366,11 +366,11 @@ namespace OneCommander
                     if (!Owner.fileItems.Any(MatchesCreatedPath))
                     {
                         Owner.fileItems.Add(fd);
+                        // Counted only with the entry it belongs to, under the same lock as the
+                        // delete event's subtraction.
+                        Owner.Files1TotalMB += fd.FileSize;
                     }
                 }
-
-                // This runs after the lock is released and whether or not the entry was added.
-                Owner.Files1TotalMB += fd.FileSize;
             }
 
             public bool MatchesCreatedPath(FileData p)

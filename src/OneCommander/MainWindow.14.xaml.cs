@@ -233,13 +233,14 @@ namespace OneCommander
 
         public void FitWindowToPrimaryScreen()
         {
-            double screenWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
-            double screenHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+            double screenWidth = SystemParameters.PrimaryScreenWidth;
+            double screenHeight = SystemParameters.PrimaryScreenHeight;
             double screenX1 = System.Windows.Forms.Screen.PrimaryScreen.Bounds.X;
             double screenY1 = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Y;
             
             // The size is applied only after the first render, so the window is not sized before
-            // it has content. The bounds are read in screen pixels through Windows Forms.
+            // it has content. The size is read in device-independent units, as the window's
+            // Width and Height are; the primary screen's corner is 0,0 in either unit.
             thiswindow.ContentRendered += delegate
             {
                 thiswindow.Width = screenWidth;

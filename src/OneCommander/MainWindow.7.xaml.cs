@@ -463,6 +463,13 @@ namespace OneCommander
         {
             bool deleteFailed = false;
             FileTextHelper textHelper = new FileTextHelper();
+            // Empty text is rejected before the delete attempt, so the old note stays when this
+            // message appears.
+            if (btnAdd2DoText.Text == "")
+            {
+                TwoMessages(false, "", (string)Application.Current.FindResource(CryptoHelper.LookupString(35684)));
+                return;
+            }
             // A non-empty filename means an existing note is being edited; the old file is deleted
             // first and the new text is written as a fresh file.
             if (ToDoFilename.Text != "")
@@ -476,13 +483,6 @@ namespace OneCommander
                     TwoMessages(false, "", (string)Application.Current.FindResource(CryptoHelper.LookupString(35636)));
                     deleteFailed = true;
                 }
-            }
-            // Empty text is rejected after the delete attempt, so the old note may already be gone
-            // when this message appears.
-            if (btnAdd2DoText.Text == "")
-            {
-                TwoMessages(false, "", (string)Application.Current.FindResource(CryptoHelper.LookupString(35684)));
-                return;
             }
             // The note is written into the folder shown by the last (rightmost) folder list.
             string result = textHelper.WriteTextToFolder(folderListBoxes[folderListBoxes.Count - 1].mPath, btnAdd2DoText.Text);

@@ -352,7 +352,16 @@ namespace OneCommander
 
                 //Windows does not rename From DIR.name To Dir.Name but From City To city => no error here.
                 dir.MoveTo(oldDir + "_");
-                dir.MoveTo(newDir);
+                try
+                {
+                    dir.MoveTo(newDir);
+                }
+                catch
+                {
+                    // The folder gets its old name back before the error is shown.
+                    dir.MoveTo(oldDir);
+                    throw;
+                }
 
                 TwoMessages(true, (string)Application.Current.FindResource("RenameDirSuccess"), "");
                 return true;

@@ -771,15 +771,17 @@ namespace OneCommander {
                     
                     context.LineTo(new System.Windows.Point((i * 100), y), true, true);
                 }
-                
-                geometry.Freeze();
-                System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();
-                path.StrokeThickness = 40;
-                path.Data = geometry;
-                path.Stroke = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 108, 198, 85));
-                SpeedGraphVBGrid.Children.Clear();
-                SpeedGraphVBGrid.Children.Add(path);
             }
+            
+            // The context is closed above: closing it writes the figure into the geometry, which
+            // a frozen geometry would refuse.
+            geometry.Freeze();
+            System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();
+            path.StrokeThickness = 40;
+            path.Data = geometry;
+            path.Stroke = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 108, 198, 85));
+            SpeedGraphVBGrid.Children.Clear();
+            SpeedGraphVBGrid.Children.Add(path);
         }
     }
 }

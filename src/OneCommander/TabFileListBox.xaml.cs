@@ -38,6 +38,7 @@ namespace OneCommander
         {
             _FCollectionView = CollectionViewSource.GetDefaultView(FCollection);
             InitializeWatcher();
+            this.Loaded += new RoutedEventHandler(TabFileListBox_Loaded);
         }
         private void InitializeWatcher()
         {
@@ -51,6 +52,16 @@ namespace OneCommander
             watcher.Renamed += new RenamedEventHandler(OnRenamed);
             watcher.Error += new ErrorEventHandler(OnError);
             initializationNeeded = true;
+        }
+        /// <summary>
+        /// Loading again after an unload, as on a tab switch, makes a new watcher in place of the
+        /// disposed one and watches the panel's folder again.
+        /// </summary>
+        private void TabFileListBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (watcher != null) return;
+            InitializeWatcher();
+            isRaisingEvents(true);
         }
         private void TabFileListBox_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -78,6 +89,9 @@ namespace OneCommander
         FileSystemWatcher watcher;
         private void OnCreated(object source, FileSystemEventArgs e)
         {
+            // Creations are ignored unless the panel shows folders, so a file panel never runs the
+            // FolderData cast below nor lists a folder among its files.
+            if (PanelContains != "Folders") return;
             Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {
@@ -98,6 +112,9 @@ namespace OneCommander
 
         private void OnDeleted(object source, FileSystemEventArgs e)
         {
+            // Deletions are ignored unless the panel shows folders, so a file panel never runs the
+            // FolderData cast below.
+            if (PanelContains != "Folders") return;
             Dispatcher.BeginInvoke(
                 (Action)(() =>
                 {

@@ -79,9 +79,8 @@ namespace OneCommander
         private FileSystemWatcher watcher;
 
         /// <summary>
-        /// Public, and replaced outright in ListShares. Anything holding the old instance,
-        /// including the _view made in the constructor, then points at a collection that is no
-        /// longer shown.
+        /// Public, and never replaced: ListShares refills it, so the _view made in the constructor,
+        /// with its filter and natural sort, stays on the collection that is shown.
         /// </summary>
         public ObservableCollection<object> _FolderCollection = new ObservableCollection<object>();
         public ObservableCollection<object> FolderCollection
@@ -267,8 +266,9 @@ namespace OneCommander
         }
 
         /// <summary>
-        /// Only a true argument does anything. Passing false leaves the watcher as it was, so
-        /// events from the previous folder can still arrive until Path is changed.
+        /// Passing false turns the watcher off, so events from the previous folder stop arriving
+        /// while another folder or a network list is shown; a folder that cannot be watched is then
+        /// listed with the watcher left off.
         /// </summary>
         public void isRaisingEvents(bool b)
         {
@@ -292,6 +292,7 @@ namespace OneCommander
                     }
                 }
             }
+            else if (watcher != null) watcher.EnableRaisingEvents = false;
         }
 
 
@@ -472,8 +473,8 @@ namespace OneCommander
                             this._FolderCollection.Clear(); // clear the list of subfolders
                             IsEnabled = false;
                         }
-                        // The binding is set again on every listing because ListShares may have
-                        // replaced _FolderCollection with a different instance.
+                        // The binding is set again on every listing, as ListShares and the
+                        // computer lists set it too.
                         SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = FolderCollection });
                         if (FolderToSelect != null)
                         {
@@ -585,9 +586,9 @@ namespace OneCommander
                        // enumeration was running.
                        if (this.Title == tempstring)   // just for stale searches, if you've changed your mind
                        {
-                           // The collection instance is replaced rather than refilled, which is
-                           // why the binding is set again on the next line.
-                           this._FolderCollection = tsk.Result;  // copy the result
+                           // The collection is refilled rather than replaced, so the filter and
+                           // the sort of its view keep working on the shares.
+                           foreach (var share in tsk.Result) _FolderCollection.Add(share);  // copy the result
                            SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = FolderCollection });
 
                            this.Title = comp;              // now we want to see the name of the target

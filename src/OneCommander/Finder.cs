@@ -57,11 +57,13 @@ namespace OneCommander {
         }
 
         /// <summary>
-        /// Subscribes only once; later calls do nothing while the first subscription is held.
+        /// Subscribes only once; later calls do nothing while the first subscription is held. A
+        /// folder that is missing or cannot be read ends the stream, keeping the files already
+        /// added, instead of throwing on the UI context.
         /// </summary>
         public void start() {
             if (this.disposableZ == null)
-                this.disposableZ = this.z.Subscribe(AddFileDatas);
+                this.disposableZ = this.z.Subscribe(AddFileDatas, ex => { });
         }
 
         /// <summary>

@@ -282,10 +282,8 @@ namespace OneCommander
         /// </summary>
         private void OnPropertyChanged(string propertyName)
         {
-            if (this.propertyChanged != null)
-            {
-                this.propertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
+            // Read once, so a handler removed on another thread in between cannot leave null.
+            this.propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

@@ -289,10 +289,11 @@ namespace OneCommander
             this.Inlines.Add(r2);
 
             // Fractions appear only below 99 MB. For example, 5.25 adds ".25", and ".##" prints
-            // nothing for a whole number.
+            // nothing for a whole number. The fraction stops at .99, since the whole part is
+            // truncated: 5.997 shows as "5.99", not as "5" and a rounded "1".
             if (Size < 99)
             {
-                double rem = Size - Math.Truncate(Size);
+                double rem = Math.Min(Size - Math.Truncate(Size), 0.99);
                 var r3 = new Run(rem.ToString(".##"));
                 r3.Foreground = pr30;
                 this.Inlines.Add(r3);

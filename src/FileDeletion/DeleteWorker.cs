@@ -211,7 +211,7 @@ namespace FileDeletion
                {
                   FileSystem.DeleteFile(path,UIOption.OnlyErrorDialogs, RecycleOption.DeletePermanently);
                   listitem.IsOK = "OK";
-                  listitem.Message = "File deleted to Recycle Bin";
+                  listitem.Message = "File deleted permanently";
                }
                catch (Exception e)
                {
@@ -227,7 +227,7 @@ namespace FileDeletion
                {
                   FileSystem.DeleteDirectory(listitem.FolderFrom, UIOption.OnlyErrorDialogs, RecycleOption.DeletePermanently, UICancelOption.ThrowException);
                   listitem.IsOK = "OK";
-                  listitem.Message = "File deleted to Recycle Bin";
+                  listitem.Message = "File deleted permanently";
                }
                catch (Exception e)
                {

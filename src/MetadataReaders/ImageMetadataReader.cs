@@ -129,8 +129,8 @@ namespace MetadataReaders
                 return null; // Nullable<double>
 
             // Masks bit 63 out of the denominator before the shift. The numerator is the low 32
-            // bits read as unsigned, so its sign is not applied.
-            return (double)(value & 0x00000000FFFFFFFF) / (double)((value & 0x7FFFFFFF00000000) >> 32);
+            // bits read as a signed int, so a negative exposure bias stays negative.
+            return (double)(int)(value & 0x00000000FFFFFFFF) / (double)((value & 0x7FFFFFFF00000000) >> 32);
         }
 
         /// <summary>
@@ -240,9 +240,7 @@ namespace MetadataReaders
                                 apertureText = string.Format("1/{0}", 1.0 / apertureValue);
                             else
                                 apertureText = string.Format("{0:0.0#}", apertureValue);
-                            // This step sets isValid even when the text is empty. A non-empty
-                            // result here makes the ExposureTime fallback below be skipped.
-                            shutter = apertureText;
+                            // This step sets isValid even when the text is empty.
                             isValid = true;
                         }
                         catch { }
@@ -419,11 +417,9 @@ namespace MetadataReaders
 
                 // fill the structure
                 result.FocalLength = focalLength;
-                // The values are stored exactly as gathered above, including the current
-                // local-to-property pairings.
-                result.Aperture = exposureBias;
+                result.Aperture = apertureText;
                 result.Shutter = shutter;
-                result.ExpComp = focalLengthInFilm;
+                result.ExpComp = exposureBias;
                 result.ISO = iso;
                 result.DPI = dpi;
                 result.isValid = isValid;

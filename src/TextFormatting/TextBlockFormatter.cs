@@ -15,8 +15,8 @@ namespace TextFormatting
     DependencyProperty.RegisterAttached("TextFormatting", typeof(string), typeof(TextBlockFormatter), new PropertyMetadata(null, OnTextFormattingChanged));
 
         /// <summary>
-        /// Runs are appended without clearing Inlines, so each change to the property adds to the
-        /// text already there.
+        /// Inlines are cleared first, so each change to the property replaces the text shown; a
+        /// null value leaves the text block empty.
         /// </summary>
         private static void OnTextFormattingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -24,9 +24,10 @@ namespace TextFormatting
 
             if (textblockOnDigits1 != null)
             {
+                textblockOnDigits1.Inlines.Clear();
                 // Whitespace runs collapse to one space first, so a lone space is the only
                 // whitespace value a match could hold.
-                var formatedString1 = Regex.Replace((string)e.NewValue, @"\s+", " ");
+                var formatedString1 = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
                 // Matches a quoted string with doubled quotes as escapes, a run of non-digit,
                 // non-space, non-comma characters, or a run of digits.
                 var regex = @"""([^""]|"""")*""|[^\d\s,]+|\d+";

@@ -61,10 +61,10 @@ namespace Views.OtherMetadata
             double lineHeight = Settings.Default.ItemFontSize * 1.3333333333333333;
             Height = lineHeight;
 
-            FormattedText leftText = new FormattedText(MetadataOther.Left, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, null, TextFormattingMode.Display);
+            FormattedText leftText = new FormattedText(MetadataOther.Left ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, null, TextFormattingMode.Display);
             drawingContext.DrawText(leftText, new Point(x, 0));
 
-            FormattedText rightText = new FormattedText(MetadataOther.Right, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, null, TextFormattingMode.Display);
+            FormattedText rightText = new FormattedText(MetadataOther.Right ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, null, TextFormattingMode.Display);
             // Right text ends 4 units short of the right edge and can overlap Left when the panel
             // is narrow.
             drawingContext.DrawText(rightText, new Point(width - rightText.Width - 4, 0));

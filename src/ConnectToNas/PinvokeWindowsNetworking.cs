@@ -68,10 +68,10 @@ namespace ConnectToNas
                     new ErrorEntry(1222,"The network is not present or not started."),
                     new ErrorEntry(1206,"The filename or extension is too long."),
                     new ErrorEntry(1205,"The network location cannot be reached."),
-                    new ErrorEntry(2404,"The pipe is not connected."),
+                    new ErrorEntry(2404,"The device is in use by an active process and cannot be disconnected."),
                     new ErrorEntry(1208,"The password must be less than 256 characters"),
-                    new ErrorEntry(2250,"Another user is already connected to the network location."),
-                    new ErrorEntry(2401,"Password and username cannot be the same.")
+                    new ErrorEntry(2250,"This network connection does not exist."),
+                    new ErrorEntry(2401,"This network connection has files open or requests pending.")
                 };
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -11,7 +11,7 @@ namespace NetworkScan {
         public bool IsHostReachable(string host)
         {
             bool reachable = false;
-            System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
+            using System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
             try
             {
                 // Send blocks the caller until the reply arrives or the default timeout passes, so

@@ -70,10 +70,13 @@ namespace Views.ImageMetadata
             FormattedText dpiText = new FormattedText(MetadataImage.DPI, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, null, TextFormattingMode.Display);
             drawingContext.DrawText(dpiText, new Point(x, 0));
 
-            // With the second row switched off Height is never set here, so the panel keeps its
-            // default sizing.
+            // With the second row switched off or empty, Height is cleared back to default sizing,
+            // so a reused panel drops the second line an earlier image gave it.
             if (!Settings.Default.MetaImageRow2)
+            {
+                ClearValue(HeightProperty);
                 return;
+            }
 
             // 4/3 of the font size is one line; the second row starts at that offset, so size 12
             // puts it at 16.
@@ -83,7 +86,10 @@ namespace Views.ImageMetadata
             if (!string.IsNullOrWhiteSpace(MetadataImage.FocalLength) || !string.IsNullOrWhiteSpace(MetadataImage.Aperture) || !string.IsNullOrWhiteSpace(MetadataImage.Shutter))
                 Height = lineHeight * 2;
             else
+            {
+                ClearValue(HeightProperty);
                 return;
+            }
 
             // The second row starts again at the left edge with the same 50-unit column steps.
             x = 0;

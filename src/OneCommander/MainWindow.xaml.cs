@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -33,19 +32,16 @@ namespace OneCommander
                 }
             }));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetIsNumeric(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsNumericProperty);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetIsNumeric(DependencyObject obj, bool value)
         {
             obj.SetValue(IsNumericProperty, value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewKeyUp(object sender, KeyEventArgs e)
         {
             // Selecting on key up after Tab lets the next entry replace the whole value.
@@ -55,7 +51,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Space is blocked here because it does not reach PreviewTextInput, so the text filter
@@ -63,7 +58,6 @@ namespace OneCommander
             e.Handled = e.Key == Key.Space;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Only the first character of the composition is tested, so pasted or multi-character

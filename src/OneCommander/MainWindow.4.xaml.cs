@@ -13,7 +13,6 @@ namespace OneCommander
 	using System.Collections.Specialized;
 	using System.Windows.Threading;
 	using System.Windows.Media.Effects;
-	using System.Runtime.CompilerServices;
 	using System.Reactive;
 	using System.Windows.Interop;
 	using System.Windows.Controls.Primitives;
@@ -34,7 +33,6 @@ namespace OneCommander
 	/// </summary>
 	public partial class MainWindow
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		double CalculateFolderWidth()
 		{
 			//Get width of each needed panels
@@ -148,7 +146,6 @@ namespace OneCommander
 			return drivePanelNeededWidth;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AnimateResize(bool AnimationFlag = false, int refresh = -1)
 		{
 			//Ignore double calls
@@ -255,7 +252,6 @@ namespace OneCommander
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void RemoveCollapsedFolders()
 		{
 			// Walks backwards so RemoveAt does not shift the entries not yet visited.
@@ -279,7 +275,6 @@ namespace OneCommander
 			UpdateButtonVisibility();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void UpdateCurrentFolder()
 		{
 			// Only the last panel is marked current; every earlier one is flagged not current.
@@ -296,7 +291,6 @@ namespace OneCommander
 			folderListBoxes[folderListBoxes.Count - 1].IsNotCurrent = false;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AddListBox(bool JustAdded_Quickbutton_Or_Add)
 		{
 			int i = folderListBoxes.Count;
@@ -343,7 +337,6 @@ namespace OneCommander
 			folderListBoxes[i].PreviewMouseDoubleClick += FolderPanel_PreviewMouseDoubleClick;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnFolderListBoxChanged(object sender, FolderListBoxEventArgs a)
 		{
 			if (a.Refresh)
@@ -360,7 +353,6 @@ namespace OneCommander
 				txtStatus.Text = a.Message;
 			}
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnGiveFeedback(object sender, GiveFeedbackEventArgs e)
 		{
 			//Mouse cursor
@@ -417,7 +409,6 @@ namespace OneCommander
 			e.Handled = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void DetachFolderHandlers(int i)
 		{
 			// Keep this list in step with the handlers attached in AddListBox.
@@ -434,7 +425,6 @@ namespace OneCommander
 			folderListBoxes[i].FolderListBoxChanged -= OnFolderListBoxChanged;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnPreviewRightButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			// Marked handled first so the list's own right-click handling does not run, even on
@@ -535,7 +525,6 @@ namespace OneCommander
 
 
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnFolderDrop(object sender, DragEventArgs e)
 		{
 			if (e.Data.GetDataPresent(DataFormats.FileDrop))
@@ -616,7 +605,6 @@ namespace OneCommander
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OutlookExport(DragEventArgs e, string folderpath)
 		{
 			OutlookDataObject dataObject = new OutlookDataObject(e.Data);
@@ -662,7 +650,6 @@ namespace OneCommander
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnFolderScrollChanged(object sender, ScrollChangedEventArgs e)
 		{
 			FolderListBox thelist = (FolderListBox)(sender);
@@ -681,7 +668,6 @@ namespace OneCommander
 			thelist.IsScrolled = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnListScrollChanged(object sender, ScrollChangedEventArgs e)
 		{
 			if (e.VerticalOffset == 0)
@@ -695,7 +681,6 @@ namespace OneCommander
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static bool HasSubfolders(string path)
 		{
 			var folders = Directory.EnumerateDirectories(path);
@@ -703,13 +688,11 @@ namespace OneCommander
 			return folders != null && folders.Any();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AddVisitedPath(string path, bool IgnoreOnlyVisibleDrives)
 		{
 			FavoritePaths.AddPath(path);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void RemoveFolderButtons()
 		{
 			// Action buttons live inside the folder collections of the last two panels only, so
@@ -747,7 +730,6 @@ namespace OneCommander
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AddSkyBlueButton()
 		{
 			var copy = new Button();
@@ -759,7 +741,6 @@ namespace OneCommander
 			copy.Click += OnNewFolderPopupOpened;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AddAccentButton()
 		{
 			var cut = new Button();

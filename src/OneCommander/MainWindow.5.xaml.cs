@@ -13,7 +13,6 @@ using System.Management;
 using System.Media;
 using System.Reactive.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -50,7 +49,6 @@ namespace OneCommander
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
             if (!Formatting.AncestorFinder.IsDeviceActive()) MessageBox.Show("Device is inactive");
@@ -459,7 +457,6 @@ namespace OneCommander
             RunStartupTasksAsync();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilesGotMouseCapture(object sender, MouseEventArgs e)
         {
             // Only captures by the scrollbar thumb are tracked. The flag is set while the user
@@ -470,7 +467,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilesLostMouseCapture(object sender, MouseEventArgs e)
         {
             // This mirrors the handler above: the flag is cleared only when a Thumb releases
@@ -485,7 +481,6 @@ namespace OneCommander
         /// A new listing starts with the scroll thumb released, so nothing keeps waiting for a drag
         /// on the list that was cleared.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResumeScrolling()
         {
             Flags.PlaybackFlags.IsScrollThumbCaptured = false;
@@ -495,7 +490,6 @@ namespace OneCommander
         /// The folder to open from the command line: the first argument, quotes removed, that names
         /// an existing folder; null when there is none.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string ParseDirectoryArg(string[] args)
         {
             foreach (string arg in args)
@@ -507,7 +501,6 @@ namespace OneCommander
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleNoOp(object sender, RoutedEventArgs e)
         {
         }

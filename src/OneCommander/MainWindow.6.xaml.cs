@@ -31,7 +31,6 @@ namespace OneCommander
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnConflictOptionChecked(object sender, RoutedEventArgs e)
         {
             string conflictText1 = (string)System.Windows.Application.Current.FindResource(CryptoHelper.LookupString(0x8414));
@@ -77,7 +76,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnFolderSortPrimaryClick(object sender, MouseButtonEventArgs e) // SortDirectories
         {
             // Sorting always acts on the tab selected in TabList2. With no tab selected, the cast
@@ -135,7 +133,6 @@ namespace OneCommander
             ApplyFolderSort();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnFolderSortSizeClick(object sender, MouseButtonEventArgs e) // SortDirectoriesSize
         {
             TabData tab = (TabData)TabList2.SelectedItem;
@@ -189,7 +186,6 @@ namespace OneCommander
 
         // SortFiles
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnFileSortButtonClick(object sender, RoutedEventArgs e) // SortFiles
         {
             // e.Source must be a FrameworkElement whose Name matches one of the four buttons. Any
@@ -272,7 +268,6 @@ namespace OneCommander
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateSortButtonLabels()
         {
             // Draws the direction arrow on the active file sort button only. All four labels are
@@ -327,7 +322,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ClearFileSortDescriptions()
         {
             // Assumes the default view of FileCollection is a ListCollectionView; any other view
@@ -338,7 +332,6 @@ namespace OneCommander
 
      
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ApplyFileSort() // sort files
         { 
             var sw = new System.Diagnostics.Stopwatch();
@@ -377,8 +370,6 @@ namespace OneCommander
 
       
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-
         private void ApplyFolderSort() // sort folders
         {
             TabData tab = (TabData)TabList2.SelectedItem;
@@ -387,7 +378,6 @@ namespace OneCommander
             folderListBoxes[folderListBoxes.Count() - 1].SortFolders(tab.SortDirs);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnDrivesListDrop(object sender, System.Windows.DragEventArgs e) // drive item drag drop
         {
             // Handles a shell file drop onto a drive entry. The target folder comes from the drive
@@ -462,7 +452,6 @@ namespace OneCommander
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnFolderSplitterDragCompleted2(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
             UpdateColumnLayout();
@@ -471,7 +460,6 @@ namespace OneCommander
             GridSplitterFolders.Height = 40;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateColumnLayout(int preferredWidth = 0)
         {
             TabData tab = (TabData)TabList2.SelectedItem;
@@ -536,19 +524,16 @@ namespace OneCommander
             AnimateResize(true, -1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnColumnSliderValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e) // column positions
         {
             RefreshSplitterLayout();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RefreshSplitterLayout()
         {
          
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SyncFolderPanelWidth()
         {
             // The slider value is an offset from a 200 px base, e.g. a value of 50 gives a width
@@ -557,13 +542,11 @@ namespace OneCommander
             FilesSplitterSlider.Margin = new Thickness(-Settings.Default.FolderPanelWidth + 200 - 12, 0, 0, 0);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Drives_Initialized(object sender, EventArgs e)
         {
 
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private DependencyObject FindVisualAncestor<T>(DependencyObject root) where T : class
         {
             // The search starts at the parent, so root itself is never returned. The result is
@@ -590,7 +573,6 @@ namespace OneCommander
         /// handlers decide and OnGiveFeedback shows. An effect the source does not allow becomes
         /// none.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnListDragOver(object sender, System.Windows.DragEventArgs e)
         {
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
@@ -614,7 +596,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FolderList_Drop(object sender, System.Windows.DragEventArgs e) // folder list drop
         {
             if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
@@ -679,7 +660,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FilesList_Drop(object sender, System.Windows.DragEventArgs e) // files list drop
         {
             if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
@@ -735,7 +715,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnTabItemMouseDown(object sender, MouseButtonEventArgs e)
         {
             // ContainerFromElement maps the clicked element to its ListBoxItem; clicks between

@@ -62,7 +62,7 @@ namespace OneCommander
         {
             // Only the first character of the composition is tested, so pasted or multi-character
             // input is judged by its first character.
-            var text = e.Text.ToString()[0];
+            var text = e.Text[0];
             // Only 0 to 9 pass; other Unicode digits and numeric characters would not parse later.
             e.Handled = text < '0' || text > '9';
         }

@@ -180,7 +180,7 @@ namespace OneCommander
         }
 
 
-        private void OnTabSelectionChanged2(object sender, SelectionChangedEventArgs e)
+        private void OnFolderSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             UpdateButtonVisibility();
         }

@@ -321,7 +321,7 @@ namespace OneCommander
 
 			UpdateCurrentFolder();
 
-			folderListBoxes[i].SelectionChanged += OnTabSelectionChanged2;
+			folderListBoxes[i].SelectionChanged += OnFolderSelectionChanged;
 			folderListBoxes[i].PreviewMouseLeftButtonDown += QuickCopyMouseDown;
 			folderListBoxes[i].MouseLeftButtonUp += Folders_MouseLeftButtonUp;
 			folderListBoxes[i].MouseDown += Middle_MouseDown;
@@ -412,7 +412,7 @@ namespace OneCommander
 		void DetachFolderHandlers(int i)
 		{
 			// Keep this list in step with the handlers attached in AddListBox.
-			folderListBoxes[i].SelectionChanged -= OnTabSelectionChanged2;
+			folderListBoxes[i].SelectionChanged -= OnFolderSelectionChanged;
 			folderListBoxes[i].PreviewMouseLeftButtonDown -= QuickCopyMouseDown;
 			folderListBoxes[i].MouseLeftButtonUp -= Folders_MouseLeftButtonUp;
 			folderListBoxes[i].PreviewMouseRightButtonDown -= OnPreviewRightButtonDown;

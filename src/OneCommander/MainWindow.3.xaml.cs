@@ -622,7 +622,7 @@ namespace OneCommander
         /// The quick copy list selection is cleared on every press, before the hit item is
         /// examined.
         /// </summary>
-        private void QuickCopyMouseDown(object a, MouseEventArgs b)
+        private void OnFolderMouseDown(object a, MouseEventArgs b)
         {
             void deselect()
             {

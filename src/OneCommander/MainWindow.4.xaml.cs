@@ -322,7 +322,7 @@ namespace OneCommander
 			UpdateCurrentFolder();
 
 			folderListBoxes[i].SelectionChanged += OnFolderSelectionChanged;
-			folderListBoxes[i].PreviewMouseLeftButtonDown += QuickCopyMouseDown;
+			folderListBoxes[i].PreviewMouseLeftButtonDown += OnFolderMouseDown;
 			folderListBoxes[i].MouseLeftButtonUp += Folders_MouseLeftButtonUp;
 			folderListBoxes[i].MouseDown += Middle_MouseDown;
 			folderListBoxes[i].PreviewMouseRightButtonDown += OnPreviewRightButtonDown;
@@ -413,7 +413,7 @@ namespace OneCommander
 		{
 			// Keep this list in step with the handlers attached in AddListBox.
 			folderListBoxes[i].SelectionChanged -= OnFolderSelectionChanged;
-			folderListBoxes[i].PreviewMouseLeftButtonDown -= QuickCopyMouseDown;
+			folderListBoxes[i].PreviewMouseLeftButtonDown -= OnFolderMouseDown;
 			folderListBoxes[i].MouseLeftButtonUp -= Folders_MouseLeftButtonUp;
 			folderListBoxes[i].PreviewMouseRightButtonDown -= OnPreviewRightButtonDown;
 			folderListBoxes[i].MouseMove -= BeginFileDrag;

@@ -622,25 +622,25 @@ namespace OneCommander
         /// The quick copy list selection is cleared on every press, before the hit item is
         /// examined.
         /// </summary>
-        private void OnFolderMouseDown(object a, MouseEventArgs b)
+        private void OnFolderMouseDown(object sender, MouseEventArgs e)
         {
             void deselect()
             {
                 lstQuickCopy.SelectedItem = null;
             }
             deselect();
-            ListBoxItem li = ItemsControl.ContainerFromElement((ListBox)a, b.OriginalSource as DependencyObject) as ListBoxItem;
+            ListBoxItem li = ItemsControl.ContainerFromElement((ListBox)sender, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (li != null)
             {
                 object obj = li.Content;
                 if (obj is Button)
                 {
-                    b.Handled = false;
+                    e.Handled = false;
                     return;
                 }
                 else if (obj is ShareData)
                 {
-                    int s = Convert.ToInt32(((ListBox)a).Tag.ToString());
+                    int s = Convert.ToInt32(((ListBox)sender).Tag.ToString());
                     if (s == folderListBoxes.Count - 1)
                     {
                         if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
@@ -653,7 +653,7 @@ namespace OneCommander
                             {
                                 if (li.IsSelected)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -665,7 +665,7 @@ namespace OneCommander
                                 var mm = Mouse.GetPosition(li);
                                 if (mm.X > 30)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -673,19 +673,19 @@ namespace OneCommander
                     }
                     else
                     {
-                        b.Handled = true;
+                        e.Handled = true;
                     }
                 }
                 else if (obj is FolderData)
                 {
                     // The press point and item are kept as the start of a possible drag.
-                    Point mousePos = b.GetPosition(null);
+                    Point mousePos = e.GetPosition(null);
 
                     // Store the mouse position
                     dragStartPoint = mousePos;
                     lastClickedItem = li;
 
-                    int s = Convert.ToInt32(((ListBox)a).Tag.ToString());
+                    int s = Convert.ToInt32(((ListBox)sender).Tag.ToString());
                     if (s == folderListBoxes.Count - 1)
                     {
                         if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
@@ -699,7 +699,7 @@ namespace OneCommander
                             {
                                 if (li.IsSelected)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                                 else
@@ -712,7 +712,7 @@ namespace OneCommander
                                 var mm = Mouse.GetPosition(li);
                                 if (mm.X > 30)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -720,7 +720,7 @@ namespace OneCommander
                     }
                     else
                     {
-                        b.Handled = true;
+                        e.Handled = true;
                         return;
                     }
                 }
@@ -729,7 +729,7 @@ namespace OneCommander
             {
                 // A press on empty list space with no Ctrl key clears the file selection and the
                 // last column's selection.
-                if (b.OriginalSource is ScrollViewer)
+                if (e.OriginalSource is ScrollViewer)
                 {
                     if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
                     {

@@ -560,7 +560,7 @@ namespace OneCommander
         /// The cmd window is activated only after the navigation task has been awaited, so it opens
         /// at the last panel's path as it stands once that navigation is done.
         /// </summary>
-        private async void RunAsync()
+        private async void ActivateCommandPromptAsync()
         {
             var activePanel = folderListBoxes[folderListBoxes.Count - 1];
             if (activePanel.SelectedItem == null && activePanel.SelectedFolder != "")

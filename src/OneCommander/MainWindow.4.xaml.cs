@@ -730,7 +730,7 @@ namespace OneCommander
 			}
 		}
 
-		void AddSkyBlueButton()
+		void AddCopyButton()
 		{
 			var copy = new Button();
 			copy.Style = (Style)FindResource("ActionButton");

@@ -741,7 +741,7 @@ namespace OneCommander
 			copy.Click += OnNewFolderPopupOpened;
 		}
 
-		void AddAccentButton()
+		void AddCutButton()
 		{
 			var cut = new Button();
 			cut.Style = (Style)FindResource("ActionButton");

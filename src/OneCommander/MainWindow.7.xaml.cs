@@ -37,7 +37,7 @@ namespace OneCommander
             return;
         }
 
-        private void btnPopupRecentEnterPressed(string mypath = null)
+        private void OpenPathFromRecentPopup(string mypath = null)
         {
             bool myReturn = false;
             if (mypath == null)
@@ -55,7 +55,7 @@ namespace OneCommander
 
         private void OnRecentPathOkClick(object sender, RoutedEventArgs e)
         {
-            btnPopupRecentEnterPressed();
+            OpenPathFromRecentPopup();
             return;
         }
 
@@ -63,7 +63,7 @@ namespace OneCommander
         {
             if (e.Key != Key.Return)
                 return;
-            btnPopupRecentEnterPressed();
+            OpenPathFromRecentPopup();
             return;
         }
 

@@ -310,17 +310,17 @@ namespace OneCommander
         #endregion "Batch worker"
 
         /// <summary>
-        /// Names are inverted relative to behavior: the expand button runs the collapse animation
-        /// and the contract button runs the expand animation.
+        /// The contract button runs the collapse animation here; the expand and search buttons run
+        /// the expand animation in OnExpandRightPanelClick.
         /// </summary>
-        private void OnExpandRightPanelClick(object sender, RoutedEventArgs e)
+        private void OnCollapseRightPanelClick(object sender, RoutedEventArgs e)
         {
             Duration duration = new Duration(TimeSpan.FromMilliseconds(300));
             Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);
             storyboard.Begin();
         }
 
-        private void OnContractRightPanelClick(object sender, RoutedEventArgs e)
+        private void OnExpandRightPanelClick(object sender, RoutedEventArgs e)
         {
             Duration duration = new Duration(TimeSpan.FromMilliseconds(300));
             Storyboard storyboard = CreateExpandPanelAnimation(PanelRight, duration);

@@ -598,7 +598,7 @@ namespace OneCommander
             HideAdornerPopup();
         }
 
-        private bool PopNewOkCreate()
+        private bool CreateFolderFromPopup()
         {
             // With no folder lists open the index is -1 and nothing can be created.
             int myTabIndex = folderListBoxes.Count - 1;
@@ -645,7 +645,7 @@ namespace OneCommander
 
         private void OnCreateFolderClick(object sender, RoutedEventArgs e)
         {
-            PopNewOkCreate();
+            CreateFolderFromPopup();
         }
 
         private void OnCreateFolderWithContentClick(object sender, RoutedEventArgs e)

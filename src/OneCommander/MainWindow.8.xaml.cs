@@ -44,7 +44,7 @@ namespace OneCommander
             }
             else
             {
-                PopNewOkCreate();
+                CreateFolderFromPopup();
             }
         }
 
@@ -52,7 +52,7 @@ namespace OneCommander
         {
             // The folder is opened only when verification succeeds, so a rejected name never
             // navigates.
-            if (PopNewOkCreate())
+            if (CreateFolderFromPopup())
             {
                 OpenPath(Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, PopNewFolderTextbox.Text));
             }
@@ -65,7 +65,7 @@ namespace OneCommander
 
             // The selection is read before the name is checked, so a rejected name leaves the
             // gathered paths unused and queues nothing.
-            if (!PopNewOkCreate()) return;
+            if (!CreateFolderFromPopup()) return;
 
             // The new folder goes inside the folder of the last panel, and the whole selection is
             // queued to move into it, then the batch is started at once.

@@ -648,7 +648,7 @@ namespace OneCommander
             CreateFolderFromPopup();
         }
 
-        private void OnCreateFolderWithContentClick(object sender, RoutedEventArgs e)
+        private void OnCreateAndOpenFolderClick(object sender, RoutedEventArgs e)
         {
             OpenNewFolder();
         }

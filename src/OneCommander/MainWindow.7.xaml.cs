@@ -655,7 +655,7 @@ namespace OneCommander
 
         #endregion "Add new Folder"
 
-        private void OnQuickCopyOkClick2(object sender, RoutedEventArgs e)
+        private void OnCreateFolderWithContentClick(object sender, RoutedEventArgs e)
         {
             AddSelectionToBatch();
         }

@@ -738,7 +738,7 @@ namespace OneCommander
 			copy.Background = new SolidColorBrush(Colors.DeepSkyBlue);
 			// The button goes into the current, rightmost panel's items.
 			folderListBoxes[folderListBoxes.Count() - 1]._FolderCollection.Add(copy);
-			copy.Click += OnNewFolderPopupOpened;
+			copy.Click += OnNewFolderClick;
 		}
 
 		void AddCutButton()
@@ -748,7 +748,7 @@ namespace OneCommander
 			cut.Content = "Cut";
 			cut.Background = new SolidColorBrush(Color.FromArgb(255, 0, 142, 190));
 			folderListBoxes[folderListBoxes.Count() - 1]._FolderCollection.Add(cut);
-			cut.Click += OnNewFolderPopupOpened;
+			cut.Click += OnNewFolderClick;
 		}
 	}//end of class
 }

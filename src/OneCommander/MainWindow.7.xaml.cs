@@ -563,7 +563,7 @@ namespace OneCommander
             PopupBatchSelect.PlacementTarget = btnBatchSelect;
             PopupBatchSelect.IsOpen = true;
         }
-        private void OnNewFolderPopupOpened(object sender, EventArgs e)
+        private void OnNewFolderClick(object sender, EventArgs e)
         {
             OpenNewFolderPopup();
         }

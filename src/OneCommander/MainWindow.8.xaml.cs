@@ -508,14 +508,14 @@ namespace OneCommander
 
         #region - Batch Util Popup -
 
-        void OnBatchMoveClick(object sender, RoutedEventArgs e)
+        void OnBatchCopyClick(object sender, RoutedEventArgs e)
         {
             StringCollection paths = new StringCollection();
             paths = GetSelectedFilesFolders(CryptoHelper.LookupString(29294));
             EnterQuickCopy(paths, CryptoHelper.LookupString(28796));
         }
 
-        void OnBatchCopyClick(object sender, RoutedEventArgs e)
+        void OnBatchMoveClick(object sender, RoutedEventArgs e)
         {
             StringCollection paths = new StringCollection();
             paths = GetSelectedFilesFolders("Move");

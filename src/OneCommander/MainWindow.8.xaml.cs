@@ -86,7 +86,7 @@ namespace OneCommander
             OpenPath(mPath);
         }
 
-        private void btnPopRenamRenameAndClose_OnClick(object sender, RoutedEventArgs e)
+        private void OnRenameConfirmClick(object sender, RoutedEventArgs e)
         {
             ApplyRename();
         }

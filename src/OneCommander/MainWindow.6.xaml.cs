@@ -452,7 +452,7 @@ namespace OneCommander
         }
 
 
-        private void OnFolderSplitterDragCompleted2(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
+        private void OnColumnSplitterDragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
             UpdateColumnLayout();
             // The splitter height is reset to 40 after each drag, once the column layout has been

@@ -76,7 +76,7 @@ namespace OneCommander
             }
         }
 
-        private void OnFolderSortPrimaryClick(object sender, MouseButtonEventArgs e) // SortDirectories
+        private void OnFolderSortDateClick(object sender, MouseButtonEventArgs e) // SortDirectories
         {
             // Sorting always acts on the tab selected in TabList2. With no tab selected, the cast
             // yields null and the next line throws.

@@ -249,7 +249,7 @@ namespace OneCommander
                 // opening a folder.
                 if (specialDrive.FolderPath == CryptoHelper.LookupString(26518))
                 {
-                    ReloadDrives();
+                    ListNetworkComputers();
                     AnimateResize(false, -1);
                 }
                 else

@@ -786,7 +786,7 @@ namespace OneCommander
             }
         }
 
-        void ReloadDrives()
+        void ListNetworkComputers()
         {
             PrepareFolderPanel(0, "", false);
             ClearPanels(CryptoHelper.LookupString(26518));

@@ -527,7 +527,7 @@ namespace OneCommander
             if (path.EndsWith(":"))
                 path += @"\";
             // The drive list's computer entry and a computer's "\\name" are no folders: the first
-            // pane lists the network, or that computer's shares, as ReloadDrives does.
+            // pane lists the network, or that computer's shares, as ListNetworkComputers does.
             if (path == "comp" || (path.StartsWith(@"\\") && !Directory.Exists(path)))
             {
                 ClearPanels(path);

@@ -301,15 +301,15 @@ namespace OneCommander
             logConstructor.Add("Elapsed 15: " + sw.ElapsedMilliseconds);
             
             // Use a WMI trigger to detect volume mounts/unmounts
-            watcherB = null;
+            volumeWatcher = null;
             try
             {
                 // This WMI query matches volume arrival (2) and removal (3) events only. If WMI is
                 // unavailable, construction or Start throws. The trigger then stays null and the
                 // user gets a message instead of a failed load.
-                watcherB = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
-                watcherB.EventArrived += OnVolumeEvent;
-                watcherB.Start();
+                volumeWatcher = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
+                volumeWatcher.EventArrived += OnVolumeEvent;
+                volumeWatcher.Start();
             }
             catch
             {

@@ -231,11 +231,11 @@ namespace OneCommander
             // leaves all state untouched.
             if (CanShutdown())
             {
-                if (watcherB != null)
+                if (volumeWatcher != null)
                 {
                     try
                     {
-                        watcherB.Stop();
+                        volumeWatcher.Stop();
                     }
                     catch (Exception)
                     {

@@ -126,7 +126,7 @@ namespace OneCommander
         /// <summary>
         /// A WMI watcher holds system resources. It needs Stop and Dispose when the window closes.
         /// </summary>
-        private ManagementEventWatcher watcherB = new ManagementEventWatcher();
+        private ManagementEventWatcher volumeWatcher = new ManagementEventWatcher();
 
         private Rect restoreBounds, maximizedBounds;
         private bool isLoadingPreview;

@@ -95,7 +95,7 @@ namespace OneCommander
 
         private StringCollection SelectedPaths2 = new StringCollection();
 
-        private StringCollection favoritePaths = new StringCollection();
+        private StringCollection quickCopyPaths = new StringCollection();
 
         private StringCollection SelectedPaths = new StringCollection();
 

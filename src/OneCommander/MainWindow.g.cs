@@ -497,7 +497,7 @@ namespace OneCommander {
                 GridSplitterFolders.Visibility = System.Windows.Visibility.Collapsed;
                 lstQuickCopy.Focus();
                 ButtonsPanel.Visibility = System.Windows.Visibility.Collapsed;
-                favoritePaths = files;
+                quickCopyPaths = files;
                 TabList2.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(DoNothing));
             }
         }
@@ -642,8 +642,8 @@ namespace OneCommander {
                 destination = folderListBoxes[(folderListBoxes.Count() - 1)].mPath;
             }
             
-            BatchWorker.AddFiles(favoritePaths, destination, operation);
-            string message = string.Format(((string)(System.Windows.Application.Current.FindResource("QUEUEING?"))), favoritePaths.Count);
+            BatchWorker.AddFiles(quickCopyPaths, destination, operation);
+            string message = string.Format(((string)(System.Windows.Application.Current.FindResource("QUEUEING?"))), quickCopyPaths.Count);
             ShowNeutralMessage(message, false);
             BtnQuickCopyOK.Visibility = System.Windows.Visibility.Collapsed;
             BtnQuickCopyCancel2.Visibility = System.Windows.Visibility.Collapsed;

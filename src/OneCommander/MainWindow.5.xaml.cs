@@ -259,10 +259,10 @@ namespace OneCommander
             
             var properGroupDescription = new PropertyGroupDescription("DriveType");
             fileCollectionView.GroupDescriptions.Add(properGroupDescription);
-            var derp = (CollectionView) CollectionViewSource.GetDefaultView(Drives.ItemsSource);
+            var driveView = (CollectionView) CollectionViewSource.GetDefaultView(Drives.ItemsSource);
             
             
-            foreach (CollectionViewGroup groupItem in derp.Groups)
+            foreach (CollectionViewGroup groupItem in driveView.Groups)
             {
                 string name = groupItem.Name.ToString();
                 ExpandersStates.Add(name);

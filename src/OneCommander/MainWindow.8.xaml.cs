@@ -398,10 +398,10 @@ namespace OneCommander
 
             TextFiles.FileTextHelper a2do = new TextFiles.FileTextHelper();
 
-            string Path = a2do.ReadFileText(Filename);
+            string text = a2do.ReadFileText(Filename);
 
             ToDoFilename.Text = Filename;
-            btnAdd2DoText.Text = Path;
+            btnAdd2DoText.Text = text;
             PopupAdd2Do.IsOpen = true;
             ShowAdornerPopup(PopupAdd2Do, null);
             btnAdd2DoText.Focus();

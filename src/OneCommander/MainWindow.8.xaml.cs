@@ -826,18 +826,18 @@ namespace OneCommander
 
         void OnBreadcrumbMouseDown(object sender, MouseButtonEventArgs e)
         {
-            TextBlock BTN = (TextBlock)sender;
-            if (BTN == null) return;
+            TextBlock title = (TextBlock)sender;
+            if (title == null) return;
 
-            FolderListBox ListBox = (FolderListBox)FindVisualAncestor<ListBox>(BTN);
-            if (ListBox == null) return;
+            FolderListBox panel = (FolderListBox)FindVisualAncestor<ListBox>(title);
+            if (panel == null) return;
 
-            String path = ListBox.mPath;
+            String path = panel.mPath;
             
             // The panel's Tag holds its index in the panel list. Zip panels are reloaded through
             // the async loader, while folder panels reset the file list and set the path directly.
-            PrepareFolderPanel(Convert.ToInt32(ListBox.Tag), path, false);
-            if (ListBox.PanelContains != "Zip")
+            PrepareFolderPanel(Convert.ToInt32(panel.Tag), path, false);
+            if (panel.PanelContains != "Zip")
             {
                 txtStatus.Text = "";
                 ClearFileCollection();

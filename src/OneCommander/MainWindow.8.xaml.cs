@@ -60,8 +60,7 @@ namespace OneCommander
 
         private void AddSelectionToBatch()
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders("");
+            StringCollection paths = GetSelectedFilesFolders("");
 
             // The selection is read before the name is checked, so a rejected name leaves the
             // gathered paths unused and queues nothing.
@@ -81,9 +80,8 @@ namespace OneCommander
         private void OnPathButtonClick(object sender, RoutedEventArgs routedEventArgs)
         {
             Button btn = (Button)sender;
-            string mPath = btn.Tag.ToString();
 
-            OpenPath(mPath);
+            OpenPath(btn.Tag.ToString());
         }
 
         private void OnRenameConfirmClick(object sender, RoutedEventArgs e)
@@ -259,14 +257,13 @@ namespace OneCommander
 
                 if (File.Exists(source))
                 {
-                    string oldFile = source;
                     // The new file path is built from the folder shown in the last panel, not from
                     // the source's own folder. Filename and extension are joined with a dot the
                     // popup shows between them, so the extension box holds the extension without
                     // its dot.
                     string newFile = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, PopRenameFilename.Text + "." + PopRenameExtension.Text);
 
-                    successBool = Rename(oldFile, newFile);
+                    successBool = Rename(source, newFile);
                     if (successBool)
                     {
                         FocusFirstSelectedFile();
@@ -274,14 +271,13 @@ namespace OneCommander
                 }
                 else if (Alphaleonis.Win32.Filesystem.Directory.Exists(SelectedPaths[0]))
                 {
-                    string oldDir = source;
                     string parent = Path.GetDirectoryName(source);
                     // A root directory has no parent, and then nothing is renamed and the popup
                     // stays open.
                     if (parent == null) return;
                     string newDir = Path.Combine(parent, PopRenameFilename.Text);
 
-                    successBool = RenameFolder(oldDir, newDir);
+                    successBool = RenameFolder(source, newDir);
                 }
             }
 
@@ -510,15 +506,13 @@ namespace OneCommander
 
         void OnBatchCopyClick(object sender, RoutedEventArgs e)
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders(CryptoHelper.LookupString(29294));
+            StringCollection paths = GetSelectedFilesFolders(CryptoHelper.LookupString(29294));
             EnterQuickCopy(paths, CryptoHelper.LookupString(28796));
         }
 
         void OnBatchMoveClick(object sender, RoutedEventArgs e)
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders("Move");
+            StringCollection paths = GetSelectedFilesFolders("Move");
             EnterQuickCopy(paths, CryptoHelper.LookupString(28808));
         }
 

@@ -71,9 +71,8 @@ namespace OneCommander
         {
             if (e.Key != Key.Return)
                 return;
-            ListBox li = (ListBox)sender;
 
-            OpenSelectedRecentFolder(li);
+            OpenSelectedRecentFolder((ListBox)sender);
         }
 
         #region "Batch worker"
@@ -123,8 +122,7 @@ namespace OneCommander
             var selectedItem = (PathData)lstQuickCopy.SelectedItem;
             if (selectedItem != null)
             {
-                string TargetFolder = selectedItem.FullPath;
-                CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), TargetFolder);
+                CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), selectedItem.FullPath);
             }
             return;
         }
@@ -303,8 +301,7 @@ namespace OneCommander
             var myFile = ph.Content;
             if ((myFile as FileData) == null)
                 return;
-            FileData lvi = (FileData)myFile;
-            OpenFileItem(lvi);
+            OpenFileItem((FileData)myFile);
         }
 
         #endregion "Batch worker"

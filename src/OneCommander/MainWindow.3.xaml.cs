@@ -804,7 +804,6 @@ namespace OneCommander
         /// </summary>
         private bool IsMouseOverLastPanel()
         {
-            System.Windows.Point dd = Mouse.GetPosition(thiswindow);
             if (folderListBoxes.Count >= 2)
             {
                 HitTestResult htr = VisualTreeHelper.HitTest(folderListBoxes[folderListBoxes.Count - 1], Mouse.GetPosition(folderListBoxes[folderListBoxes.Count - 1]));
@@ -833,8 +832,7 @@ namespace OneCommander
         /// </summary>
         private double GetContentWidth()
         {
-            double winWidth = 0;
-            winWidth = this.WholeWindow.ActualWidth - 0;
+            double winWidth = this.WholeWindow.ActualWidth - 0;
 
             if (winWidth < 0)
             {

@@ -155,10 +155,6 @@ namespace OneCommander
             RefreshDrives();
             logConstructor.Add("Elapsed 9: " + sw.ElapsedMilliseconds);
             
-            new ColumnDefinition();
-            
-            new ColumnDefinition();
-            
 
             // The tab list shows the tabs before the first one is inserted, so that InsertTab can
             // select it: everything below reads the selected tab.

@@ -32,8 +32,6 @@ namespace OneCommander
             double oldLeft = System.Windows.SystemParameters.WorkArea.TopLeft.X;
             double sizeWidth = System.Windows.SystemParameters.WorkArea.Width;
             double oldWidth = thiswindow.Width;
-            double oldHeight = thiswindow.Height;
-            var easing = new SineEase() { EasingMode = EasingMode.EaseInOut };
             var thestory = new Storyboard();
             var dur = new Duration(TimeSpan.FromMilliseconds(1000));
 

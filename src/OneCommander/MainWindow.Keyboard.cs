@@ -52,7 +52,7 @@ namespace OneCommander
 
         private void OnCopyButtonClick(object sender, RoutedEventArgs e)
         {
-            var thebtn = e.Source as FrameworkElement;
+            var button = e.Source as FrameworkElement;
             StringCollection sColl = new StringCollection();
             // Every entry in the list is included, whether or not it is selected, each as its
             // folder joined with its file name.
@@ -61,7 +61,7 @@ namespace OneCommander
                 sColl.Add(Path.Combine(myobj.FolderFrom, myobj.FileName));
             }
             // The button name picks the copy mode; any other button name does nothing.
-            switch (thebtn.Name)
+            switch (button.Name)
             {
                 case "btnClipCopyTo":
                     EnterQuickCopy(sColl, CryptoHelper.LookupString(28796));
@@ -76,8 +76,8 @@ namespace OneCommander
 
         private void OnBatchSelectButtonClick(object sender, RoutedEventArgs e)
         {
-            var thebtn = e.Source as FrameworkElement;
-            switch (thebtn.Name)
+            var button = e.Source as FrameworkElement;
+            switch (button.Name)
             {
                 case "PopBatchBtnAll":
                     // Items that are already selected are added again; the selection of a

@@ -337,20 +337,20 @@ namespace OneCommander
 			folderListBoxes[i].PreviewMouseDoubleClick += FolderPanel_PreviewMouseDoubleClick;
 		}
 
-		void OnFolderListBoxChanged(object sender, FolderListBoxEventArgs a)
+		void OnFolderListBoxChanged(object sender, FolderListBoxEventArgs e)
 		{
-			if (a.Refresh)
+			if (e.Refresh)
 			{
-				string oldpath = folderListBoxes[a.Panel].mPath;
-				PrepareFolderPanel(a.Panel, oldpath, false);
+				string oldpath = folderListBoxes[e.Panel].mPath;
+				PrepareFolderPanel(e.Panel, oldpath, false);
 				LoadFolderAsync(oldpath, "", null, false);
 				isResizing = false;
 				AnimateResize(false, -1);
 			}
 
-			if (a.Message != null)
+			if (e.Message != null)
 			{
-				txtStatus.Text = a.Message;
+				txtStatus.Text = e.Message;
 			}
 		}
 		void OnGiveFeedback(object sender, GiveFeedbackEventArgs e)

@@ -675,13 +675,13 @@ namespace OneCommander
                 {
                     cListEntry cle = (cListEntry)tb.DataContext;
 
-                    String BestFileName;
+                    String folder;
                     // A move that is marked done is opened at its destination and every other
                     // entry at its source. In both cases the file is passed along to be selected.
-                    if (cle.Operation=="Move" && cle.IsOK == "⇗") BestFileName = cle.FolderTo;
-                    else BestFileName = cle.FolderFrom;
+                    if (cle.Operation=="Move" && cle.IsOK == "⇗") folder = cle.FolderTo;
+                    else folder = cle.FolderFrom;
 
-                    OpenPath(BestFileName, new List<String>() { Path.GetFileName(cle.FileName) });
+                    OpenPath(folder, new List<String>() { Path.GetFileName(cle.FileName) });
                 }
             }
         }
@@ -698,13 +698,13 @@ namespace OneCommander
             {
                 return;
             }
-            string BestFileName;
+            string folder;
             try
             {
                 // GetDirectoryName can throw on a malformed tag, and the catch then drops the
                 // click.
-                BestFileName = Path.GetDirectoryName(btn.Tag.ToString());
-                OpenPath(BestFileName, new List<String>() { btn.Tag.ToString() });
+                folder = Path.GetDirectoryName(btn.Tag.ToString());
+                OpenPath(folder, new List<String>() { btn.Tag.ToString() });
             }
             catch
             {

@@ -318,7 +318,7 @@ namespace OneCommander
             }
             catch (Exception fileException)
             {
-                string fileEx = fileException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileEx = fileException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileEx);
                 return false;
             }
@@ -364,7 +364,7 @@ namespace OneCommander
             }
             catch (Exception dirException)
             {
-                string fileDirEx = dirException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileDirEx = dirException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileDirEx);
                 return false;
             }
@@ -630,7 +630,7 @@ namespace OneCommander
             }
             catch (Exception fileException)
             {
-                string fileEx = fileException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileEx = fileException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileEx);
             }
         }

@@ -95,7 +95,7 @@ namespace OneCommander
 
         private StringCollection SelectedPaths2 = new StringCollection();
 
-        private StringCollection favoritePaths = new StringCollection();
+        private StringCollection quickCopyPaths = new StringCollection();
 
         private StringCollection SelectedPaths = new StringCollection();
 
@@ -126,7 +126,7 @@ namespace OneCommander
         /// <summary>
         /// A WMI watcher holds system resources. It needs Stop and Dispose when the window closes.
         /// </summary>
-        private ManagementEventWatcher watcherB = new ManagementEventWatcher();
+        private ManagementEventWatcher volumeWatcher = new ManagementEventWatcher();
 
         private Rect restoreBounds, maximizedBounds;
         private bool isLoadingPreview;

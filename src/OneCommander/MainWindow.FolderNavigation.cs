@@ -180,7 +180,7 @@ namespace OneCommander
         }
 
 
-        private void OnTabSelectionChanged2(object sender, SelectionChangedEventArgs e)
+        private void OnFolderSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             UpdateButtonVisibility();
         }
@@ -560,7 +560,7 @@ namespace OneCommander
         /// The cmd window is activated only after the navigation task has been awaited, so it opens
         /// at the last panel's path as it stands once that navigation is done.
         /// </summary>
-        private async void RunAsync()
+        private async void ActivateCommandPromptAsync()
         {
             var activePanel = folderListBoxes[folderListBoxes.Count - 1];
             if (activePanel.SelectedItem == null && activePanel.SelectedFolder != "")
@@ -622,25 +622,25 @@ namespace OneCommander
         /// The quick copy list selection is cleared on every press, before the hit item is
         /// examined.
         /// </summary>
-        private void QuickCopyMouseDown(object a, MouseEventArgs b)
+        private void OnFolderMouseDown(object sender, MouseEventArgs e)
         {
             void deselect()
             {
                 lstQuickCopy.SelectedItem = null;
             }
             deselect();
-            ListBoxItem li = ItemsControl.ContainerFromElement((ListBox)a, b.OriginalSource as DependencyObject) as ListBoxItem;
+            ListBoxItem li = ItemsControl.ContainerFromElement((ListBox)sender, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (li != null)
             {
                 object obj = li.Content;
                 if (obj is Button)
                 {
-                    b.Handled = false;
+                    e.Handled = false;
                     return;
                 }
                 else if (obj is ShareData)
                 {
-                    int s = Convert.ToInt32(((ListBox)a).Tag.ToString());
+                    int s = Convert.ToInt32(((ListBox)sender).Tag.ToString());
                     if (s == folderListBoxes.Count - 1)
                     {
                         if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
@@ -653,7 +653,7 @@ namespace OneCommander
                             {
                                 if (li.IsSelected)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -665,7 +665,7 @@ namespace OneCommander
                                 var mm = Mouse.GetPosition(li);
                                 if (mm.X > 30)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -673,19 +673,19 @@ namespace OneCommander
                     }
                     else
                     {
-                        b.Handled = true;
+                        e.Handled = true;
                     }
                 }
                 else if (obj is FolderData)
                 {
                     // The press point and item are kept as the start of a possible drag.
-                    Point mousePos = b.GetPosition(null);
+                    Point mousePos = e.GetPosition(null);
 
                     // Store the mouse position
                     dragStartPoint = mousePos;
                     lastClickedItem = li;
 
-                    int s = Convert.ToInt32(((ListBox)a).Tag.ToString());
+                    int s = Convert.ToInt32(((ListBox)sender).Tag.ToString());
                     if (s == folderListBoxes.Count - 1)
                     {
                         if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
@@ -699,7 +699,7 @@ namespace OneCommander
                             {
                                 if (li.IsSelected)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                                 else
@@ -712,7 +712,7 @@ namespace OneCommander
                                 var mm = Mouse.GetPosition(li);
                                 if (mm.X > 30)
                                 {
-                                    b.Handled = true;
+                                    e.Handled = true;
                                     return;
                                 }
                             }
@@ -720,7 +720,7 @@ namespace OneCommander
                     }
                     else
                     {
-                        b.Handled = true;
+                        e.Handled = true;
                         return;
                     }
                 }
@@ -729,7 +729,7 @@ namespace OneCommander
             {
                 // A press on empty list space with no Ctrl key clears the file selection and the
                 // last column's selection.
-                if (b.OriginalSource is ScrollViewer)
+                if (e.OriginalSource is ScrollViewer)
                 {
                     if (!(Keyboard.IsKeyDown(Key.LeftCtrl)))
                     {
@@ -804,7 +804,6 @@ namespace OneCommander
         /// </summary>
         private bool IsMouseOverLastPanel()
         {
-            System.Windows.Point dd = Mouse.GetPosition(thiswindow);
             if (folderListBoxes.Count >= 2)
             {
                 HitTestResult htr = VisualTreeHelper.HitTest(folderListBoxes[folderListBoxes.Count - 1], Mouse.GetPosition(folderListBoxes[folderListBoxes.Count - 1]));
@@ -833,8 +832,7 @@ namespace OneCommander
         /// </summary>
         private double GetContentWidth()
         {
-            double winWidth = 0;
-            winWidth = this.WholeWindow.ActualWidth - 0;
+            double winWidth = this.WholeWindow.ActualWidth - 0;
 
             if (winWidth < 0)
             {

@@ -44,7 +44,7 @@ namespace OneCommander
             }
             else
             {
-                PopNewOkCreate();
+                CreateFolderFromPopup();
             }
         }
 
@@ -52,7 +52,7 @@ namespace OneCommander
         {
             // The folder is opened only when verification succeeds, so a rejected name never
             // navigates.
-            if (PopNewOkCreate())
+            if (CreateFolderFromPopup())
             {
                 OpenPath(Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, PopNewFolderTextbox.Text));
             }
@@ -60,12 +60,11 @@ namespace OneCommander
 
         private void AddSelectionToBatch()
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders("");
+            StringCollection paths = GetSelectedFilesFolders("");
 
             // The selection is read before the name is checked, so a rejected name leaves the
             // gathered paths unused and queues nothing.
-            if (!PopNewOkCreate()) return;
+            if (!CreateFolderFromPopup()) return;
 
             // The new folder goes inside the folder of the last panel, and the whole selection is
             // queued to move into it, then the batch is started at once.
@@ -81,12 +80,11 @@ namespace OneCommander
         private void OnPathButtonClick(object sender, RoutedEventArgs routedEventArgs)
         {
             Button btn = (Button)sender;
-            string mPath = btn.Tag.ToString();
 
-            OpenPath(mPath);
+            OpenPath(btn.Tag.ToString());
         }
 
-        private void btnPopRenamRenameAndClose_OnClick(object sender, RoutedEventArgs e)
+        private void OnRenameConfirmClick(object sender, RoutedEventArgs e)
         {
             ApplyRename();
         }
@@ -259,14 +257,13 @@ namespace OneCommander
 
                 if (File.Exists(source))
                 {
-                    string oldFile = source;
                     // The new file path is built from the folder shown in the last panel, not from
                     // the source's own folder. Filename and extension are joined with a dot the
                     // popup shows between them, so the extension box holds the extension without
                     // its dot.
                     string newFile = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, PopRenameFilename.Text + "." + PopRenameExtension.Text);
 
-                    successBool = Rename(oldFile, newFile);
+                    successBool = Rename(source, newFile);
                     if (successBool)
                     {
                         FocusFirstSelectedFile();
@@ -274,14 +271,13 @@ namespace OneCommander
                 }
                 else if (Alphaleonis.Win32.Filesystem.Directory.Exists(SelectedPaths[0]))
                 {
-                    string oldDir = source;
                     string parent = Path.GetDirectoryName(source);
                     // A root directory has no parent, and then nothing is renamed and the popup
                     // stays open.
                     if (parent == null) return;
                     string newDir = Path.Combine(parent, PopRenameFilename.Text);
 
-                    successBool = RenameFolder(oldDir, newDir);
+                    successBool = RenameFolder(source, newDir);
                 }
             }
 
@@ -322,7 +318,7 @@ namespace OneCommander
             }
             catch (Exception fileException)
             {
-                string fileEx = fileException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileEx = fileException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileEx);
                 return false;
             }
@@ -368,7 +364,7 @@ namespace OneCommander
             }
             catch (Exception dirException)
             {
-                string fileDirEx = dirException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileDirEx = dirException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileDirEx);
                 return false;
             }
@@ -398,10 +394,10 @@ namespace OneCommander
 
             TextFiles.FileTextHelper a2do = new TextFiles.FileTextHelper();
 
-            string Path = a2do.ReadFileText(Filename);
+            string text = a2do.ReadFileText(Filename);
 
             ToDoFilename.Text = Filename;
-            btnAdd2DoText.Text = Path;
+            btnAdd2DoText.Text = text;
             PopupAdd2Do.IsOpen = true;
             ShowAdornerPopup(PopupAdd2Do, null);
             btnAdd2DoText.Focus();
@@ -508,17 +504,15 @@ namespace OneCommander
 
         #region - Batch Util Popup -
 
-        void OnBatchMoveClick(object sender, RoutedEventArgs e)
+        void OnBatchCopyClick(object sender, RoutedEventArgs e)
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders(CryptoHelper.LookupString(29294));
+            StringCollection paths = GetSelectedFilesFolders(CryptoHelper.LookupString(29294));
             EnterQuickCopy(paths, CryptoHelper.LookupString(28796));
         }
 
-        void OnBatchCopyClick(object sender, RoutedEventArgs e)
+        void OnBatchMoveClick(object sender, RoutedEventArgs e)
         {
-            StringCollection paths = new StringCollection();
-            paths = GetSelectedFilesFolders("Move");
+            StringCollection paths = GetSelectedFilesFolders("Move");
             EnterQuickCopy(paths, CryptoHelper.LookupString(28808));
         }
 
@@ -636,7 +630,7 @@ namespace OneCommander
             }
             catch (Exception fileException)
             {
-                string fileEx = fileException.Message.ToString().TrimEnd(new[] { '\r', '\n' });
+                string fileEx = fileException.Message.TrimEnd(new[] { '\r', '\n' });
                 TwoMessages(false, "", fileEx);
             }
         }
@@ -681,13 +675,13 @@ namespace OneCommander
                 {
                     cListEntry cle = (cListEntry)tb.DataContext;
 
-                    String BestFileName;
+                    String folder;
                     // A move that is marked done is opened at its destination and every other
                     // entry at its source. In both cases the file is passed along to be selected.
-                    if (cle.Operation=="Move" && cle.IsOK == "⇗") BestFileName = cle.FolderTo;
-                    else BestFileName = cle.FolderFrom;
+                    if (cle.Operation=="Move" && cle.IsOK == "⇗") folder = cle.FolderTo;
+                    else folder = cle.FolderFrom;
 
-                    OpenPath(BestFileName, new List<String>() { Path.GetFileName(cle.FileName) });
+                    OpenPath(folder, new List<String>() { Path.GetFileName(cle.FileName) });
                 }
             }
         }
@@ -704,13 +698,13 @@ namespace OneCommander
             {
                 return;
             }
-            string BestFileName;
+            string folder;
             try
             {
                 // GetDirectoryName can throw on a malformed tag, and the catch then drops the
                 // click.
-                BestFileName = Path.GetDirectoryName(btn.Tag.ToString());
-                OpenPath(BestFileName, new List<String>() { btn.Tag.ToString() });
+                folder = Path.GetDirectoryName(btn.Tag.ToString());
+                OpenPath(folder, new List<String>() { btn.Tag.ToString() });
             }
             catch
             {
@@ -786,7 +780,7 @@ namespace OneCommander
             }
         }
 
-        void ReloadDrives()
+        void ListNetworkComputers()
         {
             PrepareFolderPanel(0, "", false);
             ClearPanels(CryptoHelper.LookupString(26518));
@@ -826,18 +820,18 @@ namespace OneCommander
 
         void OnBreadcrumbMouseDown(object sender, MouseButtonEventArgs e)
         {
-            TextBlock BTN = (TextBlock)sender;
-            if (BTN == null) return;
+            TextBlock title = (TextBlock)sender;
+            if (title == null) return;
 
-            FolderListBox ListBox = (FolderListBox)FindVisualAncestor<ListBox>(BTN);
-            if (ListBox == null) return;
+            FolderListBox panel = (FolderListBox)FindVisualAncestor<ListBox>(title);
+            if (panel == null) return;
 
-            String path = ListBox.mPath;
+            String path = panel.mPath;
             
             // The panel's Tag holds its index in the panel list. Zip panels are reloaded through
             // the async loader, while folder panels reset the file list and set the path directly.
-            PrepareFolderPanel(Convert.ToInt32(ListBox.Tag), path, false);
-            if (ListBox.PanelContains != "Zip")
+            PrepareFolderPanel(Convert.ToInt32(panel.Tag), path, false);
+            if (panel.PanelContains != "Zip")
             {
                 txtStatus.Text = "";
                 ClearFileCollection();

@@ -37,7 +37,7 @@ namespace OneCommander
             return;
         }
 
-        private void btnPopupRecentEnterPressed(string mypath = null)
+        private void OpenPathFromRecentPopup(string mypath = null)
         {
             bool myReturn = false;
             if (mypath == null)
@@ -55,7 +55,7 @@ namespace OneCommander
 
         private void OnRecentPathOkClick(object sender, RoutedEventArgs e)
         {
-            btnPopupRecentEnterPressed();
+            OpenPathFromRecentPopup();
             return;
         }
 
@@ -63,7 +63,7 @@ namespace OneCommander
         {
             if (e.Key != Key.Return)
                 return;
-            btnPopupRecentEnterPressed();
+            OpenPathFromRecentPopup();
             return;
         }
 
@@ -71,9 +71,8 @@ namespace OneCommander
         {
             if (e.Key != Key.Return)
                 return;
-            ListBox li = (ListBox)sender;
 
-            OpenSelectedRecentFolder(li);
+            OpenSelectedRecentFolder((ListBox)sender);
         }
 
         #region "Batch worker"
@@ -123,8 +122,7 @@ namespace OneCommander
             var selectedItem = (PathData)lstQuickCopy.SelectedItem;
             if (selectedItem != null)
             {
-                string TargetFolder = selectedItem.FullPath;
-                CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), TargetFolder);
+                CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), selectedItem.FullPath);
             }
             return;
         }
@@ -303,24 +301,23 @@ namespace OneCommander
             var myFile = ph.Content;
             if ((myFile as FileData) == null)
                 return;
-            FileData lvi = (FileData)myFile;
-            OpenFileItem(lvi);
+            OpenFileItem((FileData)myFile);
         }
 
         #endregion "Batch worker"
 
         /// <summary>
-        /// Names are inverted relative to behavior: the expand button runs the collapse animation
-        /// and the contract button runs the expand animation.
+        /// The contract button runs the collapse animation here; the expand and search buttons run
+        /// the expand animation in OnExpandRightPanelClick.
         /// </summary>
-        private void OnExpandRightPanelClick(object sender, RoutedEventArgs e)
+        private void OnCollapseRightPanelClick(object sender, RoutedEventArgs e)
         {
             Duration duration = new Duration(TimeSpan.FromMilliseconds(300));
             Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);
             storyboard.Begin();
         }
 
-        private void OnContractRightPanelClick(object sender, RoutedEventArgs e)
+        private void OnExpandRightPanelClick(object sender, RoutedEventArgs e)
         {
             Duration duration = new Duration(TimeSpan.FromMilliseconds(300));
             Storyboard storyboard = CreateExpandPanelAnimation(PanelRight, duration);
@@ -563,7 +560,7 @@ namespace OneCommander
             PopupBatchSelect.PlacementTarget = btnBatchSelect;
             PopupBatchSelect.IsOpen = true;
         }
-        private void OnNewFolderPopupOpened(object sender, EventArgs e)
+        private void OnNewFolderClick(object sender, EventArgs e)
         {
             OpenNewFolderPopup();
         }
@@ -598,7 +595,7 @@ namespace OneCommander
             HideAdornerPopup();
         }
 
-        private bool PopNewOkCreate()
+        private bool CreateFolderFromPopup()
         {
             // With no folder lists open the index is -1 and nothing can be created.
             int myTabIndex = folderListBoxes.Count - 1;
@@ -645,17 +642,17 @@ namespace OneCommander
 
         private void OnCreateFolderClick(object sender, RoutedEventArgs e)
         {
-            PopNewOkCreate();
+            CreateFolderFromPopup();
         }
 
-        private void OnCreateFolderWithContentClick(object sender, RoutedEventArgs e)
+        private void OnCreateAndOpenFolderClick(object sender, RoutedEventArgs e)
         {
             OpenNewFolder();
         }
 
         #endregion "Add new Folder"
 
-        private void OnQuickCopyOkClick2(object sender, RoutedEventArgs e)
+        private void OnCreateFolderWithContentClick(object sender, RoutedEventArgs e)
         {
             AddSelectionToBatch();
         }

@@ -13,7 +13,6 @@ using System.Management;
 using System.Media;
 using System.Reactive.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -50,7 +49,6 @@ namespace OneCommander
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
             if (!Formatting.AncestorFinder.IsDeviceActive()) MessageBox.Show("Device is inactive");
@@ -157,10 +155,6 @@ namespace OneCommander
             RefreshDrives();
             logConstructor.Add("Elapsed 9: " + sw.ElapsedMilliseconds);
             
-            new ColumnDefinition();
-            
-            new ColumnDefinition();
-            
 
             // The tab list shows the tabs before the first one is inserted, so that InsertTab can
             // select it: everything below reads the selected tab.
@@ -261,10 +255,10 @@ namespace OneCommander
             
             var properGroupDescription = new PropertyGroupDescription("DriveType");
             fileCollectionView.GroupDescriptions.Add(properGroupDescription);
-            var derp = (CollectionView) CollectionViewSource.GetDefaultView(Drives.ItemsSource);
+            var driveView = (CollectionView) CollectionViewSource.GetDefaultView(Drives.ItemsSource);
             
             
-            foreach (CollectionViewGroup groupItem in derp.Groups)
+            foreach (CollectionViewGroup groupItem in driveView.Groups)
             {
                 string name = groupItem.Name.ToString();
                 ExpandersStates.Add(name);
@@ -303,15 +297,15 @@ namespace OneCommander
             logConstructor.Add("Elapsed 15: " + sw.ElapsedMilliseconds);
             
             // Use a WMI trigger to detect volume mounts/unmounts
-            watcherB = null;
+            volumeWatcher = null;
             try
             {
                 // This WMI query matches volume arrival (2) and removal (3) events only. If WMI is
                 // unavailable, construction or Start throws. The trigger then stays null and the
                 // user gets a message instead of a failed load.
-                watcherB = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
-                watcherB.EventArrived += OnVolumeEvent;
-                watcherB.Start();
+                volumeWatcher = new ManagementEventWatcher("SELECT * FROM Win32_VolumeChangeEvent WHERE EventType = 2 OR EventType = 3");
+                volumeWatcher.EventArrived += OnVolumeEvent;
+                volumeWatcher.Start();
             }
             catch
             {
@@ -459,7 +453,6 @@ namespace OneCommander
             RunStartupTasksAsync();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilesGotMouseCapture(object sender, MouseEventArgs e)
         {
             // Only captures by the scrollbar thumb are tracked. The flag is set while the user
@@ -470,7 +463,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilesLostMouseCapture(object sender, MouseEventArgs e)
         {
             // This mirrors the handler above: the flag is cleared only when a Thumb releases
@@ -485,7 +477,6 @@ namespace OneCommander
         /// A new listing starts with the scroll thumb released, so nothing keeps waiting for a drag
         /// on the list that was cleared.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResumeScrolling()
         {
             Flags.PlaybackFlags.IsScrollThumbCaptured = false;
@@ -495,7 +486,6 @@ namespace OneCommander
         /// The folder to open from the command line: the first argument, quotes removed, that names
         /// an existing folder; null when there is none.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string ParseDirectoryArg(string[] args)
         {
             foreach (string arg in args)
@@ -507,7 +497,6 @@ namespace OneCommander
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleNoOp(object sender, RoutedEventArgs e)
         {
         }

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -33,19 +32,16 @@ namespace OneCommander
                 }
             }));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetIsNumeric(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsNumericProperty);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetIsNumeric(DependencyObject obj, bool value)
         {
             obj.SetValue(IsNumericProperty, value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewKeyUp(object sender, KeyEventArgs e)
         {
             // Selecting on key up after Tab lets the next entry replace the whole value.
@@ -55,7 +51,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Space is blocked here because it does not reach PreviewTextInput, so the text filter
@@ -63,12 +58,11 @@ namespace OneCommander
             e.Handled = e.Key == Key.Space;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Only the first character of the composition is tested, so pasted or multi-character
             // input is judged by its first character.
-            var text = e.Text.ToString()[0];
+            var text = e.Text[0];
             // Only 0 to 9 pass; other Unicode digits and numeric characters would not parse later.
             e.Handled = text < '0' || text > '9';
         }

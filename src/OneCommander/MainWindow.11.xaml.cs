@@ -9,7 +9,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Management;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -47,7 +46,6 @@ namespace OneCommander
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AnimateElementToTarget(FrameworkElement obj, FrameworkElement sourceObject, FrameworkElement destinationObject)
         {
             // Both positions are taken relative to WholeWindow so that the translation values
@@ -121,7 +119,6 @@ namespace OneCommander
             obj.BeginAnimation(OpacityProperty, fade);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilePreviewRequested(object sender, RoutedEventArgs e)
         {
             Image image = new Image();
@@ -135,14 +132,12 @@ namespace OneCommander
             AnimateElementToTarget(image, c, btnBatchRerun);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnRecentFolderMouseDown(object sender, MouseButtonEventArgs e)
         {
             ListBox recentfolders = (ListBox)sender;
             OpenSelectedRecentFolder(recentfolders);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OpenSelectedRecentFolder(ListBox recentfolders)
         {
             PathData pathdata = (PathData)recentfolders.SelectedItem;
@@ -164,7 +159,6 @@ namespace OneCommander
             HideAdornerPopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnAboutClick(object sender, RoutedEventArgs e)
         {
             About about = new About();
@@ -175,13 +169,11 @@ namespace OneCommander
             about.ShowDialog();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDuplicateClick(object sender, RoutedEventArgs e)
         {
             DuplicateOpen(sender);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DuplicateOpen(object sender, string nonSelectedFile = null)
         {
             var filenames = new List<string>();
@@ -224,13 +216,11 @@ namespace OneCommander
             ShowAdornerPopup(PopupDuplicate, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDuplicatePopupClosed(object sender, EventArgs e)
         {
             ResetDuplicatePopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResetDuplicatePopup()
         {
             PopDuplicateFilename.Text = "";
@@ -238,13 +228,11 @@ namespace OneCommander
             HideAdornerPopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDuplicateCancelClick(object sender, RoutedEventArgs e)
         {
             ResetDuplicatePopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConfirmDuplicate()
         {
             if (string.IsNullOrWhiteSpace(PopDuplicateFilename.Text))
@@ -282,7 +270,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDuplicateOkClick(object sender, RoutedEventArgs e)
         {
             if (SelectedPaths.Count == 0)
@@ -298,7 +285,6 @@ namespace OneCommander
             HideAdornerPopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDuplicateFilenameKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
@@ -313,7 +299,6 @@ namespace OneCommander
         /// Runs off the UI thread: copies or moves oldFile to newFile. A failure is shown with the
         /// new name as its title.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DuplicateOperation(string oldFile, string newFile, string newName, DupOpMovingType movingType)
         {
             JobBegins(new string[] { newFile });
@@ -339,19 +324,16 @@ namespace OneCommander
         /// A file job starts off the UI thread: the status line names its target files until
         /// JobFinishes.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void JobBegins(string[] files)
         {
             ShowNeutralMessage(string.Join(", ", files.Select(f => Path.GetFileName(f))), true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void JobFinishes()
         {
             ClearMessage();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTogglePreviewClick(object sender, RoutedEventArgs e)
         {
             if (PreviewPanel.Visibility == Visibility.Collapsed)
@@ -368,7 +350,6 @@ namespace OneCommander
         /// Opens the preview panel on the file selected in the file list; with no file selected
         /// nothing happens.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ShowPreviewForSelection()
         {
             FileData file = Files1.SelectedItem as FileData;
@@ -381,7 +362,6 @@ namespace OneCommander
             MyPreviewControl.File = file;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HidePreview()
         {
             ResetPreview(true);
@@ -390,7 +370,6 @@ namespace OneCommander
         /// <summary>
         /// Empties the preview, stopping any media it plays; with hide set the panel closes too.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResetPreview(bool hide)
         {
             MyPreviewControl.Clear();
@@ -400,7 +379,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFolderSplitterDragCompleted(object sender, DragCompletedEventArgs e)
         {
             GridSplitterFiles.Height = 40;
@@ -428,7 +406,6 @@ namespace OneCommander
             AnimateResize(true, -1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFolderSplitterDragStarted(object sender, DragStartedEventArgs e)
         {
             // This records the starting width that the drag-completed handler compares against.
@@ -438,7 +415,6 @@ namespace OneCommander
             GridSplitterFiles.Height = LineBetweenFoldersAndFiles.ActualHeight;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFilesDrop(object sender, DragEventArgs e)
         {
             string destinationFolder = Settings.Default.CurrentPath;
@@ -472,7 +448,6 @@ namespace OneCommander
         /// that resolve to a file system path are queued to move into the destination; shell
         /// objects without one cannot be moved and are left out.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MoveFromShellDrop(DragEventArgs e, string destination)
         {
             System.IO.MemoryStream stream = e.Data.GetData("ShellIDList") as System.IO.MemoryStream;
@@ -513,7 +488,6 @@ namespace OneCommander
             BatchWorker.Run();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnQuickActionClick(object sender, RoutedEventArgs e)
         {
             DriveListActions.NewQuickAccessPin(driveItems);
@@ -521,13 +495,11 @@ namespace OneCommander
             ShowNeutralMessage((string)Application.Current.FindResource("FolderBookmarkAddedMsg"), false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnQuickActionAltClick(object sender, RoutedEventArgs e)
         {
             DriveListActions.RemoveQuickAccessPin(driveItems);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Drives_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The press position is stored so ListViewPreviewMouseMove can tell a click from the
@@ -562,7 +534,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ListViewPreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
@@ -577,7 +548,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeginDriveDrag(MouseEventArgs e)
         {
             // No bookmark drag starts while the quick-copy OK button is showing.
@@ -628,7 +598,6 @@ namespace OneCommander
             drivePresenter.SaveDrives(driveItems);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ShowDriveDragOverlay()
         {
             //creates the overlay that let the draggable item be visible at every place of the window
@@ -649,7 +618,6 @@ namespace OneCommander
             adornerLayer.Add(dragOverlay);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDriveDrop(object sender, DragEventArgs e)
         {
 
@@ -705,7 +673,6 @@ namespace OneCommander
             ExitQuickCopy();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CopyFileToExecutableFolder(object file)
         {
             if (file == null)
@@ -756,7 +723,6 @@ namespace OneCommander
             });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void PopupNewFileOpen(object sender)
         {
             PopupNewFile.Focus();
@@ -796,14 +762,12 @@ namespace OneCommander
             NewFilesList.Focus();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CloseNewFilePopup()
         {
             PopupNewFile.IsOpen = false;
             HideAdornerPopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNewFileConfirmClick(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(PopupNewFileFilename.Text))
@@ -848,13 +812,11 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNewFileCancelClick(object sender, RoutedEventArgs e)
         {
             CloseNewFilePopup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNewFileSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             object selectedFile = NewFilesList.SelectedItem;
@@ -869,14 +831,12 @@ namespace OneCommander
             PopupNewFileFilename.Text = fileName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNewFileFilenameMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             PopupNewFileFilename.SelectAll();
             PopupNewFileFilename.Focus();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnOpenAppFolderClick(object sender, RoutedEventArgs e)
         {
             string path = Assembly.GetExecutingAssembly().Location;

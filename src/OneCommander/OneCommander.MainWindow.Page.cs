@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
@@ -33,9 +32,7 @@ namespace OneCommander
     {
         public double Files1TotalMB
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this._Files1TotalMB; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // The event is raised only on a real change, so equal values cause no rebinding.
@@ -51,7 +48,6 @@ namespace OneCommander
             add { propertyChangedHandler += value; }
             remove { propertyChangedHandler -= value; }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void OnPropertyChanged(string propertyName)
         {
             if (propertyChangedHandler != null)
@@ -60,7 +56,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isUNCPath(String mypath)
         {
             // Only the first character is checked, so any path starting with a backslash counts as
@@ -69,7 +64,6 @@ namespace OneCommander
 
         }
         #region Drop Fonctions
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SubscribeToFiles(IObservable<FileData> sequence)
         {
             sequence.Subscribe(AddFileItem);
@@ -78,14 +72,12 @@ namespace OneCommander
         #endregion
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearTabSelection()
         {
             TabData seletedtab = (TabData)TabList2.SelectedItem;
             if (seletedtab != null){
                 seletedtab.selection.Clear(); }
             }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RestoreFileSelection(List<FileData> sel)
         {
             // The handler is detached while items are added one by one, so OnSelectionChanged does
@@ -101,12 +93,10 @@ namespace OneCommander
 
             UpdateButtonVisibility();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoNothing2()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         bool HasOperationWithoutMessage(List<cListEntry> LE)
         {
             // Returns true when any "file" entry has a missing or whitespace-only Message; an
@@ -124,7 +114,6 @@ namespace OneCommander
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadThumbnail(string mypath)
         {
             var img = new System.Windows.Media.Imaging.BitmapImage();
@@ -148,7 +137,6 @@ namespace OneCommander
         }
 
         #region Order Fonctions
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ApplyFileGrouping(object sender, RoutedEventArgs e)
         {
             ICollectionView cv = System.Windows.Data.CollectionViewSource.GetDefaultView(Files1.ItemsSource);
@@ -163,7 +151,6 @@ namespace OneCommander
                 }
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearFileGrouping(object sender, RoutedEventArgs e)
         {
             fileCollectionView = (CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(Files1.ItemsSource);
@@ -172,7 +159,6 @@ namespace OneCommander
         #endregion
 
         #region Drives tree
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshDrives()
         {
 
@@ -235,14 +221,12 @@ namespace OneCommander
             AddCurrentFolderButton();
             Tabs.ResetList(driveItems);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddCurrentFolderButton()
         {
             AddCurrentButton.ButtonType = @"fulllist";
             AddCurrentButton.DriveType = @"bitmap";
             driveItems.Add(AddCurrentButton);
         } // Add Drive Choice Button
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddComputerEntry()
         {
             SpecialDrive sysplaceholder = new SpecialDrive();
@@ -252,7 +236,6 @@ namespace OneCommander
             sysplaceholder.DriveType = "comp";
             driveItems.Add(sysplaceholder);
         } // Add Computer MagicBox
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddSpecialFolders()
         {
             SpecialDrive doskleplaceholder = new SpecialDrive();
@@ -333,7 +316,6 @@ namespace OneCommander
                 driveItems.Add(todlink);
             }
         } // Add Links
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveSpecialDrive(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
@@ -349,7 +331,6 @@ namespace OneCommander
         {
             DriveListActions.NewQuickAccessPin(driveItems);
         } //Add Pin
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string SelectDriveForPath(string path = "")
         {
             string selectedPath = null;
@@ -489,7 +470,6 @@ namespace OneCommander
 
         #region Front page GRID
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnColumnSizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Pins the column's maximum width to its current width.
@@ -503,11 +483,9 @@ namespace OneCommander
 
         #region Super Buttons Control
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearButtonStates()
         {
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HideFileOperationButtons()
         {
             BtnRename.Visibility = Visibility.Collapsed;
@@ -518,7 +496,6 @@ namespace OneCommander
             BtnPreview.Visibility = Visibility.Collapsed;
             BtnFileProcessor.Visibility = Visibility.Collapsed;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateButtonVisibility()
         {
 
@@ -576,7 +553,6 @@ namespace OneCommander
             }
         } //Manage Button Visualizations
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RenameSelectedFiles(object sender, EventArgs e)
         {
             for (int i = 0; i < Files1.SelectedItems.Count; i++)
@@ -593,7 +569,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IntPtr HandleWindowMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             NotifyInfos myNotify;
@@ -654,7 +629,6 @@ namespace OneCommander
         }
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnregisterHotKeyOnClose(object sender, EventArgs e)
         {
             // An id of 0 means no hot key was registered, so nothing is unregistered.

@@ -11,7 +11,6 @@ using System.Windows.Input.StylusPlugIns;
 using System.ComponentModel;
 using System.Windows.Threading;
 using OneCommander.Properties;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Linq;
 using System.Security.Permissions;
@@ -283,7 +282,6 @@ namespace OneCommander
 			Button but = (Button)sender;
 			PopupRecentFolders.IsOpen = true;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ClearPanels(string path = null)
 		{
 			for (int i = 0; i < folderListBoxes.Count; i++)
@@ -514,7 +512,6 @@ namespace OneCommander
 
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyThumbListView()
 		{
 			Files1.ItemContainerStyle = (Style)this.FindResource("menuButton_no_img4");

@@ -10,7 +10,6 @@ namespace OneCommander {
     using System.Reactive;
     using System.Reactive.Linq;
     using System.Runtime;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Remoting.Messaging;
     using System.Security.Policy;
     using System.Security.Principal;
@@ -29,7 +28,6 @@ namespace OneCommander {
     /// MainWindow
     /// </summary>
     public partial class MainWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void MoveSelection(bool open, string direction = "")
         {
             System.Windows.IInputElement focused = System.Windows.Input.FocusManager.GetFocusedElement(this);
@@ -294,7 +292,6 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FocusListAt(int index)
         {
             if (((index < 0) 
@@ -325,7 +322,6 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FocusFiles1()
         {
             System.Windows.Controls.ListBoxItem selected = (Files1.ItemContainerGenerator.ContainerFromItem(Files1.SelectedItem) as System.Windows.Controls.ListBoxItem);
@@ -343,7 +339,6 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static System.Windows.Media.Visual GetDescendantByType(System.Windows.Media.Visual element, System.Type type)
         {
             if ((element == null))
@@ -376,7 +371,6 @@ namespace OneCommander {
             return found;
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FocusLastPane()
         {
             System.Windows.Controls.ListBoxItem item;
@@ -434,14 +428,12 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Files1Refresh()
         {
             string path = OneCommander.Properties.Settings.Default.CurrentPath;
             LoadFolderAsync(path, "", null, false);
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void EnterQuickCopy(System.Collections.Specialized.StringCollection files, string operation)
         {
             if ((files.Count > 0))
@@ -502,7 +494,6 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ExitQuickCopy()
         {
             ButtonsPanel.Visibility = System.Windows.Visibility.Visible;
@@ -528,7 +519,6 @@ namespace OneCommander {
             }
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowAdornerPopup(System.Windows.UIElement element, string message = null)
         {
             System.Collections.Generic.List<System.Windows.UIElement> elements = new System.Collections.Generic.List<System.Windows.UIElement>();
@@ -547,7 +537,6 @@ namespace OneCommander {
             adornerPopup.PreviewMouseUp += new System.Windows.Input.MouseButtonEventHandler(OnPopupPreviewMouseUp);
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HideAdornerPopup()
         {
             FixFPU();
@@ -562,13 +551,11 @@ namespace OneCommander {
             FocusFirstSelectedFile();
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnPopupPreviewMouseUp(object sender, System.EventArgs e)
         {
             HideAdornerPopup();
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RemoveTempTab()
         {
             if ((Tabs.GetTabs().Count < 1))
@@ -588,7 +575,6 @@ namespace OneCommander {
             RestoreTabSelection();
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RestoreTabSelection()
         {
             if (((TabList2.SelectedItem == null) 
@@ -616,7 +602,6 @@ namespace OneCommander {
             }
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnQuickCopyCancelClick(object sender, System.Windows.RoutedEventArgs e)
         {
             ExitQuickCopy();
@@ -634,7 +619,6 @@ namespace OneCommander {
                 , false);
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CopyPendingFiles(string operation, string destination = null)
         {
             if ((destination == null))
@@ -665,7 +649,6 @@ namespace OneCommander {
             BatchWorker.Run();
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnQuickCopyOkClick(object sender, System.Windows.RoutedEventArgs e)
         {
             object selected = lstQuickCopy.SelectedItem;
@@ -691,7 +674,6 @@ namespace OneCommander {
             CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), null);
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnClearRecentClick2(object sender, System.Windows.RoutedEventArgs e)
         {
             RecentDestinationsList.ClearList();
@@ -702,7 +684,6 @@ namespace OneCommander {
             lstRecentPaths.DataContext = FavoritePaths._PathCollection;
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsDestinationValid()
         {
             System.Collections.Generic.List<string> parts = Formatting.AncestorFinder.SplitPath(folderListBoxes[(folderListBoxes.Count() - 1)].mPath);
@@ -735,7 +716,6 @@ namespace OneCommander {
             return true;
         }
         
-        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DrawSpeedGraph()
         {
             System.Windows.Media.StreamGeometry geometry = new System.Windows.Media.StreamGeometry();

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +16,6 @@ namespace OneCommander
 {
     public partial class MainWindow
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         async Task LoadPathAsync(string fullpath, string Filter)
         {
             Files1.Cursor = System.Windows.Input.Cursors.AppStarting;
@@ -37,7 +35,6 @@ namespace OneCommander
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         async Task LoadFolderAsync(string fullpath, string Filter, List<string> selection = null, bool resizeFast = false)
         {
             // Ask Network acces

@@ -247,7 +247,7 @@ namespace OneCommander
             PopupNewFileOpen(folderListBoxes[folderListBoxes.Count() - 1]);
         }
 
-        private void OnSecondaryAction(object sender, EventArgs e)
+        private void OnNewFolderMenuClick(object sender, EventArgs e)
         {
             //run command
             OpenNewFolderPopup();

@@ -851,7 +851,7 @@ namespace OneCommander
                                 if (BtnNewFolder.Visibility == Visibility.Visible)
                                 {
                                     System.Windows.Forms.ToolStripMenuItem menustrip_newfolder = contextmenu.Items.Add((string)Application.Current.FindResource("Context_NewFolder")) as System.Windows.Forms.ToolStripMenuItem;
-                                    menustrip_newfolder.Click += OnSecondaryAction;
+                                    menustrip_newfolder.Click += OnNewFolderMenuClick;
                                 }
                             }
                             

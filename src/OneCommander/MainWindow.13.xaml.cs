@@ -253,7 +253,7 @@ namespace OneCommander
             OpenNewFolderPopup();
         }
 
-        private void OnOpenSelectedFile(object sender, EventArgs e)
+        private void OnCopyToTemplatesMenuClick(object sender, EventArgs e)
         {
             // Only the first selected item is used, so at least one item must be selected.
             CopyFileToExecutableFolder(Files1.SelectedItems[0]);

@@ -871,7 +871,7 @@ namespace OneCommander
                         else if (sender0 == null)
                         {
                             System.Windows.Forms.ToolStripMenuItem menustrip_openall = contextmenu.Items.Add((string)Application.Current.FindResource("Context_OpenAll")) as System.Windows.Forms.ToolStripMenuItem;
-                            menustrip_openall.Click += OnOpenSelectedFile;
+                            menustrip_openall.Click += OnCopyToTemplatesMenuClick;
 
                             System.Windows.Forms.ToolStripMenuItem menustrip_copyright = contextmenu.Items.Add((string)Application.Current.FindResource("Context_CopyRight")) as System.Windows.Forms.ToolStripMenuItem;
                             menustrip_copyright.Click += OnDuplicateOpen;

@@ -265,7 +265,7 @@ namespace OneCommander
             DuplicateOpen(Files1.ItemContainerGenerator.ContainerFromItem(Files1.SelectedItems[0]), null);
         }
 
-        private void OnRefreshAll(object sender, EventArgs e)
+        private void OnRenameMenuClick(object sender, EventArgs e)
         {
             //run command
             OpenRenameForSelection();

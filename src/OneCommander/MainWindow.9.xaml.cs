@@ -877,7 +877,7 @@ namespace OneCommander
                             menustrip_copyright.Click += OnDuplicateOpen;
 
                             System.Windows.Forms.ToolStripMenuItem menustrip_copyby = contextmenu.Items.Add((string)Application.Current.FindResource("Context_CopyRight")) as System.Windows.Forms.ToolStripMenuItem;
-                            menustrip_copyby.Click += OnRefreshAll;
+                            menustrip_copyby.Click += OnRenameMenuClick;
                         }
                     }
                     else

@@ -272,7 +272,7 @@ namespace OneCommander
 
         }
 
-        private void OnNavigateFirst(object sender, EventArgs e)
+        private void OnBatchCopyMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16824));
         }

@@ -927,7 +927,7 @@ namespace OneCommander
                         subMenu1.Text = "Context_CopyMove";
 
                         System.Windows.Forms.ToolStripMenuItem menustrip_CopyOneFileToBatch = contextmenu.Items.Add((string)Application.Current.FindResource("Context_CopyBatch")) as System.Windows.Forms.ToolStripMenuItem;
-                        menustrip_CopyOneFileToBatch.Click += OnNavigateFirst;
+                        menustrip_CopyOneFileToBatch.Click += OnBatchCopyMenuClick;
 
                         System.Windows.Forms.ToolStripMenuItem menustrip_BatchDelete = contextmenu.Items.Add((string)Application.Current.FindResource("Context_DeleteBatch")) as System.Windows.Forms.ToolStripMenuItem;
                         menustrip_BatchDelete.Click += OnNavigateSecond;

@@ -277,7 +277,7 @@ namespace OneCommander
             ShowFileProcessor(CryptoHelper.LookupString(16824));
         }
 
-        private void OnNavigateSecond(object sender, EventArgs e)
+        private void OnBatchDeleteMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16856));
         }

@@ -930,7 +930,7 @@ namespace OneCommander
                         menustrip_CopyOneFileToBatch.Click += OnBatchCopyMenuClick;
 
                         System.Windows.Forms.ToolStripMenuItem menustrip_BatchDelete = contextmenu.Items.Add((string)Application.Current.FindResource("Context_DeleteBatch")) as System.Windows.Forms.ToolStripMenuItem;
-                        menustrip_BatchDelete.Click += OnNavigateSecond;
+                        menustrip_BatchDelete.Click += OnBatchDeleteMenuClick;
 
                         System.Windows.Forms.ToolStripMenuItem menustrip_BatchErase = contextmenu.Items.Add((string)Application.Current.FindResource("Context_EraseBatch")) as System.Windows.Forms.ToolStripMenuItem;
                         menustrip_BatchErase.Click += OnNavigateThird;

@@ -282,7 +282,7 @@ namespace OneCommander
             ShowFileProcessor(CryptoHelper.LookupString(16856));
         }
 
-        private void OnNavigateThird(object sender, EventArgs e)
+        private void OnBatchEraseMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16902));
         }

@@ -933,7 +933,7 @@ namespace OneCommander
                         menustrip_BatchDelete.Click += OnBatchDeleteMenuClick;
 
                         System.Windows.Forms.ToolStripMenuItem menustrip_BatchErase = contextmenu.Items.Add((string)Application.Current.FindResource("Context_EraseBatch")) as System.Windows.Forms.ToolStripMenuItem;
-                        menustrip_BatchErase.Click += OnNavigateThird;
+                        menustrip_BatchErase.Click += OnBatchEraseMenuClick;
 
                         subMenu1.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { menustrip_CopyOneFileToBatch, menustrip_BatchDelete, menustrip_BatchErase });
                         contextmenu.Items.Add(subMenu1);

@@ -119,7 +119,7 @@ namespace OneCommander
             obj.BeginAnimation(OpacityProperty, fade);
         }
 
-        private void OnFilePreviewRequested(object sender, RoutedEventArgs e)
+        private void OnAnimateToBatchClick(object sender, RoutedEventArgs e)
         {
             Image image = new Image();
             // Only the first selected item is animated, even when several are selected.

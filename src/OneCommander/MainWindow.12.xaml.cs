@@ -241,7 +241,7 @@ namespace OneCommander
             scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
         }
 
-        private void OnOpenFolderClick(object sender, RoutedEventArgs e)
+        private void OnProcessSelectionClick(object sender, RoutedEventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16824));
         }

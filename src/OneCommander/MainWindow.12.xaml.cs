@@ -333,7 +333,7 @@ namespace OneCommander
             feedbackWindow.AddSettings(feedbackInfo);
         }
 
-        private void OnHomeClick(object sender, RoutedEventArgs e)
+        private void OnFileProcessorClick(object sender, RoutedEventArgs e)
         {
             ShowFileProcessor("");
         }

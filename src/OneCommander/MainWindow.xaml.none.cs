@@ -550,7 +550,7 @@ namespace OneCommander
 			}
 		}
 
-		private void OnPanelsLayoutChanged(object sender, EventArgs e)
+		private void OnFolderUpClick(object sender, EventArgs e)
 		{
 			FocusLastPane();
 		}

@@ -674,7 +674,7 @@ namespace OneCommander {
             CopyPendingFiles(BtnQuickCopyOK.Tag.ToString(), null);
         }
         
-        private void OnClearRecentClick2(object sender, System.Windows.RoutedEventArgs e)
+        private void OnClearRecentDestinationsClick(object sender, System.Windows.RoutedEventArgs e)
         {
             RecentDestinationsList.ClearList();
             FavoritePaths.ClearList();

@@ -358,7 +358,7 @@ namespace OneCommander
                 return;
             }
         }
-        private void OnListEmptyAreaClick(object sender, MouseButtonEventArgs e)
+        private void OnListRightClick(object sender, MouseButtonEventArgs e)
         {
             ListBox listBox = (ListBox)sender;
             if (listBox == null)

@@ -180,7 +180,7 @@ namespace OneCommander
             myFFBox.PreviewMouseLeftButtonDown += OnListMouseDown;
             myFFBox.PreviewMouseLeftButtonUp += OnListClickSelect;
             myFFBox.PreviewMouseDoubleClick += OnListDoubleClick;
-            myFFBox.MouseRightButtonUp += OnListEmptyAreaClick;
+            myFFBox.MouseRightButtonUp += OnListRightClick;
             myFFBox.Drop += OnFileDrop;
             myFFBox.DragEnter += OnListDragOver;
         }

@@ -502,7 +502,7 @@ namespace OneCommander
 
         private void Drives_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // The press position is stored so ListViewPreviewMouseMove can tell a click from the
+            // The press position is stored so Drives_PreviewMouseMove can tell a click from the
             // start of a drag.
             dragOrigin = e.GetPosition(null);
 
@@ -534,7 +534,7 @@ namespace OneCommander
             }
         }
 
-        private void ListViewPreviewMouseMove(object sender, MouseEventArgs e)
+        private void Drives_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {

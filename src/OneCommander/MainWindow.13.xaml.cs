@@ -48,7 +48,7 @@ namespace OneCommander
             return entry.isOkFlag == CryptoHelper.LookupString(1102);
         }
 
-        private void OnRefreshRequested(object sender, EventArgs e)
+        private void OnResizeAnimationCompleted(object sender, EventArgs e)
         {
             RemoveCollapsedFolders();
         }

@@ -242,7 +242,7 @@ namespace OneCommander
 			// HoldEnd keeps the animated widths after completion, since the animation owns the
 			// Width property.
 			sb.FillBehavior = FillBehavior.HoldEnd;
-			sb.Completed += OnRefreshRequested;
+			sb.Completed += OnResizeAnimationCompleted;
 
 			//only to full animation WHEN needed
 			if (totalChangeAmount < 1)

@@ -699,7 +699,7 @@ namespace OneCommander
                         var itm = (focusedControl as DependencyObject).FindAncestor<FolderListBox>();
                         if (itm == null)
                             return;
-                        FocusLastPane();
+                        GoToParentFolder();
                     }
                     else if (e.Key == Key.Down) //the Key of the Arrow
                     {

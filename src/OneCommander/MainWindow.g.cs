@@ -371,7 +371,7 @@ namespace OneCommander {
             return found;
         }
         
-        private void FocusLastPane()
+        private void GoToParentFolder()
         {
             System.Windows.Controls.ListBoxItem item;
             object selectedObject;

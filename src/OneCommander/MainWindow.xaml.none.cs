@@ -552,7 +552,7 @@ namespace OneCommander
 
 		private void OnFolderUpClick(object sender, EventArgs e)
 		{
-			FocusLastPane();
+			GoToParentFolder();
 		}
 
 		private void OnClearRecentClick(object sender, RoutedEventArgs e)

@@ -175,7 +175,7 @@ namespace OneCommander
         // under _fileCollectionLock; anything that touches controls goes through the dispatcher.
         private void OnFolderCreated(object sender, System.IO.FileSystemEventArgs e)
         {
-            new ChangedEventState { Owner = this, CreateArgs = e }.AddCreatedFile();
+            new CreatedEventState { Owner = this, CreateArgs = e }.AddCreatedFile();
         }
 
         private void OnFolderChanged(object sender, System.IO.FileSystemEventArgs e)
@@ -346,7 +346,7 @@ namespace OneCommander
             }
         }
 
-        private sealed class ChangedEventState
+        private sealed class CreatedEventState
         {
             public MainWindow Owner;
             public System.IO.FileSystemEventArgs CreateArgs;

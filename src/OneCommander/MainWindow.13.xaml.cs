@@ -108,7 +108,7 @@ namespace OneCommander
             return file.Extension;
         }
 
-        private void RefreshFromProvider()
+        private void CheckForUpdates()
         {
             ResultContext context = new ResultContext();
             context.Owner = this;

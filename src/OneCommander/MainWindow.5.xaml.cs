@@ -82,7 +82,7 @@ namespace OneCommander
             if (Properties.Settings.Default.DayUpdateChecked != DateTime.Today.Day)
             {
                 ShowNeutralMessage("...Checking for updates", false);
-                var thread = new Thread(RefreshFromProvider);
+                var thread = new Thread(CheckForUpdates);
                 thread.IsBackground = true;
                 // The worker thread is STA and a background thread, so it can use COM/UI-bound
                 // APIs and will not keep the process alive on exit.

@@ -130,7 +130,7 @@ namespace OneCommander
             switch (e.NewEvent[CryptoHelper.LookupString(39330)].ToString()[0])
             {
                 case '2':
-                    Dispatcher.BeginInvoke(new Action(HandleExpanderAdded), new object[0]);
+                    Dispatcher.BeginInvoke(new Action(HandleVolumeArrival), new object[0]);
                     return;
                 case '3':
                     Dispatcher.BeginInvoke(new Action(HandleMissingFolder), new object[0]);
@@ -140,7 +140,7 @@ namespace OneCommander
             }
         }
 
-        private void HandleExpanderAdded()
+        private void HandleVolumeArrival()
         {
             // The state is added only once, so repeated events do not stack duplicates.
             if (!ExpandersStates.Contains(CryptoHelper.LookupString(39352)))

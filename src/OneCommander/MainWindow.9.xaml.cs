@@ -716,8 +716,8 @@ namespace OneCommander
                 {
                     // GetKeyState returns nonzero when the key is toggled or held, so this is true
                     // whenever NumLock is on.
-                    bool nonum = HotKeyApi.GetKeyState(HotKeyApi.VirtualKeys.NumLock) != 0;
-                    if (nonum == false)
+                    bool numLockOn = HotKeyApi.GetKeyState(HotKeyApi.VirtualKeys.NumLock) != 0;
+                    if (numLockOn == false)
                     {
                         WindowState = WindowState.Minimized;
                         e.Cancel = true;

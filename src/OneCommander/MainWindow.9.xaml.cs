@@ -748,11 +748,11 @@ namespace OneCommander
         /// <summary>
         /// Wraps a single path in a list so it shares the multi-item menu path.
         /// </summary>
-        private void ShowContextMenuForPath(string sender, object sender0 = null)
+        private void ShowContextMenuForPath(string path, object sender0 = null)
         {
             List<string> shellMenuList = new List<string>();
 
-            shellMenuList.Add(sender);
+            shellMenuList.Add(path);
 
             ShowContextMenu(shellMenuList, System.Windows.Forms.Control.MousePosition, sender0);
         }

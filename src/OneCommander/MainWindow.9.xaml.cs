@@ -911,9 +911,9 @@ namespace OneCommander
 
                     // Batch entries are offered only when no selected path is a directory.
                     bool NoBatchForOneFile = true;
-                    foreach (string Creator in f)
+                    foreach (string SelectedPath in f)
                     {
-                        if (Directory.Exists(Creator))
+                        if (Directory.Exists(SelectedPath))
                         {
                             NoBatchForOneFile = false;
                             break;

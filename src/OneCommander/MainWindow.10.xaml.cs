@@ -349,11 +349,11 @@ namespace OneCommander
             ListBoxItem item = ItemsControl.ContainerFromElement((ListBox)sender, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (item == null)
                 return;
-            var aaa = item.Content;
+            var content = item.Content;
 
-            if (aaa is FileData)
+            if (content is FileData)
             {
-                FileData file = (FileData)aaa;
+                FileData file = (FileData)content;
                 OpenFileItem(file);
                 return;
             }

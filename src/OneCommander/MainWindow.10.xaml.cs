@@ -514,8 +514,7 @@ namespace OneCommander
             // The short delay lets the list generate its item containers before a container is
             // looked up by index.
             await Task.Delay(20);
-            var AAA = folderListBoxes;
-            var BBB = (FolderListBox)AAA[folderListBoxes.Count() - 1];
+            var BBB = folderListBoxes[folderListBoxes.Count() - 1];
 
             var CCC = BBB.SelectedItem;
             var ListBoxItemList = BBB.FolderCollection;

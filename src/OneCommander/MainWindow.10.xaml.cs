@@ -514,23 +514,23 @@ namespace OneCommander
             // The short delay lets the list generate its item containers before a container is
             // looked up by index.
             await Task.Delay(20);
-            var BBB = folderListBoxes[folderListBoxes.Count() - 1];
+            var folderList = folderListBoxes[folderListBoxes.Count() - 1];
 
-            var CCC = BBB.SelectedItem;
-            var ListBoxItemList = BBB.FolderCollection;
-            if (CCC == null)
+            var current = folderList.SelectedItem;
+            var ListBoxItemList = folderList.FolderCollection;
+            if (current == null)
             {
                 // With no current item, focus falls back to the first entry. First throws if the
                 // list is empty.
-                CCC = ListBoxItemList.First();
+                current = ListBoxItemList.First();
             }
-            int n = ListBoxItemList.IndexOf(CCC);
-            ListBoxItem xx = Files1.ItemContainerGenerator.ContainerFromIndex(n) as ListBoxItem;
+            int n = ListBoxItemList.IndexOf(current);
+            ListBoxItem container = Files1.ItemContainerGenerator.ContainerFromIndex(n) as ListBoxItem;
             // ContainerFromIndex returns null for items not realized by virtualization, so focus
             // is set only when a container exists.
-            if (!(xx is null))
+            if (!(container is null))
             {
-                xx.Focus();
+                container.Focus();
             }
         }
 

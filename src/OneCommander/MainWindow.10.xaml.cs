@@ -509,7 +509,7 @@ namespace OneCommander
             helper.Cancel();
         }
 
-        private async Task ProcessAsync(string newPath)
+        private async Task FocusFileAtFolderSelectionAsync(string newPath)
         {
             // The short delay lets the list generate its item containers before a container is
             // looked up by index.

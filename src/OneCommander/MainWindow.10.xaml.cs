@@ -614,11 +614,11 @@ namespace OneCommander
             sourcezoom.Duration = new Duration(TimeSpan.FromSeconds(1));
             sourcezoom.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
 
-            var translatexxxx =
+            var translate =
                 ((TranslateTransform)
                     (((TransformGroup)client.RenderTransform).Children[0]));
-            translatexxxx.BeginAnimation(TranslateTransform.XProperty, sourcedest);
-            translatexxxx.BeginAnimation(TranslateTransform.YProperty, sourcedest2);
+            translate.BeginAnimation(TranslateTransform.XProperty, sourcedest);
+            translate.BeginAnimation(TranslateTransform.YProperty, sourcedest2);
 
             var toZoom =
                 ((ScaleTransform)

@@ -549,7 +549,7 @@ namespace OneCommander
             MyLogger.ShowLog();
         }
 
-        private void ShowFileProcessor(string torrentName = "")
+        private void ShowFileProcessor(string operation = "")
         {
             if (fileProcessor == null)
             {
@@ -559,11 +559,11 @@ namespace OneCommander
             fileProcessor.Show();
             // With a name given, the current selection is queued with an empty second argument,
             // and the name is passed to SetOperation.
-            if (!String.IsNullOrWhiteSpace(torrentName))
+            if (!String.IsNullOrWhiteSpace(operation))
             {
                 fileProcessor.myFileProcessor
                     .AddFiles(GetSelectedFiles(), "");
-                fileProcessor.myFileProcessor.SetOperation(torrentName);
+                fileProcessor.myFileProcessor.SetOperation(operation);
             }
         }
 

@@ -556,7 +556,6 @@ namespace OneCommander
                 return;
             }
 
-            ListBox testListBox = Drives;
             ListBoxItem listBoxItem = Formatting.AncestorFinder.FindAncestor<ListBoxItem>((DependencyObject)e.OriginalSource);
 
             if (listBoxItem == null)
@@ -569,7 +568,7 @@ namespace OneCommander
                 return;
             }
 
-            SpecialDrive drive = (SpecialDrive)testListBox.ItemContainerGenerator.ItemFromContainer(listBoxItem);
+            SpecialDrive drive = (SpecialDrive)Drives.ItemContainerGenerator.ItemFromContainer(listBoxItem);
             // Permanent entries cannot be dragged. OnDriveDrop also refuses them as a source or a
             // target.
             if (drive.IsPermanent)

@@ -660,11 +660,10 @@ namespace OneCommander
                         droppedData.IsTab = false;
                         droppedData.DriveType = "UP";
                     }
-                    int offset = 0;
 
                     //remove the draggedData from ObservableCollection, and insert it right before the item it was dropped at.
                     driveItems.Remove(droppedData);
-                    driveItems.Insert(targetIndex + offset, droppedData);
+                    driveItems.Insert(targetIndex, droppedData);
                 }
             }
 

@@ -753,7 +753,7 @@ namespace OneCommander
             // NewFileCollection is cleared and refilled on every open, so the list always mirrors
             // the folder contents at the moment the popup opens.
             NewFilesList.ItemsSource = (CollectionView)CollectionViewSource.GetDefaultView(NewFileCollection);
-            PopupNewFile.PlacementTarget = (UIElement)thiswindow;
+            PopupNewFile.PlacementTarget = thiswindow;
             PopupNewFile.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
             PopupNewFile.IsOpen = true;
             ShowAdornerPopup(PopupNewFile, null);

@@ -823,10 +823,9 @@ namespace OneCommander
                 return;
             }
             FileData data = (FileData)selectedFile;
-            string fileName = data.FileName;
             // Choosing a template pre-fills the name box with the template's FileName, which the
             // user can then edit.
-            PopupNewFileFilename.Text = fileName;
+            PopupNewFileFilename.Text = data.FileName;
         }
 
         private void OnNewFileFilenameMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

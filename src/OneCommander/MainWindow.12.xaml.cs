@@ -21,21 +21,21 @@ namespace OneCommander
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged,IComponentConnector, IStyleConnector
     {
-        private void OnHelpLinkClick(object a, RoutedEventArgs b) //open Help Page 
+        private void OnHelpLinkClick(object sender, RoutedEventArgs e) //open Help Page 
         {
             Process.Start(@"https://github.com/brasafen-OC/OneCommander/wiki/Home");
         }
 
 
-        private void OnCurrentPathMouseDown(object a, MouseButtonEventArgs b)
+        private void OnCurrentPathMouseDown(object sender, MouseButtonEventArgs e)
         {
             ShowContextMenuForPath(Settings.Default.CurrentPath, Files1);
         }
 
 
-        private void OnFolderItemMouseDown(object a, MouseButtonEventArgs b)
+        private void OnFolderItemMouseDown(object sender, MouseButtonEventArgs e)
         {
-            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindAncestor<FolderListBox>((DependencyObject)a);
+            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindAncestor<FolderListBox>((DependencyObject)sender);
             // The click may come from an element outside a folder list, in which case no menu is
             // shown.
             if (FolderListEntry == null) { return; }

@@ -259,13 +259,11 @@ namespace OneCommander
 
             previewCancellation = new CancellationTokenSource();
             
-            int ms = 700;
-
             try
             {
                 // The message appears only if no new call comes within 700 ms. Each call cancels
                 // and restarts the wait.
-                await Task.Delay(ms, previewCancellation.Token);
+                await Task.Delay(700, previewCancellation.Token);
                 if (previewCancellation.IsCancellationRequested == false) { ShowNeutralMessage(CryptoHelper.LookupString(40844), false); }
             }
             catch (TaskCanceledException) { }

@@ -183,15 +183,15 @@ namespace OneCommander
 
             // A null result means the clipboard operation could not be determined, so nothing is
             // queued.
-            string destinationKey = ReadClipboardOperation();
-            if (destinationKey == null)
+            string operation = ReadClipboardOperation();
+            if (operation == null)
             {
                 TwoMessages(false, "", CryptoHelper.LookupString(42894));
                 return;
             }
 
             // Files must be fully queued before Run starts, so the await has to finish first.
-            await BatchWorker.AddFiles(fileDropList, destination, destinationKey);
+            await BatchWorker.AddFiles(fileDropList, destination, operation);
             BatchWorker.Run();
         }
 

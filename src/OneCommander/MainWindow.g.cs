@@ -529,8 +529,7 @@ namespace OneCommander {
             adornerPopup = new AdornerPopup(content, elements, null);
             if ((message != null))
             {
-                string text = message;
-                ShowNeutralMessage(text, false);
+                ShowNeutralMessage(message, false);
             }
             
             layer.Add(adornerPopup);

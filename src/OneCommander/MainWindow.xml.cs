@@ -271,16 +271,14 @@ namespace OneCommander
                 {
                     if (this.WatermarkTXT.Text == "")
                     {
-                        var Out = Application.Current.FindResource("40117");
-                        this.WatermarkTXT.Text = (string)Out;
+                        this.WatermarkTXT.Text = (string)Application.Current.FindResource("40117");
                     }
                 }
                 if (selection != null)
                 {
                     this.SelectFilesByNames(selection);
                 }
-                var wasSelectedI = this.Files1.SelectedItem;
-                this.Files1.ScrollIntoView(wasSelectedI);
+                this.Files1.ScrollIntoView(this.Files1.SelectedItem);
 
                 this.ClearButtonStates();
 

@@ -413,8 +413,7 @@ namespace OneCommander
 		/// </summary>
 		private void RestoreViewMode()
 		{
-			string thelast = Settings.Default.ViewModeLast;
-			switch (thelast)
+			switch (Settings.Default.ViewModeLast)
 			{
 				case "tile":
 					optIconsImages.IsChecked = true;

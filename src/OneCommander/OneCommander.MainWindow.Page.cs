@@ -501,7 +501,7 @@ namespace OneCommander
 
             // Files1 holds the selection in the file list, and TileSelection the selection in the
             // last folder column.
-            int FileSelection = (int)Files1.SelectedItems.Count;
+            int FileSelection = Files1.SelectedItems.Count;
             int TileSelection = 0;
             if (folderListBoxes.Count > 0) { TileSelection = folderListBoxes[folderListBoxes.Count - 1].SelectedItems.Count; }
             ClearButtonStates();

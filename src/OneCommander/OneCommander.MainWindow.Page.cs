@@ -238,39 +238,39 @@ namespace OneCommander
         } // Add Computer MagicBox
         private void AddSpecialFolders()
         {
-            SpecialDrive doskleplaceholder = new SpecialDrive();
-            doskleplaceholder.FolderName = Exts.LangXML("MenuCategory", "script2", "special_folders", this);
+            SpecialDrive startMenu = new SpecialDrive();
+            startMenu.FolderName = Exts.LangXML("MenuCategory", "script2", "special_folders", this);
             // No trailing backslash, so SelectDriveForPath matches the folder itself exactly and
             // its subfolders by the backslash after this path.
-            doskleplaceholder.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
-            doskleplaceholder.IsPermanent = true;
-            doskleplaceholder.DriveType = "meta";
-            driveItems.Add(doskleplaceholder);
+            startMenu.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
+            startMenu.IsPermanent = true;
+            startMenu.DriveType = "meta";
+            driveItems.Add(startMenu);
             // 
-            SpecialDrive dosklep = new SpecialDrive();
-            dosklep.FolderName = Exts.LangXML("MenuCategory", "script2", "special_desktop", this);
-            dosklep.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            dosklep.IsPermanent = true;
-            dosklep.DriveType = "meta";
-            driveItems.Add(dosklep);
+            SpecialDrive desktop = new SpecialDrive();
+            desktop.FolderName = Exts.LangXML("MenuCategory", "script2", "special_desktop", this);
+            desktop.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            desktop.IsPermanent = true;
+            desktop.DriveType = "meta";
+            driveItems.Add(desktop);
             // 
-            SpecialDrive doskle = new SpecialDrive();
-            doskle.FolderName = Exts.LangXML("MenuCategory", "script2", "special_userprofile", this);
-            doskle.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            doskle.IsPermanent = true;
-            doskle.DriveType = "meta";
-            driveItems.Add(doskle);
+            SpecialDrive userProfile = new SpecialDrive();
+            userProfile.FolderName = Exts.LangXML("MenuCategory", "script2", "special_userprofile", this);
+            userProfile.FolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            userProfile.IsPermanent = true;
+            userProfile.DriveType = "meta";
+            driveItems.Add(userProfile);
             // 
-            SpecialDrive fomlink = new SpecialDrive();
-            fomlink.FolderName = Exts.LangXML("MenuCategory", "script2", "special_dropbox", this);
+            SpecialDrive dropbox = new SpecialDrive();
+            dropbox.FolderName = Exts.LangXML("MenuCategory", "script2", "special_dropbox", this);
             var dropdir = Settings.Default.LocationDropbox;
             // Each optional cloud or to-do pin is only added when its setting is not empty.
             if (dropdir != "")
             {
-                fomlink.FolderPath = dropdir;
-                fomlink.IsPermanent = true;
-                fomlink.DriveType = "meta";
-                driveItems.Add(fomlink);
+                dropbox.FolderPath = dropdir;
+                dropbox.IsPermanent = true;
+                dropbox.DriveType = "meta";
+                driveItems.Add(dropbox);
             }
             // 
             SpecialDrive onelink = new SpecialDrive();

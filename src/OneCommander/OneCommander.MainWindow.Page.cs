@@ -562,9 +562,9 @@ namespace OneCommander
                 // without an extension, inside the folder of the last column.
                 if (dataitem.FileType == "png")
                 {
-                    string myExt = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, dataitem.FileName + "." + dataitem.FileType);
-                    string myFilename = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, dataitem.FileName + "_decoder");
-                    Rename(myExt, myFilename);
+                    string oldPath = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, dataitem.FileName + "." + dataitem.FileType);
+                    string newPath = Path.Combine(folderListBoxes[folderListBoxes.Count() - 1].mPath, dataitem.FileName + "_decoder");
+                    Rename(oldPath, newPath);
                 }
             }
         }

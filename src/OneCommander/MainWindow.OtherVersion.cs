@@ -1,5 +1,5 @@
 // Another version of MainWindow.LoadPathAsync and MainWindow.LoadFolderAsync, moved here unchanged
-// from OneCommander.MainWindow.Page.cs. The program's own versions stand in MainWindow.xml.cs. These
+// from OneCommander.MainWindow.Page.cs. The program's own versions stand in MainWindow.FolderLoading.cs. These
 // need names found nowhere in this program (Exts, ioVariables, gStatus, CurrentPathList, Hardcodet's
 // TaskbarIcon, invalidFolder, restart, appLoad, appPath), so this file stays out of the build.
 using System;

@@ -1,7 +1,8 @@
 // Another version of MainWindow.LoadPathAsync and MainWindow.LoadFolderAsync, moved here unchanged
-// from OneCommander.MainWindow.Page.cs. The program's own versions stand in MainWindow.FolderLoading.cs. These
-// need names found nowhere in this program (Exts, ioVariables, gStatus, CurrentPathList, Hardcodet's
-// TaskbarIcon, invalidFolder, restart, appLoad, appPath), so this file stays out of the build.
+// from MainWindow.DrivesAndButtons.cs. The program's own versions stand in
+// MainWindow.FolderLoading.cs. These need names found nowhere in this program (Exts, ioVariables,
+// gStatus, CurrentPathList, Hardcodet's TaskbarIcon, invalidFolder, restart, appLoad, appPath), so
+// this file stays out of the build.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

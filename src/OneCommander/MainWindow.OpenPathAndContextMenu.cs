@@ -748,13 +748,13 @@ namespace OneCommander
         /// <summary>
         /// Wraps a single path in a list so it shares the multi-item menu path.
         /// </summary>
-        private void ShowContextMenuForPath(string path, object sender0 = null)
+        private void ShowContextMenuForPath(string path, object source = null)
         {
             List<string> shellMenuList = new List<string>();
 
             shellMenuList.Add(path);
 
-            ShowContextMenu(shellMenuList, System.Windows.Forms.Control.MousePosition, sender0);
+            ShowContextMenu(shellMenuList, System.Windows.Forms.Control.MousePosition, source);
         }
 
         /// <summary>
@@ -765,7 +765,7 @@ namespace OneCommander
             return File.Exists(path);
         }
 
-        private void ShowContextMenu(List<string> f, System.Drawing.Point p, object sender0 = null)
+        private void ShowContextMenu(List<string> f, System.Drawing.Point p, object source = null)
         {
 
             // Resets the drag origin so a right-click is not later taken as the start of a drag.
@@ -775,18 +775,18 @@ namespace OneCommander
             if (f.Count() == 0)
                 return;
             
-            if (sender0 != null)
-                if ((UIElement)sender0 != null)
+            if (source != null)
+                if ((UIElement)source != null)
                 {
                     // The file list flashes together with its background and the last folder list.
                     // Any other sender flashes alone.
-                    if (sender0 == Files1)
+                    if (source == Files1)
                     {
                         FlashElements(this.Files1Background, folderListBoxes.Last());
                     }
                     else
                     {
-                        FlashElements((UIElement)sender0);
+                        FlashElements((UIElement)source);
                     }
                 }
             
@@ -809,10 +809,10 @@ namespace OneCommander
                         System.Windows.Forms.ToolStripMenuItem menustrip_open = contextmenu.Items.Add((string)Application.Current.FindResource("Open")) as System.Windows.Forms.ToolStripMenuItem;
                         menustrip_open.Click += delegate
                         {
-                            if (sender0 != null)
-                                if (sender0.GetType() == typeof(ListBoxItem))
+                            if (source != null)
+                                if (source.GetType() == typeof(ListBoxItem))
                                 {
-                                    ListBoxItem lbi = (ListBoxItem)sender0;
+                                    ListBoxItem lbi = (ListBoxItem)source;
                                     if (lbi.Content.GetType() == typeof(FileData))
                                     {
                                         OpenFile((lbi.Content as FileData).FullPath);
@@ -825,12 +825,12 @@ namespace OneCommander
                                 }
                                 else
                                 {
-                                    if (sender0.GetType() == typeof(PathTrimControl))
+                                    if (source.GetType() == typeof(PathTrimControl))
                                     {
                                         Properties.Settings.Default.LastSelect = "";
                                         OpenPath(f[0]);
                                     }
-                                    else if (sender0 == Files1)
+                                    else if (source == Files1)
                                     {
                                         OpenFile(f[0]);
                                     }
@@ -855,9 +855,9 @@ namespace OneCommander
                                 }
                             }
                             
-                            if (sender0 != null && sender0.GetType() == typeof(ListBoxItem))
+                            if (source != null && source.GetType() == typeof(ListBoxItem))
                             {
-                                ListBoxItem lbi = (ListBoxItem)sender0;
+                                ListBoxItem lbi = (ListBoxItem)source;
                                 if (lbi.Content.GetType() == typeof(FileData))
                                 {
                                     System.Windows.Forms.ToolStripMenuItem menustrip_copyright = contextmenu.Items.Add((string)Application.Current.FindResource("Context_CopyRight")) as System.Windows.Forms.ToolStripMenuItem;
@@ -868,7 +868,7 @@ namespace OneCommander
                                 }
                             }
                         }
-                        else if (sender0 == null)
+                        else if (source == null)
                         {
                             System.Windows.Forms.ToolStripMenuItem menustrip_openall = contextmenu.Items.Add((string)Application.Current.FindResource("Context_OpenAll")) as System.Windows.Forms.ToolStripMenuItem;
                             menustrip_openall.Click += OnCopyToTemplatesMenuClick;

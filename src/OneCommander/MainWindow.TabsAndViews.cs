@@ -369,15 +369,15 @@ namespace OneCommander
 					new PropertyPath(FolderListBox.WidthProperty));
 					sbpanel.Children.Add(myDoubleAnimation[i]);
 				}
-				DoubleAnimation myDoubleAnimation3 = new DoubleAnimation();
-				myDoubleAnimation3.Duration = TimeSpan.FromMilliseconds(400);
-				myDoubleAnimation3.From = Drives.RenderSize.Width;
-				myDoubleAnimation3.To = 160;
-				myDoubleAnimation3.EasingFunction = easeinpower;
-				Storyboard.SetTarget(myDoubleAnimation3, Drives);
-				Storyboard.SetTargetProperty(myDoubleAnimation3,
+				DoubleAnimation drivesAnimation = new DoubleAnimation();
+				drivesAnimation.Duration = TimeSpan.FromMilliseconds(400);
+				drivesAnimation.From = Drives.RenderSize.Width;
+				drivesAnimation.To = 160;
+				drivesAnimation.EasingFunction = easeinpower;
+				Storyboard.SetTarget(drivesAnimation, Drives);
+				Storyboard.SetTargetProperty(drivesAnimation,
 				new PropertyPath(FolderListBox.WidthProperty));
-				sbpanel.Children.Add(myDoubleAnimation3);
+				sbpanel.Children.Add(drivesAnimation);
 				// HoldEnd keeps the animated widths after the storyboard ends. Otherwise they
 				// would snap back.
 				sbpanel.FillBehavior = FillBehavior.HoldEnd;

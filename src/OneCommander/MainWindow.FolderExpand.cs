@@ -175,7 +175,7 @@ namespace OneCommander
 
                     if (FolderCount > 0)
                     {
-                        TimeSpan timeSpan = TimeSpan.FromMilliseconds((double)OneCommander.Properties.Settings.Default.FolderExpandAnimationLength);
+                        TimeSpan timeSpan = TimeSpan.FromMilliseconds(OneCommander.Properties.Settings.Default.FolderExpandAnimationLength);
                         DoubleAnimation[] animations = new DoubleAnimation[FolderCount];
                         for (int i = 0; i < FolderCount - 1; ++i)
                         {

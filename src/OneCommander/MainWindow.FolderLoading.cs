@@ -253,11 +253,11 @@ namespace OneCommander
                         }
                         catch
                         {
-                            var Out2 = Application.Current.FindResource("40055");
-                            TwoMessages(false, "", (string)Out2);
+                            var watchError = Application.Current.FindResource("40055");
+                            TwoMessages(false, "", (string)watchError);
                             // This text stays in the watermark because the empty-folder text below
                             // is only written when the watermark is empty.
-                            this.WatermarkTXT.Text = (string)Out2;
+                            this.WatermarkTXT.Text = (string)watchError;
                         }
                     }
                 }

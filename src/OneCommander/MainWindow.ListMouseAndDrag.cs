@@ -462,8 +462,8 @@ namespace OneCommander
                 var targetDirectoryRow = Formatting.AncestorFinder.FindAncestor<ListBoxItem>((DependencyObject)e.OriginalSource);
                 if (targetDirectoryRow == null)
                 {
-                    var targetDirectoryRow2 = Formatting.AncestorFinder.FindAncestor<FileBrowser.FileListBox>((DependencyObject)e.OriginalSource);
-                    targetDirectory = targetDirectoryRow2.GetCurrentPath();
+                    var targetList = Formatting.AncestorFinder.FindAncestor<FileBrowser.FileListBox>((DependencyObject)e.OriginalSource);
+                    targetDirectory = targetList.GetCurrentPath();
                 }
                 else if (targetDirectoryRow.Content.GetType() == typeof(FolderData))
                 {

@@ -1,11 +1,11 @@
 // Another version of MainWindow.LoadPathAsync and MainWindow.LoadFolderAsync, moved here unchanged
-// from OneCommander.MainWindow.Page.cs. The program's own versions stand in MainWindow.xml.cs. These
-// need names found nowhere in this program (Exts, ioVariables, gStatus, CurrentPathList, Hardcodet's
-// TaskbarIcon, invalidFolder, restart, appLoad, appPath), so this file stays out of the build.
+// from MainWindow.DrivesAndButtons.cs. The program's own versions stand in
+// MainWindow.FolderLoading.cs. These need names found nowhere in this program (Exts, ioVariables,
+// gStatus, CurrentPathList, Hardcodet's TaskbarIcon, invalidFolder, restart, appLoad, appPath), so
+// this file stays out of the build.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +17,6 @@ namespace OneCommander
 {
     public partial class MainWindow
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         async Task LoadPathAsync(string fullpath, string Filter)
         {
             Files1.Cursor = System.Windows.Input.Cursors.AppStarting;
@@ -37,7 +36,6 @@ namespace OneCommander
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         async Task LoadFolderAsync(string fullpath, string Filter, List<string> selection = null, bool resizeFast = false)
         {
             // Ask Network acces

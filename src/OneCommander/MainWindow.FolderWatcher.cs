@@ -48,7 +48,7 @@ namespace OneCommander
             return entry.isOkFlag == CryptoHelper.LookupString(1102);
         }
 
-        private void OnRefreshRequested(object sender, EventArgs e)
+        private void OnResizeAnimationCompleted(object sender, EventArgs e)
         {
             RemoveCollapsedFolders();
         }
@@ -108,7 +108,7 @@ namespace OneCommander
             return file.Extension;
         }
 
-        private void RefreshFromProvider()
+        private void CheckForUpdates()
         {
             ResultContext context = new ResultContext();
             context.Owner = this;
@@ -130,7 +130,7 @@ namespace OneCommander
             switch (e.NewEvent[CryptoHelper.LookupString(39330)].ToString()[0])
             {
                 case '2':
-                    Dispatcher.BeginInvoke(new Action(HandleExpanderAdded), new object[0]);
+                    Dispatcher.BeginInvoke(new Action(HandleVolumeArrival), new object[0]);
                     return;
                 case '3':
                     Dispatcher.BeginInvoke(new Action(HandleMissingFolder), new object[0]);
@@ -140,7 +140,7 @@ namespace OneCommander
             }
         }
 
-        private void HandleExpanderAdded()
+        private void HandleVolumeArrival()
         {
             // The state is added only once, so repeated events do not stack duplicates.
             if (!ExpandersStates.Contains(CryptoHelper.LookupString(39352)))
@@ -175,7 +175,7 @@ namespace OneCommander
         // under _fileCollectionLock; anything that touches controls goes through the dispatcher.
         private void OnFolderCreated(object sender, System.IO.FileSystemEventArgs e)
         {
-            new ChangedEventState { Owner = this, CreateArgs = e }.AddCreatedFile();
+            new CreatedEventState { Owner = this, CreateArgs = e }.AddCreatedFile();
         }
 
         private void OnFolderChanged(object sender, System.IO.FileSystemEventArgs e)
@@ -247,13 +247,13 @@ namespace OneCommander
             PopupNewFileOpen(folderListBoxes[folderListBoxes.Count() - 1]);
         }
 
-        private void OnSecondaryAction(object sender, EventArgs e)
+        private void OnNewFolderMenuClick(object sender, EventArgs e)
         {
             //run command
             OpenNewFolderPopup();
         }
 
-        private void OnOpenSelectedFile(object sender, EventArgs e)
+        private void OnCopyToTemplatesMenuClick(object sender, EventArgs e)
         {
             // Only the first selected item is used, so at least one item must be selected.
             CopyFileToExecutableFolder(Files1.SelectedItems[0]);
@@ -265,24 +265,24 @@ namespace OneCommander
             DuplicateOpen(Files1.ItemContainerGenerator.ContainerFromItem(Files1.SelectedItems[0]), null);
         }
 
-        private void OnRefreshAll(object sender, EventArgs e)
+        private void OnRenameMenuClick(object sender, EventArgs e)
         {
             //run command
             OpenRenameForSelection();
 
         }
 
-        private void OnNavigateFirst(object sender, EventArgs e)
+        private void OnBatchCopyMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16824));
         }
 
-        private void OnNavigateSecond(object sender, EventArgs e)
+        private void OnBatchDeleteMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16856));
         }
 
-        private void OnNavigateThird(object sender, EventArgs e)
+        private void OnBatchEraseMenuClick(object sender, EventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16902));
         }
@@ -346,7 +346,7 @@ namespace OneCommander
             }
         }
 
-        private sealed class ChangedEventState
+        private sealed class CreatedEventState
         {
             public MainWindow Owner;
             public System.IO.FileSystemEventArgs CreateArgs;

@@ -11,7 +11,6 @@ using System.Windows.Input.StylusPlugIns;
 using System.ComponentModel;
 using System.Windows.Threading;
 using OneCommander.Properties;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Linq;
 using System.Security.Permissions;
@@ -283,7 +282,6 @@ namespace OneCommander
 			Button but = (Button)sender;
 			PopupRecentFolders.IsOpen = true;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ClearPanels(string path = null)
 		{
 			for (int i = 0; i < folderListBoxes.Count; i++)
@@ -371,15 +369,15 @@ namespace OneCommander
 					new PropertyPath(FolderListBox.WidthProperty));
 					sbpanel.Children.Add(myDoubleAnimation[i]);
 				}
-				DoubleAnimation myDoubleAnimation3 = new DoubleAnimation();
-				myDoubleAnimation3.Duration = TimeSpan.FromMilliseconds(400);
-				myDoubleAnimation3.From = Drives.RenderSize.Width;
-				myDoubleAnimation3.To = 160;
-				myDoubleAnimation3.EasingFunction = easeinpower;
-				Storyboard.SetTarget(myDoubleAnimation3, Drives);
-				Storyboard.SetTargetProperty(myDoubleAnimation3,
+				DoubleAnimation drivesAnimation = new DoubleAnimation();
+				drivesAnimation.Duration = TimeSpan.FromMilliseconds(400);
+				drivesAnimation.From = Drives.RenderSize.Width;
+				drivesAnimation.To = 160;
+				drivesAnimation.EasingFunction = easeinpower;
+				Storyboard.SetTarget(drivesAnimation, Drives);
+				Storyboard.SetTargetProperty(drivesAnimation,
 				new PropertyPath(FolderListBox.WidthProperty));
-				sbpanel.Children.Add(myDoubleAnimation3);
+				sbpanel.Children.Add(drivesAnimation);
 				// HoldEnd keeps the animated widths after the storyboard ends. Otherwise they
 				// would snap back.
 				sbpanel.FillBehavior = FillBehavior.HoldEnd;
@@ -415,8 +413,7 @@ namespace OneCommander
 		/// </summary>
 		private void RestoreViewMode()
 		{
-			string thelast = Settings.Default.ViewModeLast;
-			switch (thelast)
+			switch (Settings.Default.ViewModeLast)
 			{
 				case "tile":
 					optIconsImages.IsChecked = true;
@@ -514,7 +511,6 @@ namespace OneCommander
 
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyThumbListView()
 		{
 			Files1.ItemContainerStyle = (Style)this.FindResource("menuButton_no_img4");
@@ -553,9 +549,9 @@ namespace OneCommander
 			}
 		}
 
-		private void OnPanelsLayoutChanged(object sender, EventArgs e)
+		private void OnFolderUpClick(object sender, EventArgs e)
 		{
-			FocusLastPane();
+			GoToParentFolder();
 		}
 
 		private void OnClearRecentClick(object sender, RoutedEventArgs e)

@@ -21,21 +21,21 @@ namespace OneCommander
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged,IComponentConnector, IStyleConnector
     {
-        private void OnHelpLinkClick(object a, RoutedEventArgs b) //open Help Page 
+        private void OnHelpLinkClick(object sender, RoutedEventArgs e) //open Help Page 
         {
             Process.Start(@"https://github.com/brasafen-OC/OneCommander/wiki/Home");
         }
 
 
-        private void OnCurrentPathMouseDown(object a, MouseButtonEventArgs b)
+        private void OnCurrentPathMouseDown(object sender, MouseButtonEventArgs e)
         {
             ShowContextMenuForPath(Settings.Default.CurrentPath, Files1);
         }
 
 
-        private void OnFolderItemMouseDown(object a, MouseButtonEventArgs b)
+        private void OnFolderItemMouseDown(object sender, MouseButtonEventArgs e)
         {
-            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindAncestor<FolderListBox>((DependencyObject)a);
+            FolderListBox FolderListEntry = Formatting.AncestorFinder.FindAncestor<FolderListBox>((DependencyObject)sender);
             // The click may come from an element outside a folder list, in which case no menu is
             // shown.
             if (FolderListEntry == null) { return; }
@@ -180,7 +180,7 @@ namespace OneCommander
             myFFBox.PreviewMouseLeftButtonDown += OnListMouseDown;
             myFFBox.PreviewMouseLeftButtonUp += OnListClickSelect;
             myFFBox.PreviewMouseDoubleClick += OnListDoubleClick;
-            myFFBox.MouseRightButtonUp += OnListEmptyAreaClick;
+            myFFBox.MouseRightButtonUp += OnListRightClick;
             myFFBox.Drop += OnFileDrop;
             myFFBox.DragEnter += OnListDragOver;
         }
@@ -241,7 +241,7 @@ namespace OneCommander
             scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
         }
 
-        private void OnOpenFolderClick(object sender, RoutedEventArgs e)
+        private void OnProcessSelectionClick(object sender, RoutedEventArgs e)
         {
             ShowFileProcessor(CryptoHelper.LookupString(16824));
         }
@@ -333,7 +333,7 @@ namespace OneCommander
             feedbackWindow.AddSettings(feedbackInfo);
         }
 
-        private void OnHomeClick(object sender, RoutedEventArgs e)
+        private void OnFileProcessorClick(object sender, RoutedEventArgs e)
         {
             ShowFileProcessor("");
         }

@@ -349,16 +349,16 @@ namespace OneCommander
             ListBoxItem item = ItemsControl.ContainerFromElement((ListBox)sender, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (item == null)
                 return;
-            var aaa = item.Content;
+            var content = item.Content;
 
-            if (aaa is FileData)
+            if (content is FileData)
             {
-                FileData file = (FileData)aaa;
+                FileData file = (FileData)content;
                 OpenFileItem(file);
                 return;
             }
         }
-        private void OnListEmptyAreaClick(object sender, MouseButtonEventArgs e)
+        private void OnListRightClick(object sender, MouseButtonEventArgs e)
         {
             ListBox listBox = (ListBox)sender;
             if (listBox == null)
@@ -462,8 +462,8 @@ namespace OneCommander
                 var targetDirectoryRow = Formatting.AncestorFinder.FindAncestor<ListBoxItem>((DependencyObject)e.OriginalSource);
                 if (targetDirectoryRow == null)
                 {
-                    var targetDirectoryRow2 = Formatting.AncestorFinder.FindAncestor<FileBrowser.FileListBox>((DependencyObject)e.OriginalSource);
-                    targetDirectory = targetDirectoryRow2.GetCurrentPath();
+                    var targetList = Formatting.AncestorFinder.FindAncestor<FileBrowser.FileListBox>((DependencyObject)e.OriginalSource);
+                    targetDirectory = targetList.GetCurrentPath();
                 }
                 else if (targetDirectoryRow.Content.GetType() == typeof(FolderData))
                 {
@@ -509,29 +509,28 @@ namespace OneCommander
             helper.Cancel();
         }
 
-        private async Task ProcessAsync(string newPath)
+        private async Task FocusFileAtFolderSelectionAsync(string newPath)
         {
             // The short delay lets the list generate its item containers before a container is
             // looked up by index.
             await Task.Delay(20);
-            var AAA = folderListBoxes;
-            var BBB = (FolderListBox)AAA[folderListBoxes.Count() - 1];
+            var folderList = folderListBoxes[folderListBoxes.Count() - 1];
 
-            var CCC = BBB.SelectedItem;
-            var ListBoxItemList = BBB.FolderCollection;
-            if (CCC == null)
+            var current = folderList.SelectedItem;
+            var ListBoxItemList = folderList.FolderCollection;
+            if (current == null)
             {
                 // With no current item, focus falls back to the first entry. First throws if the
                 // list is empty.
-                CCC = ListBoxItemList.First();
+                current = ListBoxItemList.First();
             }
-            int n = ListBoxItemList.IndexOf(CCC);
-            ListBoxItem xx = Files1.ItemContainerGenerator.ContainerFromIndex(n) as ListBoxItem;
+            int n = ListBoxItemList.IndexOf(current);
+            ListBoxItem container = Files1.ItemContainerGenerator.ContainerFromIndex(n) as ListBoxItem;
             // ContainerFromIndex returns null for items not realized by virtualization, so focus
             // is set only when a container exists.
-            if (!(xx is null))
+            if (!(container is null))
             {
-                xx.Focus();
+                container.Focus();
             }
         }
 
@@ -550,7 +549,7 @@ namespace OneCommander
             MyLogger.ShowLog();
         }
 
-        private void ShowFileProcessor(string torrentName = "")
+        private void ShowFileProcessor(string operation = "")
         {
             if (fileProcessor == null)
             {
@@ -560,11 +559,11 @@ namespace OneCommander
             fileProcessor.Show();
             // With a name given, the current selection is queued with an empty second argument,
             // and the name is passed to SetOperation.
-            if (!String.IsNullOrWhiteSpace(torrentName))
+            if (!String.IsNullOrWhiteSpace(operation))
             {
                 fileProcessor.myFileProcessor
                     .AddFiles(GetSelectedFiles(), "");
-                fileProcessor.myFileProcessor.SetOperation(torrentName);
+                fileProcessor.myFileProcessor.SetOperation(operation);
             }
         }
 
@@ -615,11 +614,11 @@ namespace OneCommander
             sourcezoom.Duration = new Duration(TimeSpan.FromSeconds(1));
             sourcezoom.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
 
-            var translatexxxx =
+            var translate =
                 ((TranslateTransform)
                     (((TransformGroup)client.RenderTransform).Children[0]));
-            translatexxxx.BeginAnimation(TranslateTransform.XProperty, sourcedest);
-            translatexxxx.BeginAnimation(TranslateTransform.YProperty, sourcedest2);
+            translate.BeginAnimation(TranslateTransform.XProperty, sourcedest);
+            translate.BeginAnimation(TranslateTransform.YProperty, sourcedest2);
 
             var toZoom =
                 ((ScaleTransform)

@@ -253,11 +253,11 @@ namespace OneCommander
                         }
                         catch
                         {
-                            var Out2 = Application.Current.FindResource("40055");
-                            TwoMessages(false, "", (string)Out2);
+                            var watchError = Application.Current.FindResource("40055");
+                            TwoMessages(false, "", (string)watchError);
                             // This text stays in the watermark because the empty-folder text below
                             // is only written when the watermark is empty.
-                            this.WatermarkTXT.Text = (string)Out2;
+                            this.WatermarkTXT.Text = (string)watchError;
                         }
                     }
                 }
@@ -271,16 +271,14 @@ namespace OneCommander
                 {
                     if (this.WatermarkTXT.Text == "")
                     {
-                        var Out = Application.Current.FindResource("40117");
-                        this.WatermarkTXT.Text = (string)Out;
+                        this.WatermarkTXT.Text = (string)Application.Current.FindResource("40117");
                     }
                 }
                 if (selection != null)
                 {
                     this.SelectFilesByNames(selection);
                 }
-                var wasSelectedI = this.Files1.SelectedItem;
-                this.Files1.ScrollIntoView(wasSelectedI);
+                this.Files1.ScrollIntoView(this.Files1.SelectedItem);
 
                 this.ClearButtonStates();
 

@@ -1,7 +1,6 @@
 namespace OneCommander
 {
     using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Carries which panel a folder list notification concerns, a message, and whether a refresh is
@@ -17,13 +16,11 @@ namespace OneCommander
         private bool mRefresh;
         public string Message
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
 
                 return this.mMessage;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.mMessage = value;
@@ -31,13 +28,11 @@ namespace OneCommander
         }
         public int Panel
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
 
                 return this.mPanel;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.mPanel = value;
@@ -45,13 +40,11 @@ namespace OneCommander
         }
         public bool Refresh
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
 
                 return this.mRefresh;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.mRefresh = value;

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace OneCommander
 {
     #region PathData
@@ -11,16 +9,13 @@ namespace OneCommander
         string _FullPath;
         public string FullPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _FullPath; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _FullPath = value; }
         }
 
         /// <summary>
         /// The path is stored as given, without a check or normalization.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PathData(string fullPath)
         {
             this.FullPath = fullPath;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Windows.Media;
-using System.Runtime.CompilerServices;
 using Alphaleonis.Win32.Filesystem;
 using System.Threading;
 using Cryptography.Utilities;
@@ -20,9 +19,7 @@ namespace OneCommander
         string _FolderName;
         public string FolderName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _FolderName; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (_FolderName!=value)
@@ -38,22 +35,18 @@ namespace OneCommander
         string _FolderFullPath;
         public string FolderFullPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _FolderFullPath; }
             // Setting the full path raises no change notification, so bound views do not see a new
             // path until something else refreshes them.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _FolderFullPath = value; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ShareData(string folderName, string folderFullPath)
         {
             this.FolderName = folderName;
             this.FolderFullPath = folderFullPath;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateFullPath()
         {
             String parent = Alphaleonis.Win32.Filesystem.Path.GetDirectoryName(_FolderFullPath);
@@ -61,7 +54,6 @@ namespace OneCommander
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void OnPropertyChanged(string name)
         {
             if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(name));
@@ -70,7 +62,6 @@ namespace OneCommander
         ImageSource icon;
         public ImageSource Icon
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // The first read returns the default icon at once and starts one background load;
@@ -88,7 +79,6 @@ namespace OneCommander
                 }
                 return icon;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (icon != value)
@@ -100,7 +90,6 @@ namespace OneCommander
         }
 
         bool _FlagIconWorking = false;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadIconAsync()
         {
             _FlagIconWorking = true;
@@ -109,7 +98,6 @@ namespace OneCommander
             Task.Factory.StartNew(LoadIconAsyncRun, CancellationToken.None, TaskCreationOptions.None, FactorySTA.IconScheduler);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadIconAsyncRun()
         {
             ImageSource img = ShellIconHelper.LoadFileIcon(this.FolderFullPath);

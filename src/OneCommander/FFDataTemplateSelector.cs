@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Runtime.CompilerServices;
 
 namespace OneCommander
 {
@@ -22,7 +21,6 @@ namespace OneCommander
         /// <summary>
         /// Any item that is not FileData, including null, falls through to the folder template.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
 
@@ -39,33 +37,25 @@ namespace OneCommander
 
         public DataTemplate TemplateFileData1
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFileData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFileData1 = value; }
         }
 
         public DataTemplate TemplateFolderData1
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFolderData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFolderData1 = value; }
         }
 
         public DataTemplate TemplateFileSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFileSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFileSearch = value; }
         }
 
         public DataTemplate TemplateFolderSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFolderSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFolderSearch = value; }
         }
     }

@@ -27,9 +27,7 @@ namespace OneCommander
 
         public FileSystemInfo FileSystemEntry
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return this.fileSystemEntry; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { this.fileSystemEntry = value; }
         }
         private FileSystemInfo fileSystemEntry;
@@ -244,7 +242,6 @@ namespace OneCommander
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             add
             {
                 PropertyChangedEventHandler expected;
@@ -256,7 +253,6 @@ namespace OneCommander
                     current = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, combined, expected);
                 } while ((object)current != (object)expected);
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             remove
             {
                 PropertyChangedEventHandler expected;

@@ -22,7 +22,6 @@ namespace OneCommander
             public uint shi1_type;
             public string shi1_remark;
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public SHARE_INFO_1(string sharename, uint sharetype, string remark)
             {
                 this.shi1_netname = sharename;
@@ -30,7 +29,6 @@ namespace OneCommander
                 this.shi1_remark = remark;
             }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override string ToString()
             {
                 return shi1_netname;
@@ -47,7 +45,6 @@ namespace OneCommander
             ref int totalentries,
             ref int resume_handle);
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public SHARE_INFO_1[] EnumNetShares(string Server)
         {
             List<SHARE_INFO_1> list = new List<SHARE_INFO_1>();

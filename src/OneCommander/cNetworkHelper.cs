@@ -7,7 +7,6 @@ namespace OneCommander
 {
     public static class cNetworkHelper
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetUNCPath(string originalPath)
         {
             StringBuilder sb = new StringBuilder(512);

@@ -24,7 +24,6 @@ namespace OneCommander
         private static List<string> ip_adresses_list_of_host = new List<string>();
         private static object threadlock = new object();
         private static CountdownEvent countdown = null;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void run_ping_probe()
         {
             // A non-null countdown means a sweep is already in progress, and a second call returns
@@ -65,7 +64,6 @@ namespace OneCommander
             countdown = null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Ping_completed(object sender, PingCompletedEventArgs e)
         {
             string ip = (string)e.UserState;
@@ -83,7 +81,6 @@ namespace OneCommander
             countdown.Signal();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string GetLocalIPAddress()
         {
             IPHostEntry host;
@@ -145,7 +142,6 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ComputerData(string ip)
         {
             ip_n = ip;
@@ -174,7 +170,6 @@ namespace OneCommander
                 }, taskSource.Token);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ComputerData(string ip, string name)
         {
             ip_n = ip;
@@ -209,20 +204,17 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void restart_token()
         {
             taskSource.Dispose();
             taskSource = new System.Threading.CancellationTokenSource();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void stop_token()
         {
             taskSource.Cancel();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void NotifyPropertyChanged(string full_property_name)
         {
             System.ComponentModel.PropertyChangedEventHandler handler = propertyChangedHandler;

@@ -13,8 +13,8 @@ namespace OneCommander
         /// All four templates can be set, but this selector only ever returns the two normal list
         /// templates; the search templates are never used here.
         /// </summary>
-        DataTemplate _TemplateFileData1;
-        DataTemplate _TemplateFolderData1;
+        DataTemplate _TemplateFileData;
+        DataTemplate _TemplateFolderData;
         DataTemplate _TemplateFileSearch;
         DataTemplate _TemplateFolderSearch;
 
@@ -26,25 +26,25 @@ namespace OneCommander
 
             if (item is FileData)
             {
-                return TemplateFileData1;
+                return TemplateFileData;
             }
             else
             {
-                return TemplateFolderData1;
+                return TemplateFolderData;
             }
 
         }
 
-        public DataTemplate TemplateFileData1
+        public DataTemplate TemplateFileData
         {
-            get { return _TemplateFileData1; }
-            set { _TemplateFileData1 = value; }
+            get { return _TemplateFileData; }
+            set { _TemplateFileData = value; }
         }
 
-        public DataTemplate TemplateFolderData1
+        public DataTemplate TemplateFolderData
         {
-            get { return _TemplateFolderData1; }
-            set { _TemplateFolderData1 = value; }
+            get { return _TemplateFolderData; }
+            set { _TemplateFolderData = value; }
         }
 
         public DataTemplate TemplateFileSearch

@@ -12,8 +12,8 @@ namespace OneCommander
         /// <summary>
         /// The normal list templates can be set here but are never returned by this selector.
         /// </summary>
-        DataTemplate _TemplateFileData1;
-        DataTemplate _TemplateFolderData1;
+        DataTemplate _TemplateFileData;
+        DataTemplate _TemplateFolderData;
         DataTemplate _TemplateFileSearch;
         DataTemplate _TemplateFolderSearch;
 
@@ -34,16 +34,16 @@ namespace OneCommander
 
         }
 
-        public DataTemplate TemplateFileData1
+        public DataTemplate TemplateFileData
         {
-            get { return _TemplateFileData1; }
-            set { _TemplateFileData1 = value; }
+            get { return _TemplateFileData; }
+            set { _TemplateFileData = value; }
         }
 
-        public DataTemplate TemplateFolderData1
+        public DataTemplate TemplateFolderData
         {
-            get { return _TemplateFolderData1; }
-            set { _TemplateFolderData1 = value; }
+            get { return _TemplateFolderData; }
+            set { _TemplateFolderData = value; }
         }
 
         public DataTemplate TemplateFileSearch

@@ -425,7 +425,7 @@ namespace OneCommander
                             // Filtering is now done by the enumeration itself, so any view filter
                             // left over from before must not hide the new entries.
                             this.FilterClear();     // clear any filter
-                            bool isRoot = Formatting.AncestorFinder.isROOTfolder(folderpath);
+                            bool isRoot = Formatting.AncestorFinder.IsRootFolder(folderpath);
                             foreach (var dir in dirs)                   // for each subfolders
                             {
                                 try

@@ -20,8 +20,8 @@ namespace OneCommander.Tests
         {
             Assert.Equal("x", AncestorFinder.GetFolderName(@"C:\Users\x"));
             Assert.Equal("C:", AncestorFinder.GetFolderName(@"C:\"));
-            Assert.True(AncestorFinder.isROOTfolder(@"C:\"));
-            Assert.False(AncestorFinder.isROOTfolder(@"C:\Users"));
+            Assert.True(AncestorFinder.IsRootFolder(@"C:\"));
+            Assert.False(AncestorFinder.IsRootFolder(@"C:\Users"));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace Formatting
         /// <summary>
         /// True for a path of one part: a drive root ("C:\" or "C:") or the network root.
         /// </summary>
-        public static bool isROOTfolder(string path)
+        public static bool IsRootFolder(string path)
         {
             return SplitPath(path)?.Count == 1;
         }

@@ -96,7 +96,7 @@ namespace OneCommander
             // to this same collection instance.
             _view = CollectionViewSource.GetDefaultView(this.FolderCollection);
 
-            Initalize_delayed_reset_fw();
+            InitializeWatcher();
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace OneCommander
         /// than once, and the watcher null check is what stops a second dispose.
         /// </summary>
         private bool _isWatcherActive;
-        private void Initalize_delayed_reset_fw()
+        private void InitializeWatcher()
         {
             this.Unloaded += new RoutedEventHandler(_delayed_Reset_FW);
             watcher = new FileSystemWatcher();

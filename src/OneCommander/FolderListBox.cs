@@ -106,7 +106,7 @@ namespace OneCommander
         private bool _isWatcherActive;
         private void InitializeWatcher()
         {
-            this.Unloaded += new RoutedEventHandler(_delayed_Reset_FW);
+            this.Unloaded += new RoutedEventHandler(FolderListBox_Unloaded);
             watcher = new FileSystemWatcher();
             watcher.IncludeSubdirectories = false;
             // Only directory names are watched, so file changes in the folder raise no events.
@@ -121,7 +121,7 @@ namespace OneCommander
             SortFolders(new cSorting("FolderName", System.ComponentModel.ListSortDirection.Ascending));
         }
 
-        private void _delayed_Reset_FW(object sender, RoutedEventArgs e)
+        private void FolderListBox_Unloaded(object sender, RoutedEventArgs e)
         {
             Reset_FileWatcher();
         }
@@ -137,7 +137,7 @@ namespace OneCommander
             
             // Unhook the Unloaded handler before disposing, so that unloading the panel again does
             // not repeat the teardown.
-            this.Unloaded -= new RoutedEventHandler(_delayed_Reset_FW);
+            this.Unloaded -= new RoutedEventHandler(FolderListBox_Unloaded);
             if (watcher == null)
             {
                 return;

@@ -51,7 +51,7 @@ namespace OneCommander
         private double _SelWidth = 230;
 
         /// <summary>
-        /// Setting the width to exactly 0 tears down the file watcher for good. Reset_FileWatcher
+        /// Setting the width to exactly 0 tears down the file watcher for good. UninitializeWatcher
         /// disposes it and sets it to null, and nothing shown here creates it again.
         /// </summary>
         public double TargetWidth
@@ -60,7 +60,7 @@ namespace OneCommander
             set
             {
                 _SelWidth = value;
-                if (_SelWidth == 0) Reset_FileWatcher();
+                if (_SelWidth == 0) UninitializeWatcher();
             }
         }
 
@@ -100,7 +100,7 @@ namespace OneCommander
         }
 
         /// <summary>
-        /// Guards Reset_FileWatcher. It is set once and never cleared, so the teardown may run more
+        /// Guards UninitializeWatcher. It is set once and never cleared, so the teardown may run more
         /// than once, and the watcher null check is what stops a second dispose.
         /// </summary>
         private bool _isWatcherActive;
@@ -123,12 +123,12 @@ namespace OneCommander
 
         private void FolderListBox_Unloaded(object sender, RoutedEventArgs e)
         {
-            Reset_FileWatcher();
+            UninitializeWatcher();
         }
 
 
 
-        private void Reset_FileWatcher()
+        private void UninitializeWatcher()
         {
             if (!_isWatcherActive)
             {

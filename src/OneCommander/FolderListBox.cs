@@ -48,7 +48,7 @@ namespace OneCommander
         private string _Folder = "";
         public string FolderName = "";
         public string SelectedFolder = "";
-        private double _SelWidth = 230;
+        private double _TargetWidth = 230;
 
         /// <summary>
         /// Setting the width to exactly 0 tears down the file watcher for good. UninitializeWatcher
@@ -56,11 +56,11 @@ namespace OneCommander
         /// </summary>
         public double TargetWidth
         {
-            get { return _SelWidth; }
+            get { return _TargetWidth; }
             set
             {
-                _SelWidth = value;
-                if (_SelWidth == 0) UninitializeWatcher();
+                _TargetWidth = value;
+                if (_TargetWidth == 0) UninitializeWatcher();
             }
         }
 

@@ -551,15 +551,15 @@ namespace OneCommander
         {
             get
             {
-                return yesPrompt;
+                return _LoginPrompt;
             }
             set
             {
-                yesPrompt = value;
+                _LoginPrompt = value;
             }
         }
 
-        private bool yesPrompt = false;
+        private bool _LoginPrompt = false;
 
         public void ListShares(string comp, string shareToSelect = null)
         {
@@ -577,7 +577,7 @@ namespace OneCommander
             Title = tempstring;
             _FolderCollection.Clear();          // clear the list of shares
             var n = new NetworkScan.HostBrowser();
-            Task.Factory.StartNew(() => n.GetShares(comp, yesPrompt))
+            Task.Factory.StartNew(() => n.GetShares(comp, _LoginPrompt))
                .ContinueWith(tsk =>
                {
                    this.Dispatcher.BeginInvoke((Action)delegate ()

@@ -621,7 +621,7 @@ namespace OneCommander
         {
             FilterClear();
             isRaisingEvents(false);
-            // "\\" is the marker Title that test_ProbeCompleted checks before it accepts results.
+            // "\\" is the marker Title that OnProbeCompleted checks before it accepts results.
             mPath = @"\\";
             PanelContains = "thiscomputer";
             FolderCollection.Clear();           // clear the folder collection
@@ -637,9 +637,9 @@ namespace OneCommander
             isRaisingEvents(false);
             mPath = @"\\";
             // The probe runs on a pool thread, and its completion is marshalled back in
-            // test_ProbeCompleted.
+            // OnProbeCompleted.
             var ps = new PortScanner();
-            ps.ProbeCompleted += test_ProbeCompleted;
+            ps.ProbeCompleted += OnProbeCompleted;
             ThreadPool.QueueUserWorkItem(delegate
             {
                 ps.run_ping_probe();
@@ -647,7 +647,7 @@ namespace OneCommander
 
         }
 
-        void test_ProbeCompleted(object sender, PingProbeCompletedArguments e)
+        void OnProbeCompleted(object sender, PingProbeCompletedArguments e)
         {
             this.Dispatcher.BeginInvoke((Action)delegate ()
             {

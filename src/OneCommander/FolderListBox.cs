@@ -270,7 +270,7 @@ namespace OneCommander
         /// while another folder or a network list is shown; a folder that cannot be watched is then
         /// listed with the watcher left off.
         /// </summary>
-        public void isRaisingEvents(bool b)
+        public void SetRaisingEvents(bool b)
         {
             if (b)          // if we are enabling the Watcher
             {
@@ -403,7 +403,7 @@ namespace OneCommander
             {
                 PanelContains = "filesystem";       // this panel will contain the filesystem
                 IsEnabled = true;
-                isRaisingEvents(false);     // turn off watcher for now
+                SetRaisingEvents(false);     // turn off watcher for now
                 mPath = folderpath; // update the FolderListBox
                 try
                 {   // if a UAccesssException happens, we'll have an empty folderlistbox
@@ -465,7 +465,7 @@ namespace OneCommander
                             // cannot race the initial fill and create duplicates.
                             if (folderpath.Length < 260)
                             {
-                                isRaisingEvents(true);                              // can't watch more than 260 characters, forget about it
+                                SetRaisingEvents(true);                              // can't watch more than 260 characters, forget about it
                             }
                         }
                         else
@@ -566,7 +566,7 @@ namespace OneCommander
             FilterClear();          // not for any computers
             ReturnMessage("Getting Shares, please wait...");
             PanelContains = "networkshares";
-            isRaisingEvents(false);
+            SetRaisingEvents(false);
             // tempstring keeps the "\\" prefix and is used as a token. The async result is applied
             // only if Title still equals it.
             string tempstring = @"\\" + comp;
@@ -620,7 +620,7 @@ namespace OneCommander
         public void ListOneComputer(string compname)
         {
             FilterClear();
-            isRaisingEvents(false);
+            SetRaisingEvents(false);
             // "\\" is the marker Title that OnProbeCompleted checks before it accepts results.
             mPath = @"\\";
             PanelContains = "thiscomputer";
@@ -634,7 +634,7 @@ namespace OneCommander
         {
             FilterClear();
             ReturnMessage("Searching for Computers, please wait");
-            isRaisingEvents(false);
+            SetRaisingEvents(false);
             mPath = @"\\";
             // The probe runs on a pool thread, and its completion is marshalled back in
             // OnProbeCompleted.

@@ -61,7 +61,7 @@ namespace OneCommander
         {
             if (watcher != null) return;
             InitializeWatcher();
-            isRaisingEvents(true);
+            SetRaisingEvents(true);
         }
         private void TabFileListBox_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -176,7 +176,7 @@ namespace OneCommander
             return false;
         }
 
-        public void isRaisingEvents(bool b)
+        public void SetRaisingEvents(bool b)
         {
             // Passing false does nothing here, so watching is turned off only by
             // UninitializeWatcher.

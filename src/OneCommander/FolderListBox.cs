@@ -319,9 +319,9 @@ namespace OneCommander
             private set
             {
                 _Folder = value;
-                string mm = Path.GetFileName(_Folder);
-                if (mm == "") { mm = _Folder; }
-                SetValue(TitleProperty, mm); ;         // don't show path until requested
+                string title = Path.GetFileName(_Folder);
+                if (title == "") { title = _Folder; }
+                SetValue(TitleProperty, title);         // don't show path until requested
             }
         }
 
@@ -363,7 +363,7 @@ namespace OneCommander
         {
             // A UNC path with two segments (server and share) lists that server's shares. With one
             // segment it shows a single computer entry.
-            List<string> something = Formatting.AncestorFinder.SplitPath(mypath);
+            List<string> pathParts = Formatting.AncestorFinder.SplitPath(mypath);
             if (Alphaleonis.Win32.Filesystem.Directory.Exists(mypath))
             {
                 ListSubfolders(mypath, filter, FolderToSelect);
@@ -372,12 +372,12 @@ namespace OneCommander
             if (mypath.Length >= 2 && mypath.Substring(0, 2) == @"\\")
             {
 
-                if (something.Count() == 2)
+                if (pathParts.Count() == 2)
                 {
                     ListShares(mypath, FolderToSelect);
                 }
                 else
-                if (something.Count() == 1)
+                if (pathParts.Count() == 1)
                 {
                     ListOneComputer(FolderToSelect);
                 }

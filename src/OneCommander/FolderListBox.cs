@@ -327,7 +327,7 @@ namespace OneCommander
 
         public static readonly DependencyProperty IsNotCurrentProperty =
             DependencyProperty.Register("IsNotCurrent", typeof(bool), typeof(FolderListBox),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         public bool IsNotCurrent
         {
@@ -351,7 +351,7 @@ namespace OneCommander
 
         public static readonly DependencyProperty IsScrolledProperty =
             DependencyProperty.Register("IsScrolled", typeof(bool), typeof(FolderListBox),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         public bool IsScrolled
         {

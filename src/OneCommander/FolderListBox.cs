@@ -171,8 +171,7 @@ namespace OneCommander
                     if (_searchFolder.FolderName.ToLower().Equals(e.Name.ToLower()))
                     { return; }
                 }
-                var _thisFolder = new FolderData(new Alphaleonis.Win32.Filesystem.DirectoryInfo(e.FullPath));
-                this._FolderCollection.Add(_thisFolder);
+                this._FolderCollection.Add(new FolderData(new Alphaleonis.Win32.Filesystem.DirectoryInfo(e.FullPath)));
             });
         }
 

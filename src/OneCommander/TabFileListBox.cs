@@ -104,8 +104,7 @@ namespace OneCommander
                         // contains folders, since a FileData entry would fail the cast.
                         if (item.FolderName.ToLower().Equals(e.Name.ToLower())) return;
                     }
-                    FolderData folder = new FolderData(new DirectoryInfo(e.FullPath));
-                    _FCollection.Add(folder);
+                    _FCollection.Add(new FolderData(new DirectoryInfo(e.FullPath)));
                 })
             );
         }

@@ -51,7 +51,7 @@ namespace OneCommander
             watcher.Deleted += new FileSystemEventHandler(OnDeleted);
             watcher.Renamed += new RenamedEventHandler(OnRenamed);
             watcher.Error += new ErrorEventHandler(OnError);
-            initializationNeeded = true;
+            watcherInitialized = true;
         }
         /// <summary>
         /// Loading again after an unload, as on a tab switch, makes a new watcher in place of the
@@ -71,7 +71,7 @@ namespace OneCommander
         {
             // The flag is set only in InitializeWatcher and never cleared, so this guard passes on
             // every unload after construction.
-            if (!initializationNeeded) return;
+            if (!watcherInitialized) return;
             this.Unloaded -= new RoutedEventHandler(TabFileListBox_Unloaded);
             if(watcher == null) return;
             // Events stop before the handlers are detached and the watcher is disposed, so no
@@ -84,7 +84,7 @@ namespace OneCommander
             watcher.Dispose();
             watcher = null;
         }
-        private bool initializationNeeded;
+        private bool watcherInitialized;
         public ObservableCollection<Object> _FCollection = new ObservableCollection<Object>();
         FileSystemWatcher watcher;
         private void OnCreated(object source, FileSystemEventArgs e)

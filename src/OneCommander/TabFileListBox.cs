@@ -343,7 +343,7 @@ namespace OneCommander
 
                     TabData currentTab = DPTab;
                     bool is_selected = false;
-                    List<FileData> _FileData = new List<FileData>();
+                    List<FileData> selectedFiles = new List<FileData>();
                     foreach (FileInfo itemi in files)
                     {
                         try
@@ -361,7 +361,7 @@ namespace OneCommander
                             is_selected = currentTab.selection.ContainsKey(itemi.FullName.ToLower());
                             FileData fitem = new FileData(itemi);
                             if (is_selected)
-                                _FileData.Add(fitem);
+                                selectedFiles.Add(fitem);
                             // The lock only guards against other code that also takes
                             // collection_lock; the watcher callbacks change the collection through
                             // the dispatcher without it.

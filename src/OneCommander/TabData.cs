@@ -304,7 +304,7 @@ namespace OneCommander
                                 break;
                         }
 
-                        bool IsSelected = false;
+                        bool isFileSelected = false;
                         
                         foreach (Alphaleonis.Win32.Filesystem.FileInfo fi in items)
                         {
@@ -324,10 +324,10 @@ namespace OneCommander
                                 // The selection keys are compared in lower case, so for a file to
                                 // show as selected its key must be stored lower-cased. Here this
                                 // only gathers selectedFiles.
-                                IsSelected = selection.ContainsKey(fi.FullName.ToLower());
+                                isFileSelected = selection.ContainsKey(fi.FullName.ToLower());
 
                                 var FileObj = new FileData(fi);
-                                if (IsSelected == true)
+                                if (isFileSelected == true)
                                 {
                                     selectedFiles.Add(FileObj);
                                 }

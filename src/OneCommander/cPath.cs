@@ -19,13 +19,13 @@ namespace OneCommander
         private bool autosave;
         private string type;
 
-        public cPath(string mypath, bool autos)
+        public cPath(string listType, bool autos)
         {
             _PathCollection = new ObservableCollection<PathData>();
             type = "";
-            type = mypath;
+            type = listType;
             autosave = autos;
-            if (mypath != "")
+            if (listType != "")
             {
                 ReadList();
             }

@@ -44,8 +44,6 @@ namespace OneCommander
         /// </summary>
         public void SaveList()
         {
-            var lengthSavedOriginally = _PathCollection.Count();
-
             List<string> myStringList = new List<string>();
 
             for (int i = 0; i < _PathCollection.Count; i++)
@@ -124,8 +122,7 @@ namespace OneCommander
                     StringSplitOptions.None);
                         foreach (var split in splitted)
                         {
-                            PathData _init = new PathData(split);
-                            _PathCollection.Add(_init);
+                            _PathCollection.Add(new PathData(split));
                         }
                     }
                     success = true;
@@ -165,8 +162,7 @@ namespace OneCommander
                                 StringSplitOptions.None);
                     foreach (var split in splitted)
                     {
-                        PathData _init = new PathData(split);
-                        _PathCollection.Add(_init);
+                        _PathCollection.Add(new PathData(split));
                     }
                 }
             }

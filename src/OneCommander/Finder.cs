@@ -26,9 +26,9 @@ namespace OneCommander {
     /// </summary>
     public class Finder {
 
-        IObservable<IList<Alphaleonis.Win32.Filesystem.FileInfo>> z;
+        IObservable<IList<Alphaleonis.Win32.Filesystem.FileInfo>> batches;
 
-        IDisposable disposableZ = null;
+        IDisposable subscription = null;
 
         ObservableCollection<FileData> fileDatas = new ObservableCollection<FileData>();
 
@@ -51,7 +51,7 @@ namespace OneCommander {
 
             // Zip pairs each timer tick with one batch, so batches are paced one second apart. The
             // final batch may be smaller than 100.
-            this.z = timer
+            this.batches = timer
                 .Zip(paths.Buffer(100), (_, p) => p)
                 .ObserveOn(ui);
         }
@@ -62,8 +62,8 @@ namespace OneCommander {
         /// added, instead of throwing on the UI context.
         /// </summary>
         public void start() {
-            if (this.disposableZ == null)
-                this.disposableZ = this.z.Subscribe(AddFileDatas, ex => { });
+            if (this.subscription == null)
+                this.subscription = this.batches.Subscribe(AddFileDatas, ex => { });
         }
 
         /// <summary>

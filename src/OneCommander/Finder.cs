@@ -79,8 +79,6 @@ namespace OneCommander {
         /// owns it.
         /// </summary>
         private void AddFileDatas(IEnumerable<Alphaleonis.Win32.Filesystem.FileInfo> paths) {
-            var extendedInfo = new List<FileData>();
-
             foreach (Alphaleonis.Win32.Filesystem.FileInfo path in paths) {
                 FileData fd = new FileData(path);
                 fileDatas.Add(fd);

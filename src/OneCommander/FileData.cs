@@ -98,8 +98,7 @@ namespace OneCommander
                         {
                             return "< 1";
                         }
-                        double result = Math.Round(dfs);
-                        return result + " MB";
+                        return Math.Round(dfs) + " MB";
                     }
                     default:
                     {
@@ -408,8 +407,7 @@ namespace OneCommander
 
         private static bool IsSupportedType(string a)
         {
-            string format = a;
-            format = format.ToLowerInvariant();
+            string format = a.ToLowerInvariant();
 
             // psd, ico and, when media plays in the view, playable media types get no thumbnail.
             // The extension is matched by substring within each media entry.

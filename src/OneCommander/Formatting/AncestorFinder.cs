@@ -63,8 +63,6 @@ namespace Formatting
         /// </summary>
         public static string RelativeDate(DateTime date)
         {
-            DateTime yesterday = DateTime.Now;
-            yesterday = yesterday.AddDays(-1);
             TimeSpan span = DateTime.Now - date;
             // Counts inclusively: a date 5 days and some hours back gives span.Days 5, so "6d".
             int daydiff = span.Days + 1;
@@ -111,8 +109,6 @@ namespace Formatting
         /// </summary>
         public static string GetColor(DateTime modifyDate)
         {
-            var yesterday = DateTime.Now;
-            yesterday = yesterday.AddDays(-1);
             byte r = 1;
             byte g = 1;
             byte b = 1;

@@ -79,7 +79,7 @@ namespace OneCommander
                     {
                         // Offset of entry i is i times the struct size, for example entry 3 of a
                         // 24-byte struct starts 72 bytes in.
-                        currentPtr = IntPtr.Add(bufPtr, Marshal.SizeOf(typeof(SHARE_INFO_1)) * i);
+                        currentPtr = IntPtr.Add(bufPtr, nStructSize * i);
                         // PtrToStructure copies the strings into managed memory, so the list stays
                         // usable after the buffer is freed.
                         SHARE_INFO_1 shi1 = (SHARE_INFO_1)Marshal.PtrToStructure(currentPtr, typeof(SHARE_INFO_1));

@@ -44,12 +44,12 @@ namespace OneCommander
             for (int ip = 1; ip < 255; ip++)
             {
                 string host = ips + ip.ToString();
-                Ping ping_thread = new Ping();
-                ping_thread.PingCompleted += new PingCompletedEventHandler(Ping_completed);
+                Ping ping = new Ping();
+                ping.PingCompleted += new PingCompletedEventHandler(Ping_completed);
                 countdown.AddCount();
                 // The host string travels as user state, so the completion handler knows which
                 // address replied; the timeout is 1000 ms.
-                ping_thread.SendAsync(host, 1000, host);
+                ping.SendAsync(host, 1000, host);
             }
 
             countdown.Signal();

@@ -38,12 +38,12 @@ namespace OneCommander
             string myhost_ip = GetLocalIPAddress();
             // Keeps the address up to and including its last separator, so appending 1 to 254
             // walks the /24 subnet.
-            string ips = myhost_ip.Substring(0, myhost_ip.LastIndexOf(CryptoHelper.LookupString(4908)) + 1);
+            string subnetPrefix = myhost_ip.Substring(0, myhost_ip.LastIndexOf(CryptoHelper.LookupString(4908)) + 1);
 
             // 1 to 254 skips the network (0) and broadcast (255) addresses.
             for (int ip = 1; ip < 255; ip++)
             {
-                string host = ips + ip.ToString();
+                string host = subnetPrefix + ip.ToString();
                 Ping ping = new Ping();
                 ping.PingCompleted += new PingCompletedEventHandler(Ping_completed);
                 countdown.AddCount();

@@ -106,8 +106,8 @@ namespace OneCommander
     /// </summary>
     public class ComputerData : System.ComponentModel.INotifyPropertyChanged
     {
-        private string ip_n = null;
-        private string name_n = null;
+        private string ipAddress = null;
+        private string computerName = null;
         System.Threading.CancellationTokenSource taskSource = new System.Threading.CancellationTokenSource();
         private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
 
@@ -115,13 +115,13 @@ namespace OneCommander
         {
             get
             {
-                return ip_n;
+                return ipAddress;
             }
             set
             {
-                if (ip_n != value)
+                if (ipAddress != value)
                 {
-                    ip_n = value;
+                    ipAddress = value;
                 }
             }
         }
@@ -130,13 +130,13 @@ namespace OneCommander
         {
             get
             {
-                return name_n;
+                return computerName;
             }
             set
             {
-                if (name_n != value)
+                if (computerName != value)
                 {
-                    name_n = value;
+                    computerName = value;
                     this.NotifyPropertyChanged(CryptoHelper.LookupString(4920));
                 }
             }
@@ -144,11 +144,11 @@ namespace OneCommander
 
         public ComputerData(string ip)
         {
-            ip_n = ip;
+            ipAddress = ip;
             // Goes through the setter so the name is set before the lookup starts; no listener is
             // attached yet.
             ComputerName = ip;
-            string myip = ip_n;
+            string myip = ipAddress;
             // The token is passed only to StartNew, so cancelling stops a lookup that has not
             // started but cannot stop a DNS call already running.
             FactoryIPResolve.factory.StartNew(
@@ -172,8 +172,8 @@ namespace OneCommander
 
         public ComputerData(string ip, string name)
         {
-            ip_n = ip;
-            name_n = name;
+            ipAddress = ip;
+            computerName = name;
         }
 
         /// <summary>

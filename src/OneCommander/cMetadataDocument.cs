@@ -6,17 +6,17 @@ namespace OneCommander
   /// </summary>
   public class cMetadataDocument
   {
-    private string _wContainerAuthor;
-    private string _wContainerCharacters;
-    private string _wContainerPages;
+    private string _Author;
+    private string _Characters;
+    private string _Pages;
     /// <summary>
     /// Holds the combined subject and details text built by the reader.
     /// </summary>
-    private string _wContainerDetails;
+    private string _Details;
 
-    public string Author { get => _wContainerAuthor; set => _wContainerAuthor = value; }
-    public string Characters { get => _wContainerCharacters; set => _wContainerCharacters = value; }
-    public string Pages { get => _wContainerPages; set => _wContainerPages = value; }
-    public string Details { get => _wContainerDetails; set => _wContainerDetails = value; }
+    public string Author { get => _Author; set => _Author = value; }
+    public string Characters { get => _Characters; set => _Characters = value; }
+    public string Pages { get => _Pages; set => _Pages = value; }
+    public string Details { get => _Details; set => _Details = value; }
   }
 }

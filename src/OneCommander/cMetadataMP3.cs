@@ -6,29 +6,29 @@ namespace OneCommander
   /// </summary>
   public class cMetadataMP3
   {
-    private string _wContainerArtist;
-    private string _wContainerAlbum;
-    private string _wContainerSong;
-    private string _wContainerYear;
-    private string _wContainerLength;
-    private string _wContainerBitrate;
-    private string _wContainerNumber;
+    private string _Artist;
+    private string _Album;
+    private string _Song;
+    private string _Year;
+    private string _Length;
+    private string _Bitrate;
+    private string _Number;
 
-    public string Artist { get => _wContainerArtist; set => _wContainerArtist = value; }
+    public string Artist { get => _Artist; set => _Artist = value; }
 
-    public string Album { get => _wContainerAlbum; set => _wContainerAlbum = value; }
+    public string Album { get => _Album; set => _Album = value; }
 
-    public string Song { get => _wContainerSong; set => _wContainerSong = value; }
+    public string Song { get => _Song; set => _Song = value; }
 
-    public string Year { get => _wContainerYear; set => _wContainerYear = value; }
+    public string Year { get => _Year; set => _Year = value; }
 
     /// <summary>
     /// Either minutes and seconds for songs under an hour, or the shell's original text.
     /// </summary>
-    public string Length { get => _wContainerLength; set => _wContainerLength = value; }
+    public string Length { get => _Length; set => _Length = value; }
 
-    public string Bitrate { get => _wContainerBitrate; set => _wContainerBitrate = value; }
+    public string Bitrate { get => _Bitrate; set => _Bitrate = value; }
 
-    public string Number { get => _wContainerNumber; set => _wContainerNumber = value; }
+    public string Number { get => _Number; set => _Number = value; }
   }
 }

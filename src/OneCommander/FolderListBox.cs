@@ -103,7 +103,7 @@ namespace OneCommander
         /// Guards UninitializeWatcher. It is set once and never cleared, so the teardown may run more
         /// than once, and the watcher null check is what stops a second dispose.
         /// </summary>
-        private bool _isWatcherActive;
+        private bool _isWatcherInitialized;
         private void InitializeWatcher()
         {
             this.Unloaded += new RoutedEventHandler(FolderListBox_Unloaded);
@@ -116,7 +116,7 @@ namespace OneCommander
             watcher.Renamed += new RenamedEventHandler(OnDirectoryNameChangeInCurrentFolder);
             watcher.Error += new ErrorEventHandler(OnErrorEvent);
 
-            _isWatcherActive = true;
+            _isWatcherInitialized = true;
             // Natural name sort is the default. It is set here, before any folder is listed.
             SortFolders(new cSorting("FolderName", System.ComponentModel.ListSortDirection.Ascending));
         }
@@ -130,7 +130,7 @@ namespace OneCommander
 
         private void UninitializeWatcher()
         {
-            if (!_isWatcherActive)
+            if (!_isWatcherInitialized)
             {
                 return;
             }

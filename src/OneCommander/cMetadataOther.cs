@@ -1,10 +1,3 @@
-using System.Windows;
-using System.Windows.Threading;
-using System.Reactive.Linq;
-using ImageMagick;
-using Jam.Shell;
-
-
 namespace OneCommander
 {
     /// <summary>

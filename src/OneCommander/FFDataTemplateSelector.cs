@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Runtime.CompilerServices;
 
 namespace OneCommander
 {
@@ -14,58 +13,49 @@ namespace OneCommander
         /// All four templates can be set, but this selector only ever returns the two normal list
         /// templates; the search templates are never used here.
         /// </summary>
-        DataTemplate _TemplateFileData1;
-        DataTemplate _TemplateFolderData1;
+        DataTemplate _TemplateFileData;
+        DataTemplate _TemplateFolderData;
         DataTemplate _TemplateFileSearch;
         DataTemplate _TemplateFolderSearch;
 
         /// <summary>
         /// Any item that is not FileData, including null, falls through to the folder template.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
 
             if (item is FileData)
             {
-                return TemplateFileData1;
+                return TemplateFileData;
             }
             else
             {
-                return TemplateFolderData1;
+                return TemplateFolderData;
             }
 
         }
 
-        public DataTemplate TemplateFileData1
+        public DataTemplate TemplateFileData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return _TemplateFileData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set { _TemplateFileData1 = value; }
+            get { return _TemplateFileData; }
+            set { _TemplateFileData = value; }
         }
 
-        public DataTemplate TemplateFolderData1
+        public DataTemplate TemplateFolderData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return _TemplateFolderData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set { _TemplateFolderData1 = value; }
+            get { return _TemplateFolderData; }
+            set { _TemplateFolderData = value; }
         }
 
         public DataTemplate TemplateFileSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFileSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFileSearch = value; }
         }
 
         public DataTemplate TemplateFolderSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFolderSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFolderSearch = value; }
         }
     }

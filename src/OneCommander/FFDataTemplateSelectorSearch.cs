@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Runtime.CompilerServices;
 
 namespace OneCommander
 {
@@ -13,15 +12,14 @@ namespace OneCommander
         /// <summary>
         /// The normal list templates can be set here but are never returned by this selector.
         /// </summary>
-        DataTemplate _TemplateFileData1;
-        DataTemplate _TemplateFolderData1;
+        DataTemplate _TemplateFileData;
+        DataTemplate _TemplateFolderData;
         DataTemplate _TemplateFileSearch;
         DataTemplate _TemplateFolderSearch;
 
         /// <summary>
         /// Any item that is not FileData, including null, gets the search folder template.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
 
@@ -36,35 +34,27 @@ namespace OneCommander
 
         }
 
-        public DataTemplate TemplateFileData1
+        public DataTemplate TemplateFileData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return _TemplateFileData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set { _TemplateFileData1 = value; }
+            get { return _TemplateFileData; }
+            set { _TemplateFileData = value; }
         }
 
-        public DataTemplate TemplateFolderData1
+        public DataTemplate TemplateFolderData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return _TemplateFolderData1; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set { _TemplateFolderData1 = value; }
+            get { return _TemplateFolderData; }
+            set { _TemplateFolderData = value; }
         }
 
         public DataTemplate TemplateFileSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFileSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFileSearch = value; }
         }
 
         public DataTemplate TemplateFolderSearch
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _TemplateFolderSearch; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _TemplateFolderSearch = value; }
         }
     }

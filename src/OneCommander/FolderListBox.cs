@@ -48,19 +48,19 @@ namespace OneCommander
         private string _Folder = "";
         public string FolderName = "";
         public string SelectedFolder = "";
-        private double _SelWidth = 230;
+        private double _TargetWidth = 230;
 
         /// <summary>
-        /// Setting the width to exactly 0 tears down the file watcher for good. Reset_FileWatcher
+        /// Setting the width to exactly 0 tears down the file watcher for good. UninitializeWatcher
         /// disposes it and sets it to null, and nothing shown here creates it again.
         /// </summary>
         public double TargetWidth
         {
-            get { return _SelWidth; }
+            get { return _TargetWidth; }
             set
             {
-                _SelWidth = value;
-                if (_SelWidth == 0) Reset_FileWatcher();
+                _TargetWidth = value;
+                if (_TargetWidth == 0) UninitializeWatcher();
             }
         }
 
@@ -96,17 +96,17 @@ namespace OneCommander
             // to this same collection instance.
             _view = CollectionViewSource.GetDefaultView(this.FolderCollection);
 
-            Initalize_delayed_reset_fw();
+            InitializeWatcher();
         }
 
         /// <summary>
-        /// Guards Reset_FileWatcher. It is set once and never cleared, so the teardown may run more
+        /// Guards UninitializeWatcher. It is set once and never cleared, so the teardown may run more
         /// than once, and the watcher null check is what stops a second dispose.
         /// </summary>
-        private bool _isWatcherActive;
-        private void Initalize_delayed_reset_fw()
+        private bool _isWatcherInitialized;
+        private void InitializeWatcher()
         {
-            this.Unloaded += new RoutedEventHandler(_delayed_Reset_FW);
+            this.Unloaded += new RoutedEventHandler(FolderListBox_Unloaded);
             watcher = new FileSystemWatcher();
             watcher.IncludeSubdirectories = false;
             // Only directory names are watched, so file changes in the folder raise no events.
@@ -116,28 +116,28 @@ namespace OneCommander
             watcher.Renamed += new RenamedEventHandler(OnDirectoryNameChangeInCurrentFolder);
             watcher.Error += new ErrorEventHandler(OnErrorEvent);
 
-            _isWatcherActive = true;
+            _isWatcherInitialized = true;
             // Natural name sort is the default. It is set here, before any folder is listed.
             SortFolders(new cSorting("FolderName", System.ComponentModel.ListSortDirection.Ascending));
         }
 
-        private void _delayed_Reset_FW(object sender, RoutedEventArgs e)
+        private void FolderListBox_Unloaded(object sender, RoutedEventArgs e)
         {
-            Reset_FileWatcher();
+            UninitializeWatcher();
         }
 
 
 
-        private void Reset_FileWatcher()
+        private void UninitializeWatcher()
         {
-            if (!_isWatcherActive)
+            if (!_isWatcherInitialized)
             {
                 return;
             }
             
             // Unhook the Unloaded handler before disposing, so that unloading the panel again does
             // not repeat the teardown.
-            this.Unloaded -= new RoutedEventHandler(_delayed_Reset_FW);
+            this.Unloaded -= new RoutedEventHandler(FolderListBox_Unloaded);
             if (watcher == null)
             {
                 return;
@@ -171,8 +171,7 @@ namespace OneCommander
                     if (_searchFolder.FolderName.ToLower().Equals(e.Name.ToLower()))
                     { return; }
                 }
-                var _thisFolder = new FolderData(new Alphaleonis.Win32.Filesystem.DirectoryInfo(e.FullPath));
-                this._FolderCollection.Add(_thisFolder);
+                this._FolderCollection.Add(new FolderData(new Alphaleonis.Win32.Filesystem.DirectoryInfo(e.FullPath)));
             });
         }
 
@@ -270,7 +269,7 @@ namespace OneCommander
         /// while another folder or a network list is shown; a folder that cannot be watched is then
         /// listed with the watcher left off.
         /// </summary>
-        public void isRaisingEvents(bool b)
+        public void SetRaisingEvents(bool b)
         {
             if (b)          // if we are enabling the Watcher
             {
@@ -319,15 +318,15 @@ namespace OneCommander
             private set
             {
                 _Folder = value;
-                string mm = Path.GetFileName(_Folder);
-                if (mm == "") { mm = _Folder; }
-                SetValue(TitleProperty, mm); ;         // don't show path until requested
+                string title = Path.GetFileName(_Folder);
+                if (title == "") { title = _Folder; }
+                SetValue(TitleProperty, title);         // don't show path until requested
             }
         }
 
         public static readonly DependencyProperty IsNotCurrentProperty =
             DependencyProperty.Register("IsNotCurrent", typeof(bool), typeof(FolderListBox),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         public bool IsNotCurrent
         {
@@ -351,7 +350,7 @@ namespace OneCommander
 
         public static readonly DependencyProperty IsScrolledProperty =
             DependencyProperty.Register("IsScrolled", typeof(bool), typeof(FolderListBox),
-            new FrameworkPropertyMetadata((bool)false));
+            new FrameworkPropertyMetadata(false));
 
         public bool IsScrolled
         {
@@ -363,7 +362,7 @@ namespace OneCommander
         {
             // A UNC path with two segments (server and share) lists that server's shares. With one
             // segment it shows a single computer entry.
-            List<string> something = Formatting.AncestorFinder.SplitPath(mypath);
+            List<string> pathParts = Formatting.AncestorFinder.SplitPath(mypath);
             if (Alphaleonis.Win32.Filesystem.Directory.Exists(mypath))
             {
                 ListSubfolders(mypath, filter, FolderToSelect);
@@ -372,12 +371,12 @@ namespace OneCommander
             if (mypath.Length >= 2 && mypath.Substring(0, 2) == @"\\")
             {
 
-                if (something.Count() == 2)
+                if (pathParts.Count() == 2)
                 {
                     ListShares(mypath, FolderToSelect);
                 }
                 else
-                if (something.Count() == 1)
+                if (pathParts.Count() == 1)
                 {
                     ListOneComputer(FolderToSelect);
                 }
@@ -403,7 +402,7 @@ namespace OneCommander
             {
                 PanelContains = "filesystem";       // this panel will contain the filesystem
                 IsEnabled = true;
-                isRaisingEvents(false);     // turn off watcher for now
+                SetRaisingEvents(false);     // turn off watcher for now
                 mPath = folderpath; // update the FolderListBox
                 try
                 {   // if a UAccesssException happens, we'll have an empty folderlistbox
@@ -425,7 +424,7 @@ namespace OneCommander
                             // Filtering is now done by the enumeration itself, so any view filter
                             // left over from before must not hide the new entries.
                             this.FilterClear();     // clear any filter
-                            bool isRoot = Formatting.AncestorFinder.isROOTfolder(folderpath);
+                            bool isRoot = Formatting.AncestorFinder.IsRootFolder(folderpath);
                             foreach (var dir in dirs)                   // for each subfolders
                             {
                                 try
@@ -465,7 +464,7 @@ namespace OneCommander
                             // cannot race the initial fill and create duplicates.
                             if (folderpath.Length < 260)
                             {
-                                isRaisingEvents(true);                              // can't watch more than 260 characters, forget about it
+                                SetRaisingEvents(true);                              // can't watch more than 260 characters, forget about it
                             }
                         }
                         else
@@ -551,22 +550,22 @@ namespace OneCommander
         {
             get
             {
-                return yesPrompt;
+                return _LoginPrompt;
             }
             set
             {
-                yesPrompt = value;
+                _LoginPrompt = value;
             }
         }
 
-        private bool yesPrompt = false;
+        private bool _LoginPrompt = false;
 
         public void ListShares(string comp, string shareToSelect = null)
         {
             FilterClear();          // not for any computers
             ReturnMessage("Getting Shares, please wait...");
             PanelContains = "networkshares";
-            isRaisingEvents(false);
+            SetRaisingEvents(false);
             // tempstring keeps the "\\" prefix and is used as a token. The async result is applied
             // only if Title still equals it.
             string tempstring = @"\\" + comp;
@@ -577,7 +576,7 @@ namespace OneCommander
             Title = tempstring;
             _FolderCollection.Clear();          // clear the list of shares
             var n = new NetworkScan.HostBrowser();
-            Task.Factory.StartNew(() => n.GetShares(comp, yesPrompt))
+            Task.Factory.StartNew(() => n.GetShares(comp, _LoginPrompt))
                .ContinueWith(tsk =>
                {
                    this.Dispatcher.BeginInvoke((Action)delegate ()
@@ -620,8 +619,8 @@ namespace OneCommander
         public void ListOneComputer(string compname)
         {
             FilterClear();
-            isRaisingEvents(false);
-            // "\\" is the marker Title that test_ProbeCompleted checks before it accepts results.
+            SetRaisingEvents(false);
+            // "\\" is the marker Title that OnProbeCompleted checks before it accepts results.
             mPath = @"\\";
             PanelContains = "thiscomputer";
             FolderCollection.Clear();           // clear the folder collection
@@ -634,12 +633,12 @@ namespace OneCommander
         {
             FilterClear();
             ReturnMessage("Searching for Computers, please wait");
-            isRaisingEvents(false);
+            SetRaisingEvents(false);
             mPath = @"\\";
             // The probe runs on a pool thread, and its completion is marshalled back in
-            // test_ProbeCompleted.
+            // OnProbeCompleted.
             var ps = new PortScanner();
-            ps.ProbeCompleted += test_ProbeCompleted;
+            ps.ProbeCompleted += OnProbeCompleted;
             ThreadPool.QueueUserWorkItem(delegate
             {
                 ps.run_ping_probe();
@@ -647,7 +646,7 @@ namespace OneCommander
 
         }
 
-        void test_ProbeCompleted(object sender, PingProbeCompletedArguments e)
+        void OnProbeCompleted(object sender, PingProbeCompletedArguments e)
         {
             this.Dispatcher.BeginInvoke((Action)delegate ()
             {

@@ -22,7 +22,6 @@ namespace OneCommander
             public uint shi1_type;
             public string shi1_remark;
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public SHARE_INFO_1(string sharename, uint sharetype, string remark)
             {
                 this.shi1_netname = sharename;
@@ -30,7 +29,6 @@ namespace OneCommander
                 this.shi1_remark = remark;
             }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override string ToString()
             {
                 return shi1_netname;
@@ -47,7 +45,6 @@ namespace OneCommander
             ref int totalentries,
             ref int resume_handle);
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public SHARE_INFO_1[] EnumNetShares(string Server)
         {
             List<SHARE_INFO_1> list = new List<SHARE_INFO_1>();
@@ -82,7 +79,7 @@ namespace OneCommander
                     {
                         // Offset of entry i is i times the struct size, for example entry 3 of a
                         // 24-byte struct starts 72 bytes in.
-                        currentPtr = IntPtr.Add(bufPtr, Marshal.SizeOf(typeof(SHARE_INFO_1)) * i);
+                        currentPtr = IntPtr.Add(bufPtr, nStructSize * i);
                         // PtrToStructure copies the strings into managed memory, so the list stays
                         // usable after the buffer is freed.
                         SHARE_INFO_1 shi1 = (SHARE_INFO_1)Marshal.PtrToStructure(currentPtr, typeof(SHARE_INFO_1));

@@ -51,7 +51,7 @@ namespace OneCommander
             watcher.Deleted += new FileSystemEventHandler(OnDeleted);
             watcher.Renamed += new RenamedEventHandler(OnRenamed);
             watcher.Error += new ErrorEventHandler(OnError);
-            initializationNeeded = true;
+            watcherInitialized = true;
         }
         /// <summary>
         /// Loading again after an unload, as on a tab switch, makes a new watcher in place of the
@@ -61,7 +61,7 @@ namespace OneCommander
         {
             if (watcher != null) return;
             InitializeWatcher();
-            isRaisingEvents(true);
+            SetRaisingEvents(true);
         }
         private void TabFileListBox_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -71,7 +71,7 @@ namespace OneCommander
         {
             // The flag is set only in InitializeWatcher and never cleared, so this guard passes on
             // every unload after construction.
-            if (!initializationNeeded) return;
+            if (!watcherInitialized) return;
             this.Unloaded -= new RoutedEventHandler(TabFileListBox_Unloaded);
             if(watcher == null) return;
             // Events stop before the handlers are detached and the watcher is disposed, so no
@@ -84,7 +84,7 @@ namespace OneCommander
             watcher.Dispose();
             watcher = null;
         }
-        private bool initializationNeeded;
+        private bool watcherInitialized;
         public ObservableCollection<Object> _FCollection = new ObservableCollection<Object>();
         FileSystemWatcher watcher;
         private void OnCreated(object source, FileSystemEventArgs e)
@@ -104,8 +104,7 @@ namespace OneCommander
                         // contains folders, since a FileData entry would fail the cast.
                         if (item.FolderName.ToLower().Equals(e.Name.ToLower())) return;
                     }
-                    FolderData folder = new FolderData(new DirectoryInfo(e.FullPath));
-                    _FCollection.Add(folder);
+                    _FCollection.Add(new FolderData(new DirectoryInfo(e.FullPath)));
                 })
             );
         }
@@ -176,7 +175,7 @@ namespace OneCommander
             return false;
         }
 
-        public void isRaisingEvents(bool b)
+        public void SetRaisingEvents(bool b)
         {
             // Passing false does nothing here, so watching is turned off only by
             // UninitializeWatcher.
@@ -344,7 +343,7 @@ namespace OneCommander
 
                     TabData currentTab = DPTab;
                     bool is_selected = false;
-                    List<FileData> _FileData = new List<FileData>();
+                    List<FileData> selectedFiles = new List<FileData>();
                     foreach (FileInfo itemi in files)
                     {
                         try
@@ -362,7 +361,7 @@ namespace OneCommander
                             is_selected = currentTab.selection.ContainsKey(itemi.FullName.ToLower());
                             FileData fitem = new FileData(itemi);
                             if (is_selected)
-                                _FileData.Add(fitem);
+                                selectedFiles.Add(fitem);
                             // The lock only guards against other code that also takes
                             // collection_lock; the watcher callbacks change the collection through
                             // the dispatcher without it.

@@ -24,7 +24,6 @@ namespace OneCommander
         private static List<string> ip_adresses_list_of_host = new List<string>();
         private static object threadlock = new object();
         private static CountdownEvent countdown = null;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void run_ping_probe()
         {
             // A non-null countdown means a sweep is already in progress, and a second call returns
@@ -39,18 +38,18 @@ namespace OneCommander
             string myhost_ip = GetLocalIPAddress();
             // Keeps the address up to and including its last separator, so appending 1 to 254
             // walks the /24 subnet.
-            string ips = myhost_ip.Substring(0, myhost_ip.LastIndexOf(CryptoHelper.LookupString(4908)) + 1);
+            string subnetPrefix = myhost_ip.Substring(0, myhost_ip.LastIndexOf(CryptoHelper.LookupString(4908)) + 1);
 
             // 1 to 254 skips the network (0) and broadcast (255) addresses.
             for (int ip = 1; ip < 255; ip++)
             {
-                string host = ips + ip.ToString();
-                Ping ping_thread = new Ping();
-                ping_thread.PingCompleted += new PingCompletedEventHandler(Ping_completed);
+                string host = subnetPrefix + ip.ToString();
+                Ping ping = new Ping();
+                ping.PingCompleted += new PingCompletedEventHandler(Ping_completed);
                 countdown.AddCount();
                 // The host string travels as user state, so the completion handler knows which
                 // address replied; the timeout is 1000 ms.
-                ping_thread.SendAsync(host, 1000, host);
+                ping.SendAsync(host, 1000, host);
             }
 
             countdown.Signal();
@@ -65,7 +64,6 @@ namespace OneCommander
             countdown = null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Ping_completed(object sender, PingCompletedEventArgs e)
         {
             string ip = (string)e.UserState;
@@ -83,7 +81,6 @@ namespace OneCommander
             countdown.Signal();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string GetLocalIPAddress()
         {
             IPHostEntry host;
@@ -109,8 +106,8 @@ namespace OneCommander
     /// </summary>
     public class ComputerData : System.ComponentModel.INotifyPropertyChanged
     {
-        private string ip_n = null;
-        private string name_n = null;
+        private string ipAddress = null;
+        private string computerName = null;
         System.Threading.CancellationTokenSource taskSource = new System.Threading.CancellationTokenSource();
         private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
 
@@ -118,13 +115,13 @@ namespace OneCommander
         {
             get
             {
-                return ip_n;
+                return ipAddress;
             }
             set
             {
-                if (ip_n != value)
+                if (ipAddress != value)
                 {
-                    ip_n = value;
+                    ipAddress = value;
                 }
             }
         }
@@ -133,26 +130,25 @@ namespace OneCommander
         {
             get
             {
-                return name_n;
+                return computerName;
             }
             set
             {
-                if (name_n != value)
+                if (computerName != value)
                 {
-                    name_n = value;
+                    computerName = value;
                     this.NotifyPropertyChanged(CryptoHelper.LookupString(4920));
                 }
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ComputerData(string ip)
         {
-            ip_n = ip;
+            ipAddress = ip;
             // Goes through the setter so the name is set before the lookup starts; no listener is
             // attached yet.
             ComputerName = ip;
-            string myip = ip_n;
+            string myip = ipAddress;
             // The token is passed only to StartNew, so cancelling stops a lookup that has not
             // started but cannot stop a DNS call already running.
             FactoryIPResolve.factory.StartNew(
@@ -174,11 +170,10 @@ namespace OneCommander
                 }, taskSource.Token);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ComputerData(string ip, string name)
         {
-            ip_n = ip;
-            name_n = name;
+            ipAddress = ip;
+            computerName = name;
         }
 
         /// <summary>
@@ -209,20 +204,17 @@ namespace OneCommander
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void restart_token()
         {
             taskSource.Dispose();
             taskSource = new System.Threading.CancellationTokenSource();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void stop_token()
         {
             taskSource.Cancel();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void NotifyPropertyChanged(string full_property_name)
         {
             System.ComponentModel.PropertyChangedEventHandler handler = propertyChangedHandler;

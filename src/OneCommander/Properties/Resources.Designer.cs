@@ -1,5 +1,4 @@
 namespace OneCommander.Properties {
-    using System.Runtime.CompilerServices;
     
     
     /// <summary>
@@ -18,7 +17,6 @@ namespace OneCommander.Properties {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Resources() {
         }
         
@@ -27,7 +25,6 @@ namespace OneCommander.Properties {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Resources.ResourceManager ResourceManager {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("OneCommander.Properties.Resources", typeof(Resources).Assembly);
@@ -43,11 +40,9 @@ namespace OneCommander.Properties {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Globalization.CultureInfo ResourceCulture {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return resourceCulture;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 resourceCulture = value;
             }
@@ -57,7 +52,6 @@ namespace OneCommander.Properties {
         ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         internal static byte[] cur_copy {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 object obj = ResourceManager.GetObject("cur_copy", resourceCulture);
                 return ((byte[])(obj));
@@ -68,7 +62,6 @@ namespace OneCommander.Properties {
         ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         internal static byte[] cur_move {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 object obj = ResourceManager.GetObject("cur_move", resourceCulture);
                 return ((byte[])(obj));
@@ -79,7 +72,6 @@ namespace OneCommander.Properties {
         ///   Looks up a localized string similar to Copy.
         /// </summary>
         internal static string Operation_Copy {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("Operation_Copy", resourceCulture);
             }
@@ -89,7 +81,6 @@ namespace OneCommander.Properties {
         ///   Looks up a localized string similar to Move.
         /// </summary>
         internal static string Operation_Move {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return ResourceManager.GetString("Operation_Move", resourceCulture);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using System.Windows;
 using System.Windows.Media;
-using System.Runtime.CompilerServices;
 using Cryptography.Utilities;
 using ShellIcons;
 
@@ -14,7 +13,6 @@ namespace OneCommander
     public class DriveToIconConverter : IValueConverter
     {
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The cast throws for any value that is not a string; a null value passes the cast and
@@ -38,7 +36,6 @@ namespace OneCommander
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new System.Exception(CryptoHelper.LookupString( 7818));

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Data;
 using System.Windows;
-using System.Runtime.CompilerServices;
 
 namespace OneCommander
 {
@@ -11,14 +10,12 @@ namespace OneCommander
     public class IsStringNonemptyConverter : IValueConverter
     {
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Anything that is not a string, and null, gives false.
             return !string.IsNullOrEmpty(value as String);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The converter works in one direction only.

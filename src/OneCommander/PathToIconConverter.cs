@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
@@ -10,7 +9,6 @@ namespace OneCommander
 {
     public class PathToIconConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // value must be non-null, since ToString is called on it. Only the extension is used
@@ -42,7 +40,6 @@ namespace OneCommander
             return icon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();

@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using OneCommander.Properties;
 using System.Reactive.Linq;
 using Microsoft.VisualBasic.Devices;
-using System.Runtime.CompilerServices;
 using Alphaleonis.Win32.Filesystem;
 
 namespace OneCommander
@@ -19,7 +18,6 @@ namespace OneCommander
     /// </summary>
     public class UriToBitmapConverter : IMultiValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             if (values[1] == null)
@@ -78,7 +76,6 @@ namespace OneCommander
             return image;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object[] ConvertBack(object value, System.Type[] targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new Exception("The method or operation is not implemented.");

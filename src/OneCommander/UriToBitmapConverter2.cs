@@ -15,7 +15,6 @@ using System.Windows.Shell;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using TagLib;
-using System.Runtime.CompilerServices;
 using Alphaleonis.Win32.Filesystem;
 using System.Management;
 
@@ -27,7 +26,6 @@ namespace OneCommander
     /// </summary>
     public class UriToBitmapConverter2 : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
@@ -84,7 +82,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new Exception("The method or operation is not implemented.");
@@ -94,13 +91,11 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class DateConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             DateTime date = (DateTime)value;
             return date.ToLongDateString() + " " + date.ToShortTimeString();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             string strValue = value as string;
@@ -119,12 +114,10 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class DateConverterAbstract : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Formatting.AncestorFinder.RelativeDate((DateTime)value);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -134,7 +127,6 @@ namespace OneCommander
     [ValueConversion(typeof(double), typeof(String))]
     public class FileSizeConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double size = (double)value;
@@ -142,7 +134,6 @@ namespace OneCommander
 
             return result;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -152,7 +143,6 @@ namespace OneCommander
     [ValueConversion(typeof(double), typeof(GridLength))]
     public class ViewWidthConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double width = (double)value;
@@ -168,7 +158,6 @@ namespace OneCommander
 
             return factor;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -178,7 +167,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class PathConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -210,7 +198,6 @@ namespace OneCommander
                 return null;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -224,7 +211,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class ShortFolderConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -268,7 +254,6 @@ namespace OneCommander
         /// Splitting after each separator keeps the separator on the end of every piece. The first
         /// piece (the root) is kept whole unless shortenFirstWord is set.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string ShortenName(string mypath, int maxchar = 5, bool shortenFirstWord = false)
         {
             var str3 = "";
@@ -317,13 +302,11 @@ namespace OneCommander
             str3 = str3.Replace(@"\", "");
             return str3;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanStringFit(String str, double w)
         {
             // Measures with Segoe UI at the user's item font size. This must match the font the
@@ -338,7 +321,6 @@ namespace OneCommander
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsAllDigits(string text)
         {
             foreach (var c in text)
@@ -354,12 +336,10 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class dateColorConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Formatting.AncestorFinder.GetColor((DateTime)value);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -374,7 +354,6 @@ namespace OneCommander
     [ValueConversion(typeof(String), typeof(string))]
     public class ToDoReader : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -436,7 +415,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -446,7 +424,6 @@ namespace OneCommander
     [ValueConversion(typeof(String), typeof(double))]
     public class TextToWidthConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -477,7 +454,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -488,7 +464,6 @@ namespace OneCommander
     [ValueConversion(typeof(Boolean), typeof(Visibility))]
     public class BoolToVisRev : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var myBool = (bool)value;
@@ -502,7 +477,6 @@ namespace OneCommander
                 return Visibility.Visible;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Visibility.Visible;
@@ -512,7 +486,6 @@ namespace OneCommander
     [ValueConversion(typeof(int), typeof(String))]
     public class FoldersTotal : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var folCount = (int)value;
@@ -524,7 +497,6 @@ namespace OneCommander
             var ff = folCount - 2;
             return ff.ToString();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -534,7 +506,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class HasSubfoldersConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var hassubfile = true;
@@ -568,7 +539,6 @@ namespace OneCommander
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool HasSubfolders(string path)
         {
             try
@@ -583,7 +553,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isUNCPath(string mypath)
         {
             // A root of "" (a relative path) makes Substring throw, so the call must get a rooted
@@ -596,7 +565,6 @@ namespace OneCommander
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -26,7 +25,6 @@ namespace OneCommander
             typeof(PathTrimControl),
             new UIPropertyMetadata("", OnTextChanged));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PathTrimControl()
         {
             _isTextPartCut = true;
@@ -42,7 +40,6 @@ namespace OneCommander
             this.AddChild(_basePart);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Size MeasureOverride(Size constraint)
         {
             // The base result is not used; the size returned is the measured size of the shortened
@@ -70,7 +67,6 @@ namespace OneCommander
         }
 
         //one quick trimming algo: keep the first and last item, with ... for each item between
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string TrimPath(string a)
         {
             string txt = "";
@@ -95,7 +91,6 @@ namespace OneCommander
 
         //the second trimming algo: measure the text and remove letters around the middle
         // of the folder part until it fits, then shorten the filename if it still doesn't.
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Tuple<string, Size> TrimPath(string path, Size constraint)
         {
             if (path == null)
@@ -185,7 +180,6 @@ namespace OneCommander
             return new Tuple<string, Size>(path, pathSize);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Size GetTextSize(string a)
         {
             var size = Properties.Settings.Default.ItemFontSize;
@@ -204,9 +198,7 @@ namespace OneCommander
 
         public string LongPathName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (string)this.GetValue(LongPathNameProperty); }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { this.SetValue(LongPathNameProperty, value); }
         }
 
@@ -214,7 +206,6 @@ namespace OneCommander
         /// Each LongPathName change re-measures the control, which redoes the trimming and the
         /// tooltip.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnTextChanged(DependencyObject d,
           DependencyPropertyChangedEventArgs a)
         {
@@ -224,19 +215,16 @@ namespace OneCommander
             control.InvalidateMeasure();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddToolTip()
         {
             ToolTipService.SetToolTip(this,LongPathName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveToolTip()
         {
             ToolTipService.SetToolTip(this, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanStringFit(string str, double w)
         {
             if (str == null)

@@ -7,7 +7,6 @@ namespace OneCommander
 
     public static class LanguageUtil
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void LanguageChange(string langname)
         {
             if (string.IsNullOrWhiteSpace(langname))

@@ -9,7 +9,6 @@ namespace OneCommander
 
     public static class Themer
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void ThemeChange(string themename)
         {
             if (string.IsNullOrWhiteSpace(themename))

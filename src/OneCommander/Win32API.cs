@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 using Cryptography.Utilities;
 
 namespace OneCommander
@@ -12,7 +11,6 @@ namespace OneCommander
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
         public static extern IntPtr FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string FindExecutable(string pv_strFilename)
         {
             StringBuilder lv_strResult = new StringBuilder(1024); // BUFFER FOR RESULTING EXE

@@ -2,7 +2,6 @@ using Alphaleonis.Win32.Filesystem;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
@@ -113,7 +112,6 @@ namespace OneCommander
         [DllImport("User32.dll", EntryPoint = "DestroyIcon")]
         public static extern int DestroyIcon(IntPtr hIcon);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Icon GetIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
@@ -131,7 +129,6 @@ namespace OneCommander
 
             return fileIcon;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageSource GetIcon(string path)
         {
 
@@ -186,7 +183,6 @@ namespace OneCommander
             return myimageicon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Icon GetDrivesResourceStream()
         {
             var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;

@@ -8,7 +8,6 @@ using OneCommander;
 using System.Windows.Data;
 using System.Linq;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using Alphaleonis;
 using Alphaleonis.Win32;
 using Filesystem = Alphaleonis.Win32.Filesystem;
@@ -27,13 +26,12 @@ namespace OneCommander
 
         public ObservableCollection<cListEntry> ListCollection
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _ListCollection; }
         }
 
         public BackgroundWorker delWorker;
         public bool isWorking;
-        public bool IsWorking { [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsWorking {
             get {return isWorking;}}
 
         int totalErrors;
@@ -41,7 +39,6 @@ namespace OneCommander
 
         public event EventHandler<ProgressChangedEventArgs> Del_OnProgressChange
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             add { EventHandler<ProgressChangedEventArgs> handler = progressChangeHandler;
                 EventHandler<ProgressChangedEventArgs> handler2;
                 do
@@ -52,7 +49,6 @@ namespace OneCommander
                 }
                 while (handler != handler2);
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             remove
             {
                 EventHandler<ProgressChangedEventArgs> handler = progressChangeHandler;
@@ -68,7 +64,6 @@ namespace OneCommander
         }
         public event EventHandler Del_OnFinish
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             add { EventHandler handler = finishHandler;
                 EventHandler handler2;
                 do
@@ -79,7 +74,6 @@ namespace OneCommander
                 }
                 while (handler != handler2);
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             remove
             {
                 EventHandler handler = finishHandler;
@@ -94,7 +88,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public cDeleteWorker()
         {
             _ListCollection = new ObservableCollection<cListEntry>();
@@ -102,7 +95,6 @@ namespace OneCommander
             BindingOperations.EnableCollectionSynchronization(_ListCollection, listLock);
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddFiles(StringCollection sc, Boolean delpermanent = false)
         {
             if (sc.Count == 0)
@@ -136,7 +128,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear()
         {
             bool lockTaken = false;
@@ -154,14 +145,12 @@ namespace OneCommander
             totalErrors = 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReRun()
         {
             startIndex = 0;
             Run();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Run()
         {
             if (isWorking)
@@ -181,7 +170,6 @@ namespace OneCommander
             if (!delWorker.IsBusy) delWorker.RunWorkerAsync();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Boolean IsFile(string path)
         {
             FileAttributes attr = File.GetAttributes(path);
@@ -191,13 +179,11 @@ namespace OneCommander
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool PathExists(string path)
         {
             return Directory.Exists(path) || File.Exists(path);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void delWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             totalErrors = 0;
@@ -325,7 +311,6 @@ namespace OneCommander
             }
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void delWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             EventHandler<ProgressChangedEventArgs> handler = progressChangeHandler;
@@ -335,7 +320,6 @@ namespace OneCommander
             }
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void delWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (!e.Cancelled)
@@ -359,7 +343,6 @@ namespace OneCommander
             isWorking = false;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetTotalErrors()
         {
             return totalErrors;

@@ -343,7 +343,7 @@ namespace OneCommander
                         }
                         // Any failure to decode the file as a bitmap falls through to the shell
                         // preview handlers.
-                        SetPreview2(item.FullPath);
+                        ShowShellPreview(item.FullPath);
                     }), DispatcherPriority.Background);
                 }
             }).ContinueWith(a => { });
@@ -351,7 +351,7 @@ namespace OneCommander
 
         ShellFilePreview sfh;
 
-        private void SetPreview2(string imgcur)
+        private void ShowShellPreview(string imgcur)
         {
             PreviewImageControls.Visibility = Visibility.Collapsed;
             PreviewLoadingText.Visibility = Visibility.Visible;
@@ -385,12 +385,12 @@ namespace OneCommander
             // file is loaded fresh, even if it has the same path.
             if (e.PreviewHandlerGuid == null)
             {
-                SetPreview3();
+                ShowTextPreview();
                 sfh.Path = "";
             }
         }
 
-        private async void SetPreview3()
+        private async void ShowTextPreview()
         {
             FormsHost.Visibility = Visibility.Collapsed;
             TextPreview.Visibility = Visibility.Visible;

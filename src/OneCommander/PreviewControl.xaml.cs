@@ -32,9 +32,9 @@ namespace OneCommander
 
             slider.ValueChanged += Slider_ValueChanged;
 
-            sfh = new ShellFilePreview();
-            sfh.LoadPreview += Sh_LoadPreview;
-            FormsHost.Child = sfh;
+            shellPreview = new ShellFilePreview();
+            shellPreview.LoadPreview += ShellPreview_LoadPreview;
+            FormsHost.Child = shellPreview;
 
             InitMedElement();
         }
@@ -349,7 +349,7 @@ namespace OneCommander
             }).ContinueWith(a => { });
         }
 
-        ShellFilePreview sfh;
+        ShellFilePreview shellPreview;
 
         private void ShowShellPreview(string imgcur)
         {
@@ -360,14 +360,14 @@ namespace OneCommander
             {
                 // Setting the same path again would raise no new load, so the host is shown
                 // straight away for a file already previewed.
-                if (sfh.Path == imgcur)
+                if (shellPreview.Path == imgcur)
                 {
                     FormsHost.Visibility = Visibility.Visible;
                     PreviewLoadingText.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    sfh.Path = imgcur;
+                    shellPreview.Path = imgcur;
                 }
             }
             catch
@@ -376,7 +376,7 @@ namespace OneCommander
             }
         }
 
-        private void Sh_LoadPreview(object sender, LoadPreviewEventArgs e)
+        private void ShellPreview_LoadPreview(object sender, LoadPreviewEventArgs e)
         {
             FormsHost.Visibility = Visibility.Visible;
             PreviewLoadingText.Visibility = Visibility.Collapsed;
@@ -386,7 +386,7 @@ namespace OneCommander
             if (e.PreviewHandlerGuid == null)
             {
                 ShowTextPreview();
-                sfh.Path = "";
+                shellPreview.Path = "";
             }
         }
 

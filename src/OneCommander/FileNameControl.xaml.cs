@@ -245,7 +245,7 @@ namespace OneCommander {
         /// dispatcher, because inlines may only be changed on the UI thread. The loop repeats until
         /// TruncateLongString gives a non-null result.
         /// </summary>
-        private void Async(double width, string mytext) {
+        private void TruncateInBackground(double width, string mytext) {
             Task.Factory.StartNew(() => {
                 string res = null;
                 while (res == null) {
@@ -256,7 +256,7 @@ namespace OneCommander {
                     _textBlock.Text = res;
                     UpdateTextOnControl(res);
                 }), DispatcherPriority.Background);
-            }).ContinueWith(Ffn);
+            }).ContinueWith(OnTruncateFinished);
         }
 
 
@@ -378,7 +378,7 @@ namespace OneCommander {
         /// <summary>
         /// Runs when the background truncation ends, whether it succeeded or failed.
         /// </summary>
-        private void Ffn(Task t) {
+        private void OnTruncateFinished(Task t) {
             _shouldRecomputeText = true;
         }
     }

@@ -30,13 +30,13 @@ namespace OneCommander {
             if (this.bFirstRun) {
                 this.bFirstRun = false;
                 this.bRanOnce = false;
-                this.doText();
+                this.TrimToParentWidth();
             } else {
                 this.bRanOnce = true;
             }
         }
 
-        private void doText() {
+        private void TrimToParentWidth() {
             if (this.LongFileName == null || this.LongFileName.Length < 4)
                 return;
 
@@ -73,7 +73,7 @@ namespace OneCommander {
         private static void UpdateLongPathProperty(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             var mTB = d as PathTrimmingTextBlock;
             mTB.Text = mTB.LongFileName;
-            mTB.doText();
+            mTB.TrimToParentWidth();
         }
 
         public bool CanStringFit(String str, Double w) {

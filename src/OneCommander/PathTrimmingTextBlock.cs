@@ -79,7 +79,7 @@ namespace OneCommander {
         public bool CanStringFit(String str, Double w) {
             if (str == null) return true;
             MatchCollection mc = Regex.Matches(str, @"[^\d]");
-            int resacount = mc.Count;
+            int nonDigitCount = mc.Count;
 
             double fsize = OneCommander.Properties.Settings.Default.ItemFontSize;
             var formattedText = new FormattedText(
@@ -88,7 +88,7 @@ namespace OneCommander {
                                                      FlowDirection.LeftToRight,
                                                      new Typeface("Segoe UI"),
                                                      fsize, Brushes.Black);
-            if (formattedText.Width > (w - (resacount * 4)))
+            if (formattedText.Width > (w - (nonDigitCount * 4)))
                 return false;
             return true;
         }

@@ -57,7 +57,7 @@ namespace OneCommander {
             Task.Factory.StartNew(() => { this.trimAttempts += 1; String trimmed = null; while (trimmed == null) { this.trimAttempts += 1; width = this.parentElement.ActualWidth; trimmed = this.TrimPath(width, mytext); }
                 if (trimmed != null) {
                     if (trimmed.Length > 0) {
-                        this.Dispatcher.BeginInvoke(((Action) (() => { string o = trimmed; this.ApplyTrimmedText(o); })), DispatcherPriority.Background);
+                        this.Dispatcher.BeginInvoke(((Action) (() => { this.ApplyTrimmedText(trimmed); })), DispatcherPriority.Background);
                     }
                 }
             }).ContinueWith(t => { this.bFirstRun = true; });
@@ -78,8 +78,7 @@ namespace OneCommander {
 
         public bool CanStringFit(String str, Double w) {
             if (str == null) return true;
-            MatchCollection mc = Regex.Matches(str, @"[^\d]");
-            int nonDigitCount = mc.Count;
+            int nonDigitCount = Regex.Matches(str, @"[^\d]").Count;
 
             double fsize = OneCommander.Properties.Settings.Default.ItemFontSize;
             var formattedText = new FormattedText(
@@ -125,7 +124,6 @@ namespace OneCommander {
                 }
                 // A number (with an optional minus and decimal part) or any other single character.
                 var pattern = @"\-?\d+([.,]\d+)?|[^0-9]";
-                MatchCollection matches = Regex.Matches(displayText, pattern);
 
                 foreach (Match match in Regex.Matches(displayText, pattern)) {
                     if (match.Length > 0) {

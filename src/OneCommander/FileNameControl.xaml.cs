@@ -217,8 +217,7 @@ namespace OneCommander {
             try {
                 _textBlock.TextWrapping = TextWrapping.Wrap;
                 using (StreamReader reader = new StreamReader(this.LongFileName)) {
-                    string text = await reader.ReadToEndAsync();
-                    this.ToDoContent = text;
+                    this.ToDoContent = await reader.ReadToEndAsync();
                     _textBlock.Text = this.ToDoContent;
                 }
                 
@@ -337,7 +336,6 @@ namespace OneCommander {
                 // Matches alternate between digit runs and non-digit runs. The ".." branch only
                 // covers text that neither run matches.
                 string strRegex = @"\d+|[^0-9]+|..";
-                MatchCollection myMatches = Regex.Matches(str, strRegex);
 
                 foreach (Match m in Regex.Matches(str, strRegex)) {
                     if (m.Length > 0) {

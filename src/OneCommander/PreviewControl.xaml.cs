@@ -470,8 +470,7 @@ namespace OneCommander
         private void PlayMedia(string file)
         {
             // The raw path goes into a file URI without escaping.
-            var u = new Uri(@"file:///" + file);
-            VideoPlayer.Source = u;
+            VideoPlayer.Source = new Uri(@"file:///" + file);
             VideoPlayer.Play();
         }
 

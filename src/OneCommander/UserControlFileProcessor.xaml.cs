@@ -1069,7 +1069,7 @@ namespace OneCommander
             ProcessBtn.IsEnabled = false;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void IgnoreCase_Click(object sender, RoutedEventArgs e)
         {
             ProcessBtn.IsEnabled = false;
         }

@@ -336,7 +336,7 @@ namespace OneCommander
             return textToProcess;
         }
 
-        private void LBRules_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void FileOperationCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Preview();
         }

@@ -1043,7 +1043,7 @@ namespace OneCommander
         /// <summary>
         /// Use same X and Y values
         /// </summary>
-        private void copyDpiValuesXtoY_KeyDown(object sender, KeyEventArgs e)
+        private void copyDpiValuesXtoY_KeyUp(object sender, KeyEventArgs e)
         {
             ResizeDpiYTXT.Text = ResizeDpiXTXT.Text;
         }

@@ -236,7 +236,7 @@ namespace OneCommander
         }
 
         /// Rule List
-        private void listBoxPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void FileEntryPath_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
         }

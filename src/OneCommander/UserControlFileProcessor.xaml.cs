@@ -519,9 +519,7 @@ namespace OneCommander
 
         private string getRenameNormal(cListEntry entry, string textToProcess, RenameRuleData rule)
         {
-            string replacement = rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{month}", entry.dateTime.Month.ToString("D2")).Replace("{day}", entry.dateTime.Day.ToString("D2")).Replace("{year}", entry.dateTime.Year.ToString()).Replace("{hour}", entry.dateTime.Hour.ToString()).Replace("{minute}", entry.dateTime.Minute.ToString("D2"));
-
-            return replacement;
+            return rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{month}", entry.dateTime.Month.ToString("D2")).Replace("{day}", entry.dateTime.Day.ToString("D2")).Replace("{year}", entry.dateTime.Year.ToString()).Replace("{hour}", entry.dateTime.Hour.ToString()).Replace("{minute}", entry.dateTime.Minute.ToString("D2"));
         }
 
         private string getRenameMP3(cListEntry entry, string textToProcess, RenameRuleData rule)
@@ -536,9 +534,7 @@ namespace OneCommander
                 return textToProcess;
             }
 
-            string replacement = rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{tag.artist}", metadata.Artist).Replace("{tag.album}", metadata.Album).Replace("{tag.song}", metadata.Song).Replace("{tag.year}", metadata.Year).Replace("{tag.bitrate}", metadata.Bitrate).Replace("{tag.length}", metadata.Length).Replace("{tag.number}", metadata.Number);
-
-            return replacement;
+            return rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{tag.artist}", metadata.Artist).Replace("{tag.album}", metadata.Album).Replace("{tag.song}", metadata.Song).Replace("{tag.year}", metadata.Year).Replace("{tag.bitrate}", metadata.Bitrate).Replace("{tag.length}", metadata.Length).Replace("{tag.number}", metadata.Number);
         }
 
         private string getRenameImage(cListEntry entry, string textToProcess, RenameRuleData rule)
@@ -553,9 +549,7 @@ namespace OneCommander
                 return textToProcess;
             }
 
-            string replacement = rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{image.resolution}", metadata.resolution).Replace("{image.colorSpace}", metadata.colorSpace).Replace("{image.dpi}", metadata.DPI).Replace("{image.mm}", metadata.FocalLength).Replace("{image.shutter}", metadata.Shutter).Replace("{image.f}", metadata.Aperture).Replace("{image.iso}", metadata.ISO).Replace("{image.dateTaken}", metadata.DateTaken.ToShortDateString().Replace('/', '-')).Replace("{month}", metadata.DateTaken.Month.ToString("D2")).Replace("{day}", metadata.DateTaken.Day.ToString("D2")).Replace("{year}", metadata.DateTaken.Year.ToString());
-
-            return replacement;
+            return rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{image.resolution}", metadata.resolution).Replace("{image.colorSpace}", metadata.colorSpace).Replace("{image.dpi}", metadata.DPI).Replace("{image.mm}", metadata.FocalLength).Replace("{image.shutter}", metadata.Shutter).Replace("{image.f}", metadata.Aperture).Replace("{image.iso}", metadata.ISO).Replace("{image.dateTaken}", metadata.DateTaken.ToShortDateString().Replace('/', '-')).Replace("{month}", metadata.DateTaken.Month.ToString("D2")).Replace("{day}", metadata.DateTaken.Day.ToString("D2")).Replace("{year}", metadata.DateTaken.Year.ToString());
         }
 
         private string getRenameVideo(cListEntry entry, string textToProcess, RenameRuleData rule)
@@ -570,9 +564,7 @@ namespace OneCommander
                 return textToProcess;
             }
 
-            string replacement = rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{image.resolution}", metadata.Resolution).Replace("{tag.bitrate}", metadata.Bitrate).Replace("{video.fourCC}", metadata.FourCC).Replace("{video.framerate}", metadata.Framerate).Replace("{tag.length}", metadata.Length);
-
-            return replacement;
+            return rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{image.resolution}", metadata.Resolution).Replace("{tag.bitrate}", metadata.Bitrate).Replace("{video.fourCC}", metadata.FourCC).Replace("{video.framerate}", metadata.Framerate).Replace("{tag.length}", metadata.Length);
         }
 
         private string getRenameDocument(cListEntry entry, string textToProcess, RenameRuleData rule)
@@ -587,16 +579,12 @@ namespace OneCommander
                 return textToProcess;
             }
 
-            string replacement = rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{doc.author}", metadata.Author).Replace("{doc.characters}", metadata.Characters).Replace("{doc.pages}", metadata.Pages);
-
-            return replacement;
+            return rule.Expression.Replace("{name}", entry.FileNameWithoutExtension).Replace("{inPipe}", textToProcess).Replace("{folder}", entry.FolderFrom).Replace("{doc.author}", metadata.Author).Replace("{doc.characters}", metadata.Characters).Replace("{doc.pages}", metadata.Pages);
         }
 
         private string formatTextWithEntry(cListEntry entry, string text)
         {
-            string result = text.Replace(@"{path}", entry.FullPath).Replace(@"{oldPath}", entry.FolderFrom).Replace(@"{oldFolder}", entry.FolderFrom).Replace(@"{newPath}", entry.FullPathNew).Replace(@"{newFolder}", entry.FolderTo).Replace(@"{newFolderSeparated}", entry.FolderTo);
-
-            return result;
+            return text.Replace(@"{path}", entry.FullPath).Replace(@"{oldPath}", entry.FolderFrom).Replace(@"{oldFolder}", entry.FolderFrom).Replace(@"{newPath}", entry.FullPathNew).Replace(@"{newFolder}", entry.FolderTo).Replace(@"{newFolderSeparated}", entry.FolderTo);
         }
 
         private static bool isFormatSupport(string format)

@@ -469,7 +469,7 @@ namespace OneCommander
             Close();
         }
 
-        private void OnSlideImagesSettingChanged(object sender, RoutedEventArgs e)
+        private void OnFileSizeViewChanged(object sender, RoutedEventArgs e)
         {
             // Checked fires only on the newly chosen button, so this handler looks at which one is
             // now checked. Anything other than KB or MB is stored as Variable.

@@ -626,7 +626,7 @@ namespace OneCommander
 
         #endregion
 
-        private void OnItemHeightValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void OnItemFontSizeValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The item height is the font size times 4/3, the point-to-pixel ratio. A 12 font size
             // gives a height of 16. The height slider is bound to this setting, so it follows.

@@ -42,7 +42,7 @@ namespace OneCommander
             chkCleanFilenames.IsChecked = Properties.Settings.Default.CleanFilenames;
             // FileAgeWide is stored as a Visibility, and only Visible counts as checked. Hidden
             // and Collapsed both leave the box unchecked.
-            chkFileAgeWide.IsChecked = (bool)(Properties.Settings.Default.FileAgeWide != System.Windows.Visibility.Visible ? false : true);
+            chkFileAgeWide.IsChecked = (Properties.Settings.Default.FileAgeWide != System.Windows.Visibility.Visible ? false : true);
             chkDoubleClickToOpenFolder.IsChecked = Properties.Settings.Default.DoubleClickToOpenFolder;
             chkInterceptPaste.IsChecked = Properties.Settings.Default.InterceptPaste;
             chkForceSoftwareRendering.IsChecked = Properties.Settings.Default.ForceSoftwareRendering;
@@ -377,7 +377,7 @@ namespace OneCommander
 
             Properties.Settings.Default.Language = language;
 
-            txtTranslate.Visibility = (Visibility)System.Windows.Visibility.Visible;
+            txtTranslate.Visibility = System.Windows.Visibility.Visible;
 
 
         }
@@ -526,12 +526,12 @@ namespace OneCommander
             // buttons enabled.
             if (p.IsInRole(WindowsBuiltInRole.Administrator))
             {
-                txtRunAsAdmin.Visibility = (Visibility)Visibility.Collapsed;
+                txtRunAsAdmin.Visibility = Visibility.Collapsed;
                 RegistryTweak.IsEnabled = true;
             }
             else
             {
-                txtRunAsAdmin.Visibility = (Visibility)Visibility.Visible;
+                txtRunAsAdmin.Visibility = Visibility.Visible;
                 RegistryTweak.IsEnabled = false;
             }
         }

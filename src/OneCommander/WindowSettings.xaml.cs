@@ -176,14 +176,11 @@ namespace OneCommander
                 string appParentDirAppConfig = System.IO.Path.Combine(Directory.GetParent(appPath).ToString(), @"OneCommander.exe.config");
             if(!Directory.Exists(appParentDir))
             {
-                string message = $@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?";
-
-                MessageBox.Show(message);
+                MessageBox.Show($@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?");
 
                     if (System.IO.File.Exists(appParentDirAppConfig))
                     {
-                        string appConfigPath = $@" {appParentDirAppConfig}";
-                        Process.Start("notepad", appConfigPath);
+                        Process.Start("notepad", $@" {appParentDirAppConfig}");
                     }
 
                     return;
@@ -308,14 +305,11 @@ namespace OneCommander
                 string appParentDirAppConfig = System.IO.Path.Combine(Directory.GetParent(appPath).ToString(), @"OneCommander.exe.config");
                 if (!Directory.Exists(appParentDir))
                 {
-                    string message = $@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?";
-
-                    MessageBox.Show(message);
+                    MessageBox.Show($@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?");
 
                     if (System.IO.File.Exists(appParentDirAppConfig))
                     {
-                        string appConfigPath = $@" {appParentDirAppConfig}";
-                        Process.Start("notepad", appConfigPath);
+                        Process.Start("notepad", $@" {appParentDirAppConfig}");
                     }
 
 

@@ -44,7 +44,7 @@ namespace OneCommander
             Close();
         }
 
-        private void btnCancel2_Click(object sender, RoutedEventArgs e)
+        private void btnNotToday_Click(object sender, RoutedEventArgs e)
         {
             // Only the day of the month is stored, so a value from the same day in any other month
             // also matches it.

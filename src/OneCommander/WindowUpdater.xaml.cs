@@ -37,7 +37,7 @@ namespace OneCommander
             Close();
         }
 
-        private void btnCancel1_Click(object sender, RoutedEventArgs e)
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
 

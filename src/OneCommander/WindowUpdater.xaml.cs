@@ -48,10 +48,7 @@ namespace OneCommander
         {
             // Only the day of the month is stored, so a value from the same day in any other month
             // also matches it.
-            var myDateTime = DateTime.Today;
-            var date = myDateTime.Day;
-
-            Properties.Settings.Default.DayUpdateChecked = date;
+            Properties.Settings.Default.DayUpdateChecked = DateTime.Today.Day;
 
             DialogResult = false;
 

@@ -37,7 +37,7 @@ namespace OneCommander
         {
             try
             {
-                string TempFileLocation = ((UserControlFileProcessor)myFileProcessor).CacheDir;
+                string TempFileLocation = myFileProcessor.CacheDir;
                 string TempFileMask = "ImageResizer*";
                 // If a file is locked, File.Delete throws and the catch ends the loop, so the
                 // files after it stay on disk.

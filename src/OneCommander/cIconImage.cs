@@ -154,7 +154,7 @@ namespace OneCommander
                     }
                     else
                     {
-                        Icon as1ico = GetDrivesResourceStream();
+                        Icon as1ico = GetDrivesIcon();
 
                         myimageicon = as1ico.ToImageSource();
                     }
@@ -183,7 +183,7 @@ namespace OneCommander
             return myimageicon;
         }
 
-        private Icon GetDrivesResourceStream()
+        private Icon GetDrivesIcon()
         {
             var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;
             return new Icon(stream);

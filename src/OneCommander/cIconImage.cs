@@ -154,9 +154,7 @@ namespace OneCommander
                     }
                     else
                     {
-                        Icon as1ico = GetDrivesIcon();
-
-                        myimageicon = as1ico.ToImageSource();
+                        myimageicon = GetDrivesIcon().ToImageSource();
                     }
 
                 }

@@ -30,7 +30,7 @@ namespace OneCommander
         
         }
 
-        void cImageEx_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        void cThumbnail2_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
         }
 

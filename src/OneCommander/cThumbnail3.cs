@@ -272,9 +272,9 @@ namespace OneCommander
             }
         }
 
-        void Close_Click(object sender, RoutedEventArgs e)
+        void cThumbnail3_Unloaded(object sender, RoutedEventArgs e)
         {
-            Unloaded -= Close_Click;
+            Unloaded -= cThumbnail3_Unloaded;
             StopMedia();
         }
 
@@ -284,7 +284,7 @@ namespace OneCommander
         /// </summary>
         public void LoadAsGif()
         {
-            Unloaded += Close_Click;
+            Unloaded += cThumbnail3_Unloaded;
             try
             {
                 ME = new MediaElement();

@@ -230,14 +230,14 @@ namespace OneCommander
                 CloseButton.Height = 0;
                 BigButton.Children.Add(CloseButton);
 
-                CloseButton.Click += CaptureButton_Click;
+                CloseButton.Click += CloseButton_Click;
                 CloseButton.LostMouseCapture += CloseButton_LostMouseCapture;
 
                 CloseButton.CaptureMouse();
             }
         }
 
-        void CaptureButton_Click(object sender, RoutedEventArgs e)
+        void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             CloseButton.ReleaseMouseCapture();
         }
@@ -251,7 +251,7 @@ namespace OneCommander
         {
             // Handlers are detached before removal so the released capture cannot trigger
             // CloseMovie again.
-            CloseButton.Click -= CaptureButton_Click;
+            CloseButton.Click -= CloseButton_Click;
             CloseButton.LostMouseCapture -= CloseButton_LostMouseCapture;
 
             BigButton.Children.Remove(CloseButton);

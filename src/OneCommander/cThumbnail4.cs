@@ -19,7 +19,7 @@ namespace OneCommander
         /// <summary>
         /// Redraws the tile from the rich thumbnail's image whenever the property changes.
         /// </summary>
-        public static readonly DependencyProperty cRichThumbnailProperty = DependencyProperty.Register("RichThumbnail", typeof(cRichThumbnail), typeof(cThumbnail4), new PropertyMetadata(async (obj, e) =>
+        public static readonly DependencyProperty RichThumbnailProperty = DependencyProperty.Register("RichThumbnail", typeof(cRichThumbnail), typeof(cThumbnail4), new PropertyMetadata(async (obj, e) =>
         {
             var cT = obj as cThumbnail4;
 
@@ -62,8 +62,8 @@ namespace OneCommander
 
         public cRichThumbnail RichThumbnail
         {
-            get { return (cRichThumbnail)GetValue(cRichThumbnailProperty); }
-            set { SetValue(cRichThumbnailProperty, value); }
+            get { return (cRichThumbnail)GetValue(RichThumbnailProperty); }
+            set { SetValue(RichThumbnailProperty, value); }
         }
 
         public cThumbnail4()

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
 using Image = System.Windows.Controls.Image;
-using System.Runtime.CompilerServices;
 using Jam.Shell;
 
 namespace OneCommander

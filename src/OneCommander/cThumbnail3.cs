@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.VisualBasic;
 using System.Windows.Shapes;
-using System.Runtime.CompilerServices;
 using Flags;
 using MediaMetadata;
 using Readers.AudioMetadata;

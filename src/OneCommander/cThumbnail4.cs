@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Microsoft.VisualBasic;
-using System.Runtime.CompilerServices;
 
 namespace OneCommander
 {

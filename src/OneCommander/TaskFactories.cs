@@ -16,8 +16,8 @@ namespace OneCommander
         /// <summary>
         /// A static <see cref="LimitedConcurrencyLevelTaskScheduler"/>with just one thread.
         /// </summary>
-        public static readonly LimitedConcurrencyLevelTaskScheduler TaskSchedulerThumbs = new LimitedConcurrencyLevelTaskScheduler(1);
-        public static readonly TaskFactory factory = new TaskFactory(TaskSchedulerThumbs);
+        public static readonly LimitedConcurrencyLevelTaskScheduler TaskSchedulerPreview = new LimitedConcurrencyLevelTaskScheduler(1);
+        public static readonly TaskFactory factory = new TaskFactory(TaskSchedulerPreview);
     }
 
     public static class FactoryIPResolve

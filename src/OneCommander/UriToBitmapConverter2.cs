@@ -130,9 +130,7 @@ namespace OneCommander
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double size = (double)value;
-            var result = size.ToString("0.0 MB");
-
-            return result;
+            return size.ToString("0.0 MB");
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -154,9 +152,7 @@ namespace OneCommander
             // and the division by zero yields infinity.
             var dif = width / 250;
             var dif2 = Math.Floor(dif);
-            var factor = (width / dif2) - 5;
-
-            return factor;
+            return (width / dif2) - 5;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -313,9 +309,7 @@ namespace OneCommander
             // views use, or the fit test is off.
             var fontsize = OneCommander.Properties.Settings.Default.ItemFontSize;
             var formattedString = new FormattedText(str, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
-            var ff = formattedString.Width;
-
-            if (ff > w)
+            if (formattedString.Width > w)
                 return false;
 
             return true;
@@ -430,8 +424,7 @@ namespace OneCommander
             {
 
                 var fontsize = 15.0;
-                var MyStringToFitInTextBlock = (string)value;
-                var formattedString = new FormattedText(MyStringToFitInTextBlock, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
+                var formattedString = new FormattedText((string)value, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
                 var result = formattedString.Width;
 
                 // Text narrower than 300 gets 10 extra. Wider text gets a third of its width, kept
@@ -466,9 +459,7 @@ namespace OneCommander
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var myBool = (bool)value;
-
-            if (myBool)
+            if ((bool)value)
             {
                 return Visibility.Collapsed;
             }
@@ -494,8 +485,7 @@ namespace OneCommander
                 return "";
             }
             // Two is taken off any positive count, so a count of 1 shows "-1".
-            var ff = folCount - 2;
-            return ff.ToString();
+            return (folCount - 2).ToString();
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

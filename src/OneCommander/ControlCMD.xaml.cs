@@ -53,20 +53,20 @@ namespace OneCommander
         ///
         /// Stop process
         ///
-        private void CMDInput_PreviewKeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void CMDInput_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Handled in the preview phase so the editable text box never sees Ctrl+C. Ctrl+C
             // therefore cancels the running command and does not copy selected text.
-            if (b.Key == Key.C && System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
+            if (e.Key == Key.C && System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
             {
                 helper.Cancel();
-                b.Handled = true;
+                e.Handled = true;
             }
         }
 
-        private void CMDInput_KeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void CMDInput_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (b.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 var text = CMDInput.Text;
 
@@ -87,12 +87,12 @@ namespace OneCommander
                 }
             }
         }
-        private void CMDInput_PreviewMouseLeftButtonDown(object a, System.Windows.Input.MouseButtonEventArgs b)
+        private void CMDInput_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
         }
 
 
-        private void CMDInput_GotFocus(object a, RoutedEventArgs b)
+        private void CMDInput_GotFocus(object sender, RoutedEventArgs e)
         {
         }
 

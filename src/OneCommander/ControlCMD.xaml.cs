@@ -97,9 +97,9 @@ namespace OneCommander
         }
 
 
-        private async Task WriteOutputLine(string a)
+        private async Task WriteOutputLine(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
 
         public void init()
@@ -147,31 +147,31 @@ namespace OneCommander
         /// These are async void because Subscribe takes a plain Action&lt;string&gt;. Standard
         /// output and errors go to the same list, so the two streams cannot be told apart.
         /// </summary>
-        private async void HandleObservableSTDOUT(string a)
+        private async void HandleObservableSTDOUT(string line)
         {
-            await HandleMessageSTDOUT(a);
+            await HandleMessageSTDOUT(line);
         }
-        private async void HandleObservableError(string a)
+        private async void HandleObservableError(string line)
         {
-            await HandleMessageERROR(a);
+            await HandleMessageERROR(line);
         }
-        private async Task HandleMessageSTDOUT(string a)
+        private async Task HandleMessageSTDOUT(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
-        private async Task HandleMessageERROR(string a)
+        private async Task HandleMessageERROR(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
 
-        private void HandleCommand(string a)
+        private void HandleCommand(string command)
         {
             // A command typed while the helper is busy is dropped, not queued.
             if (helper != null && helper.IsBusy)
             {
                 return;
             }
-            helper.RunCommand(a);
+            helper.RunCommand(command);
         }
     }
 }

@@ -67,17 +67,17 @@ namespace OneCommander
         }
 
         //one quick trimming algo: keep the first and last item, with ... for each item between
-        private static string TrimPath(string a)
+        private static string TrimPath(string path)
         {
             string txt = "";
-            if (a == null)
-                a = "";
+            if (path == null)
+                path = "";
             // RemoveEmptyEntries drops empty segments from leading or doubled separators. Paths
             // with fewer than three segments come back unchanged.
-            var parts = a.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = path.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
 
             if(parts.Length < 3)
-                return a;
+                return path;
 
             // Example: "C:\a\b\c.txt" splits into 4 parts and becomes "C:" + "..." three times +
             // "c.txt".
@@ -180,13 +180,13 @@ namespace OneCommander
             return new Tuple<string, Size>(path, pathSize);
         }
 
-        private Size GetTextSize(string a)
+        private Size GetTextSize(string text)
         {
             var size = Properties.Settings.Default.ItemFontSize;
             // Typeface and size must match the displayed text block; the brush does not affect the
             // measurement.
             var typeFormat = new FormattedText(
-                                     a,
+                                     text,
                                      System.Globalization.CultureInfo.CurrentCulture,
                                      FlowDirection.LeftToRight,
                                      new Typeface("Tahoma"),
@@ -207,7 +207,7 @@ namespace OneCommander
         /// tooltip.
         /// </summary>
         private static void OnTextChanged(DependencyObject d,
-          DependencyPropertyChangedEventArgs a)
+          DependencyPropertyChangedEventArgs e)
         {
             var control = (PathTrimControl)d;
 

@@ -33,15 +33,15 @@ namespace OneCommander
                     return;
                 }
 
-                var pp = Directory.GetFiles(filename);
+                var files = Directory.GetFiles(filename);
 
                 // Every .xaml file in the theme folder is loaded; when two files share a key, the
                 // file read later wins.
-                foreach (var aa in pp.Where(a => a.EndsWith(".xaml")))
+                foreach (var file in files.Where(a => a.EndsWith(".xaml")))
                 {
-                    using (System.IO.FileStream xz = new System.IO.FileStream(aa, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                    using (System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
-                        ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(xz);
+                        ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(stream);
 
                         foreach (System.Collections.DictionaryEntry re in dct)
                         {

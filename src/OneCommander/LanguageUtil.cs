@@ -30,9 +30,9 @@ namespace OneCommander
                     return;
                 }
 
-                using (System.IO.FileStream xz = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (System.IO.FileStream stream = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
-                    ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(xz);
+                    ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(stream);
 
                     foreach (System.Collections.DictionaryEntry re in dct)
                     {

@@ -53,20 +53,20 @@ namespace OneCommander
         ///
         /// Stop process
         ///
-        private void CMDInput_PreviewKeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void CMDInput_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Handled in the preview phase so the editable text box never sees Ctrl+C. Ctrl+C
             // therefore cancels the running command and does not copy selected text.
-            if (b.Key == Key.C && System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
+            if (e.Key == Key.C && System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
             {
                 helper.Cancel();
-                b.Handled = true;
+                e.Handled = true;
             }
         }
 
-        private void CMDInput_KeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void CMDInput_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (b.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 var text = CMDInput.Text;
 
@@ -87,19 +87,19 @@ namespace OneCommander
                 }
             }
         }
-        private void CMDInput_PreviewMouseLeftButtonDown(object a, System.Windows.Input.MouseButtonEventArgs b)
+        private void CMDInput_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
         }
 
 
-        private void CMDInput_GotFocus(object a, RoutedEventArgs b)
+        private void CMDInput_GotFocus(object sender, RoutedEventArgs e)
         {
         }
 
 
-        private async Task WriteOutputLine(string a)
+        private async Task WriteOutputLine(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
 
         public void init()
@@ -147,31 +147,31 @@ namespace OneCommander
         /// These are async void because Subscribe takes a plain Action&lt;string&gt;. Standard
         /// output and errors go to the same list, so the two streams cannot be told apart.
         /// </summary>
-        private async void HandleObservableSTDOUT(string a)
+        private async void HandleObservableSTDOUT(string line)
         {
-            await HandleMessageSTDOUT(a);
+            await HandleMessageSTDOUT(line);
         }
-        private async void HandleObservableError(string a)
+        private async void HandleObservableError(string line)
         {
-            await HandleMessageERROR(a);
+            await HandleMessageERROR(line);
         }
-        private async Task HandleMessageSTDOUT(string a)
+        private async Task HandleMessageSTDOUT(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
-        private async Task HandleMessageERROR(string a)
+        private async Task HandleMessageERROR(string line)
         {
-            CmdOutputHistory.Add(a);
+            CmdOutputHistory.Add(line);
         }
 
-        private void HandleCommand(string a)
+        private void HandleCommand(string command)
         {
             // A command typed while the helper is busy is dropped, not queued.
             if (helper != null && helper.IsBusy)
             {
                 return;
             }
-            helper.RunCommand(a);
+            helper.RunCommand(command);
         }
     }
 }

@@ -217,8 +217,7 @@ namespace OneCommander {
             try {
                 _textBlock.TextWrapping = TextWrapping.Wrap;
                 using (StreamReader reader = new StreamReader(this.LongFileName)) {
-                    string text = await reader.ReadToEndAsync();
-                    this.ToDoContent = text;
+                    this.ToDoContent = await reader.ReadToEndAsync();
                     _textBlock.Text = this.ToDoContent;
                 }
                 
@@ -245,7 +244,7 @@ namespace OneCommander {
         /// dispatcher, because inlines may only be changed on the UI thread. The loop repeats until
         /// TruncateLongString gives a non-null result.
         /// </summary>
-        private void Async(double width, string mytext) {
+        private void TruncateInBackground(double width, string mytext) {
             Task.Factory.StartNew(() => {
                 string res = null;
                 while (res == null) {
@@ -256,7 +255,7 @@ namespace OneCommander {
                     _textBlock.Text = res;
                     UpdateTextOnControl(res);
                 }), DispatcherPriority.Background);
-            }).ContinueWith(Ffn);
+            }).ContinueWith(OnTruncateFinished);
         }
 
 
@@ -337,7 +336,6 @@ namespace OneCommander {
                 // Matches alternate between digit runs and non-digit runs. The ".." branch only
                 // covers text that neither run matches.
                 string strRegex = @"\d+|[^0-9]+|..";
-                MatchCollection myMatches = Regex.Matches(str, strRegex);
 
                 foreach (Match m in Regex.Matches(str, strRegex)) {
                     if (m.Length > 0) {
@@ -378,7 +376,7 @@ namespace OneCommander {
         /// <summary>
         /// Runs when the background truncation ends, whether it succeeded or failed.
         /// </summary>
-        private void Ffn(Task t) {
+        private void OnTruncateFinished(Task t) {
             _shouldRecomputeText = true;
         }
     }

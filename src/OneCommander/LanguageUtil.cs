@@ -7,7 +7,6 @@ namespace OneCommander
 
     public static class LanguageUtil
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void LanguageChange(string langname)
         {
             if (string.IsNullOrWhiteSpace(langname))
@@ -31,9 +30,9 @@ namespace OneCommander
                     return;
                 }
 
-                using (System.IO.FileStream xz = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (System.IO.FileStream stream = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
-                    ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(xz);
+                    ResourceDictionary dct = (ResourceDictionary)XamlReader.Load(stream);
 
                     foreach (System.Collections.DictionaryEntry re in dct)
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -26,7 +25,6 @@ namespace OneCommander
             typeof(PathTrimControl),
             new UIPropertyMetadata("", OnTextChanged));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PathTrimControl()
         {
             _isTextPartCut = true;
@@ -42,7 +40,6 @@ namespace OneCommander
             this.AddChild(_basePart);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Size MeasureOverride(Size constraint)
         {
             // The base result is not used; the size returned is the measured size of the shortened
@@ -70,18 +67,17 @@ namespace OneCommander
         }
 
         //one quick trimming algo: keep the first and last item, with ... for each item between
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string TrimPath(string a)
+        private static string TrimPath(string path)
         {
             string txt = "";
-            if (a == null)
-                a = "";
+            if (path == null)
+                path = "";
             // RemoveEmptyEntries drops empty segments from leading or doubled separators. Paths
             // with fewer than three segments come back unchanged.
-            var parts = a.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = path.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
 
             if(parts.Length < 3)
-                return a;
+                return path;
 
             // Example: "C:\a\b\c.txt" splits into 4 parts and becomes "C:" + "..." three times +
             // "c.txt".
@@ -95,7 +91,6 @@ namespace OneCommander
 
         //the second trimming algo: measure the text and remove letters around the middle
         // of the folder part until it fits, then shorten the filename if it still doesn't.
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Tuple<string, Size> TrimPath(string path, Size constraint)
         {
             if (path == null)
@@ -185,14 +180,13 @@ namespace OneCommander
             return new Tuple<string, Size>(path, pathSize);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private Size GetTextSize(string a)
+        private Size GetTextSize(string text)
         {
             var size = Properties.Settings.Default.ItemFontSize;
             // Typeface and size must match the displayed text block; the brush does not affect the
             // measurement.
             var typeFormat = new FormattedText(
-                                     a,
+                                     text,
                                      System.Globalization.CultureInfo.CurrentCulture,
                                      FlowDirection.LeftToRight,
                                      new Typeface("Tahoma"),
@@ -204,9 +198,7 @@ namespace OneCommander
 
         public string LongPathName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (string)this.GetValue(LongPathNameProperty); }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { this.SetValue(LongPathNameProperty, value); }
         }
 
@@ -214,9 +206,8 @@ namespace OneCommander
         /// Each LongPathName change re-measures the control, which redoes the trimming and the
         /// tooltip.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnTextChanged(DependencyObject d,
-          DependencyPropertyChangedEventArgs a)
+          DependencyPropertyChangedEventArgs e)
         {
             var control = (PathTrimControl)d;
 
@@ -224,19 +215,16 @@ namespace OneCommander
             control.InvalidateMeasure();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddToolTip()
         {
             ToolTipService.SetToolTip(this,LongPathName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveToolTip()
         {
             ToolTipService.SetToolTip(this, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanStringFit(string str, double w)
         {
             if (str == null)

@@ -30,13 +30,13 @@ namespace OneCommander {
             if (this.bFirstRun) {
                 this.bFirstRun = false;
                 this.bRanOnce = false;
-                this.doText();
+                this.TrimToParentWidth();
             } else {
                 this.bRanOnce = true;
             }
         }
 
-        private void doText() {
+        private void TrimToParentWidth() {
             if (this.LongFileName == null || this.LongFileName.Length < 4)
                 return;
 
@@ -57,7 +57,7 @@ namespace OneCommander {
             Task.Factory.StartNew(() => { this.trimAttempts += 1; String trimmed = null; while (trimmed == null) { this.trimAttempts += 1; width = this.parentElement.ActualWidth; trimmed = this.TrimPath(width, mytext); }
                 if (trimmed != null) {
                     if (trimmed.Length > 0) {
-                        this.Dispatcher.BeginInvoke(((Action) (() => { string o = trimmed; this.ApplyTrimmedText(o); })), DispatcherPriority.Background);
+                        this.Dispatcher.BeginInvoke(((Action) (() => { this.ApplyTrimmedText(trimmed); })), DispatcherPriority.Background);
                     }
                 }
             }).ContinueWith(t => { this.bFirstRun = true; });
@@ -73,13 +73,12 @@ namespace OneCommander {
         private static void UpdateLongPathProperty(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             var mTB = d as PathTrimmingTextBlock;
             mTB.Text = mTB.LongFileName;
-            mTB.doText();
+            mTB.TrimToParentWidth();
         }
 
         public bool CanStringFit(String str, Double w) {
             if (str == null) return true;
-            MatchCollection mc = Regex.Matches(str, @"[^\d]");
-            int resacount = mc.Count;
+            int nonDigitCount = Regex.Matches(str, @"[^\d]").Count;
 
             double fsize = OneCommander.Properties.Settings.Default.ItemFontSize;
             var formattedText = new FormattedText(
@@ -88,7 +87,7 @@ namespace OneCommander {
                                                      FlowDirection.LeftToRight,
                                                      new Typeface("Segoe UI"),
                                                      fsize, Brushes.Black);
-            if (formattedText.Width > (w - (resacount * 4)))
+            if (formattedText.Width > (w - (nonDigitCount * 4)))
                 return false;
             return true;
         }
@@ -125,7 +124,6 @@ namespace OneCommander {
                 }
                 // A number (with an optional minus and decimal part) or any other single character.
                 var pattern = @"\-?\d+([.,]\d+)?|[^0-9]";
-                MatchCollection matches = Regex.Matches(displayText, pattern);
 
                 foreach (Match match in Regex.Matches(displayText, pattern)) {
                     if (match.Length > 0) {

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
 using Image = System.Windows.Controls.Image;
-using System.Runtime.CompilerServices;
 using Jam.Shell;
 
 namespace OneCommander
@@ -32,9 +31,9 @@ namespace OneCommander
 
             slider.ValueChanged += Slider_ValueChanged;
 
-            sfh = new ShellFilePreview();
-            sfh.LoadPreview += Sh_LoadPreview;
-            FormsHost.Child = sfh;
+            shellPreview = new ShellFilePreview();
+            shellPreview.LoadPreview += ShellPreview_LoadPreview;
+            FormsHost.Child = shellPreview;
 
             InitMedElement();
         }
@@ -343,15 +342,15 @@ namespace OneCommander
                         }
                         // Any failure to decode the file as a bitmap falls through to the shell
                         // preview handlers.
-                        SetPreview2(item.FullPath);
+                        ShowShellPreview(item.FullPath);
                     }), DispatcherPriority.Background);
                 }
             }).ContinueWith(a => { });
         }
 
-        ShellFilePreview sfh;
+        ShellFilePreview shellPreview;
 
-        private void SetPreview2(string imgcur)
+        private void ShowShellPreview(string imgcur)
         {
             PreviewImageControls.Visibility = Visibility.Collapsed;
             PreviewLoadingText.Visibility = Visibility.Visible;
@@ -360,14 +359,14 @@ namespace OneCommander
             {
                 // Setting the same path again would raise no new load, so the host is shown
                 // straight away for a file already previewed.
-                if (sfh.Path == imgcur)
+                if (shellPreview.Path == imgcur)
                 {
                     FormsHost.Visibility = Visibility.Visible;
                     PreviewLoadingText.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    sfh.Path = imgcur;
+                    shellPreview.Path = imgcur;
                 }
             }
             catch
@@ -376,7 +375,7 @@ namespace OneCommander
             }
         }
 
-        private void Sh_LoadPreview(object sender, LoadPreviewEventArgs e)
+        private void ShellPreview_LoadPreview(object sender, LoadPreviewEventArgs e)
         {
             FormsHost.Visibility = Visibility.Visible;
             PreviewLoadingText.Visibility = Visibility.Collapsed;
@@ -385,12 +384,12 @@ namespace OneCommander
             // file is loaded fresh, even if it has the same path.
             if (e.PreviewHandlerGuid == null)
             {
-                SetPreview3();
-                sfh.Path = "";
+                ShowTextPreview();
+                shellPreview.Path = "";
             }
         }
 
-        private async void SetPreview3()
+        private async void ShowTextPreview()
         {
             FormsHost.Visibility = Visibility.Collapsed;
             TextPreview.Visibility = Visibility.Visible;
@@ -470,8 +469,7 @@ namespace OneCommander
         private void PlayMedia(string file)
         {
             // The raw path goes into a file URI without escaping.
-            var u = new Uri(@"file:///" + file);
-            VideoPlayer.Source = u;
+            VideoPlayer.Source = new Uri(@"file:///" + file);
             VideoPlayer.Play();
         }
 

@@ -15,7 +15,6 @@ using System.Windows.Shell;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using TagLib;
-using System.Runtime.CompilerServices;
 using Alphaleonis.Win32.Filesystem;
 using System.Management;
 
@@ -27,7 +26,6 @@ namespace OneCommander
     /// </summary>
     public class UriToBitmapConverter2 : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
@@ -84,7 +82,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             throw new Exception("The method or operation is not implemented.");
@@ -94,13 +91,11 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class DateConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             DateTime date = (DateTime)value;
             return date.ToLongDateString() + " " + date.ToShortTimeString();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             string strValue = value as string;
@@ -119,12 +114,10 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class DateConverterAbstract : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Formatting.AncestorFinder.RelativeDate((DateTime)value);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -134,15 +127,11 @@ namespace OneCommander
     [ValueConversion(typeof(double), typeof(String))]
     public class FileSizeConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double size = (double)value;
-            var result = size.ToString("0.0 MB");
-
-            return result;
+            return size.ToString("0.0 MB");
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -152,7 +141,6 @@ namespace OneCommander
     [ValueConversion(typeof(double), typeof(GridLength))]
     public class ViewWidthConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double width = (double)value;
@@ -164,11 +152,8 @@ namespace OneCommander
             // and the division by zero yields infinity.
             var dif = width / 250;
             var dif2 = Math.Floor(dif);
-            var factor = (width / dif2) - 5;
-
-            return factor;
+            return (width / dif2) - 5;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -178,7 +163,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class PathConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -210,7 +194,6 @@ namespace OneCommander
                 return null;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -224,7 +207,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class ShortFolderConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -268,7 +250,6 @@ namespace OneCommander
         /// Splitting after each separator keeps the separator on the end of every piece. The first
         /// piece (the root) is kept whole unless shortenFirstWord is set.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string ShortenName(string mypath, int maxchar = 5, bool shortenFirstWord = false)
         {
             var str3 = "";
@@ -317,28 +298,23 @@ namespace OneCommander
             str3 = str3.Replace(@"\", "");
             return str3;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanStringFit(String str, double w)
         {
             // Measures with Segoe UI at the user's item font size. This must match the font the
             // views use, or the fit test is off.
             var fontsize = OneCommander.Properties.Settings.Default.ItemFontSize;
             var formattedString = new FormattedText(str, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
-            var ff = formattedString.Width;
-
-            if (ff > w)
+            if (formattedString.Width > w)
                 return false;
 
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsAllDigits(string text)
         {
             foreach (var c in text)
@@ -354,12 +330,10 @@ namespace OneCommander
     [ValueConversion(typeof(DateTime), typeof(String))]
     public class dateColorConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Formatting.AncestorFinder.GetColor((DateTime)value);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -374,7 +348,6 @@ namespace OneCommander
     [ValueConversion(typeof(String), typeof(string))]
     public class ToDoReader : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -436,7 +409,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -446,15 +418,13 @@ namespace OneCommander
     [ValueConversion(typeof(String), typeof(double))]
     public class TextToWidthConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
             {
 
                 var fontsize = 15.0;
-                var MyStringToFitInTextBlock = (string)value;
-                var formattedString = new FormattedText(MyStringToFitInTextBlock, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
+                var formattedString = new FormattedText((string)value, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontsize, System.Windows.Media.Brushes.Black);
                 var result = formattedString.Width;
 
                 // Text narrower than 300 gets 10 extra. Wider text gets a third of its width, kept
@@ -477,7 +447,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -488,12 +457,9 @@ namespace OneCommander
     [ValueConversion(typeof(Boolean), typeof(Visibility))]
     public class BoolToVisRev : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var myBool = (bool)value;
-
-            if (myBool)
+            if ((bool)value)
             {
                 return Visibility.Collapsed;
             }
@@ -502,7 +468,6 @@ namespace OneCommander
                 return Visibility.Visible;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return Visibility.Visible;
@@ -512,7 +477,6 @@ namespace OneCommander
     [ValueConversion(typeof(int), typeof(String))]
     public class FoldersTotal : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var folCount = (int)value;
@@ -521,10 +485,8 @@ namespace OneCommander
                 return "";
             }
             // Two is taken off any positive count, so a count of 1 shows "-1".
-            var ff = folCount - 2;
-            return ff.ToString();
+            return (folCount - 2).ToString();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new System.NotImplementedException();
@@ -534,7 +496,6 @@ namespace OneCommander
     [ValueConversion(typeof(string), typeof(string))]
     public class HasSubfoldersConverter : IValueConverter
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var hassubfile = true;
@@ -568,7 +529,6 @@ namespace OneCommander
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool HasSubfolders(string path)
         {
             try
@@ -583,7 +543,6 @@ namespace OneCommander
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isUNCPath(string mypath)
         {
             // A root of "" (a relative path) makes Substring throw, so the call must get a rooted
@@ -596,7 +555,6 @@ namespace OneCommander
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();

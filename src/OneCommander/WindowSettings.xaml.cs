@@ -42,7 +42,7 @@ namespace OneCommander
             chkCleanFilenames.IsChecked = Properties.Settings.Default.CleanFilenames;
             // FileAgeWide is stored as a Visibility, and only Visible counts as checked. Hidden
             // and Collapsed both leave the box unchecked.
-            chkFileAgeWide.IsChecked = (bool)(Properties.Settings.Default.FileAgeWide != System.Windows.Visibility.Visible ? false : true);
+            chkFileAgeWide.IsChecked = (Properties.Settings.Default.FileAgeWide != System.Windows.Visibility.Visible ? false : true);
             chkDoubleClickToOpenFolder.IsChecked = Properties.Settings.Default.DoubleClickToOpenFolder;
             chkInterceptPaste.IsChecked = Properties.Settings.Default.InterceptPaste;
             chkForceSoftwareRendering.IsChecked = Properties.Settings.Default.ForceSoftwareRendering;
@@ -176,14 +176,11 @@ namespace OneCommander
                 string appParentDirAppConfig = System.IO.Path.Combine(Directory.GetParent(appPath).ToString(), @"OneCommander.exe.config");
             if(!Directory.Exists(appParentDir))
             {
-                string message = $@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?";
-
-                MessageBox.Show(message);
+                MessageBox.Show($@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?");
 
                     if (System.IO.File.Exists(appParentDirAppConfig))
                     {
-                        string appConfigPath = $@" {appParentDirAppConfig}";
-                        Process.Start("notepad", appConfigPath);
+                        Process.Start("notepad", $@" {appParentDirAppConfig}");
                     }
 
                     return;
@@ -308,14 +305,11 @@ namespace OneCommander
                 string appParentDirAppConfig = System.IO.Path.Combine(Directory.GetParent(appPath).ToString(), @"OneCommander.exe.config");
                 if (!Directory.Exists(appParentDir))
                 {
-                    string message = $@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?";
-
-                    MessageBox.Show(message);
+                    MessageBox.Show($@"Could not find the root program directory at App Root Level. Check if the program was installed correctly?");
 
                     if (System.IO.File.Exists(appParentDirAppConfig))
                     {
-                        string appConfigPath = $@" {appParentDirAppConfig}";
-                        Process.Start("notepad", appConfigPath);
+                        Process.Start("notepad", $@" {appParentDirAppConfig}");
                     }
 
 
@@ -377,7 +371,7 @@ namespace OneCommander
 
             Properties.Settings.Default.Language = language;
 
-            txtTranslate.Visibility = (Visibility)System.Windows.Visibility.Visible;
+            txtTranslate.Visibility = System.Windows.Visibility.Visible;
 
 
         }
@@ -469,7 +463,7 @@ namespace OneCommander
             Close();
         }
 
-        private void OnSlideImagesSettingChanged(object sender, RoutedEventArgs e)
+        private void OnFileSizeViewChanged(object sender, RoutedEventArgs e)
         {
             // Checked fires only on the newly chosen button, so this handler looks at which one is
             // now checked. Anything other than KB or MB is stored as Variable.
@@ -526,12 +520,12 @@ namespace OneCommander
             // buttons enabled.
             if (p.IsInRole(WindowsBuiltInRole.Administrator))
             {
-                txtRunAsAdmin.Visibility = (Visibility)Visibility.Collapsed;
+                txtRunAsAdmin.Visibility = Visibility.Collapsed;
                 RegistryTweak.IsEnabled = true;
             }
             else
             {
-                txtRunAsAdmin.Visibility = (Visibility)Visibility.Visible;
+                txtRunAsAdmin.Visibility = Visibility.Visible;
                 RegistryTweak.IsEnabled = false;
             }
         }
@@ -626,7 +620,7 @@ namespace OneCommander
 
         #endregion
 
-        private void OnItemHeightValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void OnItemFontSizeValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The item height is the font size times 4/3, the point-to-pixel ratio. A 12 font size
             // gives a height of 16. The height slider is bound to this setting, so it follows.

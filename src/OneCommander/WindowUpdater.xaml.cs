@@ -37,21 +37,18 @@ namespace OneCommander
             Close();
         }
 
-        private void btnCancel1_Click(object sender, RoutedEventArgs e)
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
 
             Close();
         }
 
-        private void btnCancel2_Click(object sender, RoutedEventArgs e)
+        private void btnNotToday_Click(object sender, RoutedEventArgs e)
         {
             // Only the day of the month is stored, so a value from the same day in any other month
             // also matches it.
-            var myDateTime = DateTime.Today;
-            var date = myDateTime.Day;
-
-            Properties.Settings.Default.DayUpdateChecked = date;
+            Properties.Settings.Default.DayUpdateChecked = DateTime.Today.Day;
 
             DialogResult = false;
 

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.VisualBasic;
 using System.Windows.Shapes;
-using System.Runtime.CompilerServices;
 using Flags;
 using MediaMetadata;
 using Readers.AudioMetadata;
@@ -230,14 +229,14 @@ namespace OneCommander
                 CloseButton.Height = 0;
                 BigButton.Children.Add(CloseButton);
 
-                CloseButton.Click += CaptureButton_Click;
+                CloseButton.Click += CloseButton_Click;
                 CloseButton.LostMouseCapture += CloseButton_LostMouseCapture;
 
                 CloseButton.CaptureMouse();
             }
         }
 
-        void CaptureButton_Click(object sender, RoutedEventArgs e)
+        void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             CloseButton.ReleaseMouseCapture();
         }
@@ -251,7 +250,7 @@ namespace OneCommander
         {
             // Handlers are detached before removal so the released capture cannot trigger
             // CloseMovie again.
-            CloseButton.Click -= CaptureButton_Click;
+            CloseButton.Click -= CloseButton_Click;
             CloseButton.LostMouseCapture -= CloseButton_LostMouseCapture;
 
             BigButton.Children.Remove(CloseButton);
@@ -272,9 +271,9 @@ namespace OneCommander
             }
         }
 
-        void Close_Click(object sender, RoutedEventArgs e)
+        void cThumbnail3_Unloaded(object sender, RoutedEventArgs e)
         {
-            Unloaded -= Close_Click;
+            Unloaded -= cThumbnail3_Unloaded;
             StopMedia();
         }
 
@@ -284,7 +283,7 @@ namespace OneCommander
         /// </summary>
         public void LoadAsGif()
         {
-            Unloaded += Close_Click;
+            Unloaded += cThumbnail3_Unloaded;
             try
             {
                 ME = new MediaElement();

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace ConnectToNas
@@ -20,7 +19,6 @@ namespace ConnectToNas
             public int Code;
             public string Message;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public ErrorEntry(int code, string message)
             {
                 Code = code;
@@ -74,7 +72,6 @@ namespace ConnectToNas
                     new ErrorEntry(2401,"This network connection has files open or requests pending.")
                 };
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string TranslateStatus(int status)
         {
             foreach (var s in AllConnectionStatus)
@@ -105,14 +102,12 @@ namespace ConnectToNas
         #endregion win32 Function
 
         #region Windows Function
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string connectToRemote(string remoteUNC, string username, string password)
         {
             return connectToRemote(remoteUNC, username, password, false);
         }
 
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string connectToRemote(string remoteUNC, string username, string password, bool promptUser)
         {
             NetResource nr = new NetResource();
@@ -132,7 +127,6 @@ namespace ConnectToNas
                 return TranslateStatus(ret);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string disconnectRemote(string remoteUNC)
         {
             // CONNECT_UPDATE_PROFILE also removes the connection from the user profile. force

@@ -7,7 +7,6 @@ namespace NetworkScan {
     /// </summary>
     internal class HostBrowser
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsHostReachable(string host)
         {
             bool reachable = false;
@@ -24,7 +23,6 @@ namespace NetworkScan {
             }
             return reachable;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Collections.ObjectModel.ObservableCollection<object> GetShares(string host, bool reconnect)
         {
             // The host is wrapped with fixed prefix and suffix strings; share paths below are

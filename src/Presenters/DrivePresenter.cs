@@ -9,7 +9,6 @@ using OneCommander;
 using OneCommander.Properties;
 using Formatting;
 using Cryptography.Utilities;
-using System.Runtime.CompilerServices;
 
 namespace Presenters
 {
@@ -17,7 +16,6 @@ namespace Presenters
     {
         private string driveType;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool LoadDrives(ObservableCollection<object> __DriveCollection)
         {
             string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
@@ -61,7 +59,6 @@ namespace Presenters
             return false;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveDrives(ObservableCollection<object> __DriveCollection)
         {
             List<string> aList = new List<string>();
@@ -110,7 +107,6 @@ namespace Presenters
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DrivePresenter()
         {
             driveType = CryptoHelper.LookupString(1334);

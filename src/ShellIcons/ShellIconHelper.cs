@@ -1,7 +1,6 @@
 using Alphaleonis.Win32.Filesystem;
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
@@ -17,7 +16,6 @@ namespace ShellIcons
         [DllImport("User32.dll", EntryPoint = "DestroyIcon")]
         public static extern int DestroyIcon(IntPtr hIcon);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Icon GetIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
@@ -38,7 +36,6 @@ namespace ShellIcons
 
             return fileIcon;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Icon GetFileTypeIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
@@ -60,7 +57,6 @@ namespace ShellIcons
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource LoadFileIcon(string @extension)
         {
             ImageSource mimageicon = null;
@@ -86,7 +82,6 @@ namespace ShellIcons
             return mimageicon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource GetImageForPath(string path, string extension)
         {
             ImageSource mimageicon = null;
@@ -139,7 +134,6 @@ namespace ShellIcons
             return mimageicon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Icon GetDrivesResourceStream()
         {
             // The resource stream is handed to the Icon and not disposed here.
@@ -147,7 +141,6 @@ namespace ShellIcons
             return new Icon(stream);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource GetPlaceholderImage()
         {
             // The polygon and its style lookup do not affect the returned image; FindResource

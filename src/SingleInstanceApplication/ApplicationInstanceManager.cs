@@ -7,7 +7,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using Cryptography.Utilities;
 using RemoteStartup;
 
@@ -28,7 +27,6 @@ namespace SingleInstanceApplication
         ///     Arguments are passed in from the second instance. Note, the method will be execute within a different thread than the 
         ///     original instance, so make sure to code this accordingly.
         /// </param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CreateSingleInstance(string name,
             EventHandler<InstanceCallbackEventArgs> callback)
         {
@@ -68,7 +66,6 @@ namespace SingleInstanceApplication
             return RemoteActivator.GetIsFirstInstance();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SignalFirstInstance(string channelName)
         {
             IpcClientChannel secondInstanceChannel = new IpcClientChannel();
@@ -94,7 +91,6 @@ namespace SingleInstanceApplication
             ChannelServices.UnregisterChannel(secondInstanceChannel);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CreateRemoteService(string channelName)
         {
             IDictionary channelProperties = new Hashtable();
@@ -125,7 +121,6 @@ namespace SingleInstanceApplication
             };
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnProcessEvent(
             object state, bool timedOut)
         {

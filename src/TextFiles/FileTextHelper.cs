@@ -1,12 +1,10 @@
 namespace TextFiles {
     using System;
     using System.IO;
-    using System.Runtime.CompilerServices;
     
     
     internal class FileTextHelper {
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string ReadFileText(string filePath) {
             
             // Missing files and read failures both yield an empty string, so callers cannot tell
@@ -23,7 +21,6 @@ namespace TextFiles {
             return text;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string WriteTextToFolder(string folder, string content) {
 
 			if (System.IO.Directory.Exists(folder))

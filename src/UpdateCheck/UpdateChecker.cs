@@ -25,7 +25,7 @@ namespace UpdateCheck
       FileInfo fileInfo = new FileInfo(path);
       if (!fileInfo.Exists)
         return false;
-      FileStream fileStream = (FileStream) null;
+      FileStream fileStream = null;
       try
       {
         fileStream = fileInfo.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
@@ -48,16 +48,16 @@ namespace UpdateCheck
       Assembly entryAssembly = Assembly.GetEntryAssembly();
       UpdateChecker.CurrentVersion = entryAssembly.GetName().Version;
       WebRequest webRequest = WebRequest.Create("https://updates.example/update.xml");
-      webRequest.CachePolicy = (RequestCachePolicy)new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
+      webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
       try
       {
         if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
-          webRequest.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+          webRequest.Proxy = new WebProxy(Properties.Settings.Default.Proxy);
       }
       catch
       {
       }
-      WebResponse response = (WebResponse) null;
+      WebResponse response = null;
       try
       {
         response = webRequest.GetResponse();
@@ -67,7 +67,7 @@ namespace UpdateCheck
         return string.Empty;
       }
       XmlDocument xmlDocument = new XmlDocument();
-      xmlDocument.XmlResolver = (XmlResolver) null;
+      xmlDocument.XmlResolver = null;
       try
       {
         Stream responseStream = response.GetResponseStream();
@@ -80,7 +80,7 @@ namespace UpdateCheck
       {
         return string.Empty;
       }
-      string address = (string) null;
+      string address = null;
       XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/versions/version");
       if (xmlNodeList != null)
       {
@@ -114,7 +114,7 @@ namespace UpdateCheck
           try
           {
             if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
-              webClient.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+              webClient.Proxy = new WebProxy(Properties.Settings.Default.Proxy);
           }
           catch
           {
@@ -153,7 +153,7 @@ namespace UpdateCheck
                     }
                     catch (Exception ex)
                     {
-                      MessageBox.Show("Error while updating " + (object) ex + "Oherwise, run update manually");
+                      MessageBox.Show("Error while updating " + ex + "Oherwise, run update manually");
                     }
                   }
                 }

@@ -19,7 +19,7 @@ namespace MetaPreview
 {
   internal class MetaPreviewPanel : Grid
   {
-    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata((PropertyChangedCallback) (async (a, b) =>
+    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata(async (a, b) =>
     {
       if (!Properties.Settings.Default.Premium || !Properties.Settings.Default.ShowThumbnails)
         return;
@@ -45,7 +45,7 @@ namespace MetaPreview
         filmStrip.AddExeRow();
       else if (Properties.Settings.Default.MetaLink && filmStrip.filetype == "lnk")
         filmStrip.AddExeRow();
-    })));
+    }));
 
     public MetaPreviewPanel()
     {
@@ -56,19 +56,19 @@ namespace MetaPreview
     public string filetype
     {
       get => (string) this.GetValue(MetaPreviewPanel.FiletypeProperty);
-      set => this.SetValue(MetaPreviewPanel.FiletypeProperty, (object) value);
+      set => this.SetValue(MetaPreviewPanel.FiletypeProperty, value);
     }
 
-    public void AddImageRow() => this.Children.Add((UIElement) new ImageMetadataPanel());
+    public void AddImageRow() => this.Children.Add(new ImageMetadataPanel());
 
-    public void AddAudioRow() => this.Children.Add((UIElement) new AudioMetadataPanel());
+    public void AddAudioRow() => this.Children.Add(new AudioMetadataPanel());
 
-    public void AddMp3Row() => this.Children.Add((UIElement) new Mp3MetadataView());
+    public void AddMp3Row() => this.Children.Add(new Mp3MetadataView());
 
-    public void AddVideoRow() => this.Children.Add((UIElement) new VideoMetadataView());
+    public void AddVideoRow() => this.Children.Add(new VideoMetadataView());
 
-    public void AddDocumentRow() => this.Children.Add((UIElement) new DocumentMetadataView());
+    public void AddDocumentRow() => this.Children.Add(new DocumentMetadataView());
 
-    public void AddExeRow() => this.Children.Add((UIElement) new OtherMetadataPanel());
+    public void AddExeRow() => this.Children.Add(new OtherMetadataPanel());
   }
 }

@@ -19,32 +19,32 @@ namespace MetaPreview
 {
   internal class MetaPreviewPanel : Grid
   {
-    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata(async (a, b) =>
+    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata(async (d, e) =>
     {
       if (!Properties.Settings.Default.Premium || !Properties.Settings.Default.ShowThumbnails)
         return;
 
-      MetaPreviewPanel filmStrip = a as MetaPreviewPanel;
-      if (filmStrip.filetype == null)
+      MetaPreviewPanel panel = d as MetaPreviewPanel;
+      if (panel.filetype == null)
         return;
 
       while (PlaybackFlags.Busy)
         await Task.Delay(200);
 
-      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsKnownTag(filmStrip.filetype))
-        filmStrip.AddImageRow();
-      else if (Properties.Settings.Default.MetaMP3Row1 && filmStrip.filetype == "mp3")
-        filmStrip.AddMp3Row();
-      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsVideoExtension(filmStrip.filetype))
-        filmStrip.AddVideoRow();
-      else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(filmStrip.filetype))
-        filmStrip.AddDocumentRow();
-      else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(filmStrip.filetype))
-        filmStrip.AddAudioRow();
-      else if (Properties.Settings.Default.MetaExe && filmStrip.filetype == "exe")
-        filmStrip.AddExeRow();
-      else if (Properties.Settings.Default.MetaLink && filmStrip.filetype == "lnk")
-        filmStrip.AddExeRow();
+      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsKnownTag(panel.filetype))
+        panel.AddImageRow();
+      else if (Properties.Settings.Default.MetaMP3Row1 && panel.filetype == "mp3")
+        panel.AddMp3Row();
+      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsVideoExtension(panel.filetype))
+        panel.AddVideoRow();
+      else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(panel.filetype))
+        panel.AddDocumentRow();
+      else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(panel.filetype))
+        panel.AddAudioRow();
+      else if (Properties.Settings.Default.MetaExe && panel.filetype == "exe")
+        panel.AddExeRow();
+      else if (Properties.Settings.Default.MetaLink && panel.filetype == "lnk")
+        panel.AddExeRow();
     }));
 
     public MetaPreviewPanel()

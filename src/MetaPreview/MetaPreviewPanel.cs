@@ -31,7 +31,7 @@ namespace MetaPreview
       while (PlaybackFlags.Busy)
         await Task.Delay(200);
 
-      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsKnownTag(panel.filetype))
+      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsImageExtension(panel.filetype))
         panel.AddImageRow();
       else if (Properties.Settings.Default.MetaMP3Row1 && panel.filetype == "mp3")
         panel.AddMp3Row();

@@ -14,20 +14,20 @@ namespace MetadataReaders
     /// </summary>
     internal static class ImageMetadataReader
     {
-        static string[] knownTags;
+        static string[] imageExtensions;
 
         static ImageMetadataReader()
         {
-            knownTags = new string[] { "bmp", "gif", "ico", "jpg", "jpeg", "png", "tif", "tiff", "wdp", "jxr" };
+            imageExtensions = new string[] { "bmp", "gif", "ico", "jpg", "jpeg", "png", "tif", "tiff", "wdp", "jxr" };
         }
 
         /// <summary>
         /// True for the extensions of the image formats WPF decodes, given as the file list gives
         /// them: lower case, without the dot.
         /// </summary>
-        public static bool IsKnownTag(string tag)
+        public static bool IsImageExtension(string extension)
         {
-            if (Array.IndexOf(knownTags, tag) > -1)
+            if (Array.IndexOf(imageExtensions, extension) > -1)
                 return true;
 
             return false;

@@ -68,8 +68,8 @@ namespace OneCommander.Tests
         [Fact]
         public void ExtensionTablesTakeTheTypeAsTheFileListGivesIt()
         {
-            Assert.True(ImageMetadataReader.IsKnownTag("jpg"));
-            Assert.False(ImageMetadataReader.IsKnownTag("GET /"));
+            Assert.True(ImageMetadataReader.IsImageExtension("jpg"));
+            Assert.False(ImageMetadataReader.IsImageExtension("GET /"));
             Assert.True(DocumentMetadataReader.IsSupportedFormat("docx"));
             Assert.False(DocumentMetadataReader.IsSupportedFormat(".DOCX"));
             Assert.True(AudioMetadataReader.IsSupportedAudio("mp3"));

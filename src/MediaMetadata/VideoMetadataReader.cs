@@ -127,13 +127,12 @@ namespace MediaMetadata
         /// </summary>
         public static string FourCCToString(uint a)
         {
-            var result = new string(new char[] {
+            return new string(new char[] {
                   (char) (a         & 0xFF),
                   (char) ((a >>  8) & 0xFF),
                   (char) ((a >> 16) & 0xFF),
                   (char) ((a >> 24) & 0xFF)
             });
-            return result;
         }
     }
 }

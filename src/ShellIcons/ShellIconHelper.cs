@@ -137,8 +137,7 @@ namespace ShellIcons
         private static Icon GetDrivesResourceStream()
         {
             // The resource stream is handed to the Icon and not disposed here.
-            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;
-            return new Icon(stream);
+            return new Icon(Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream);
         }
 
         public static ImageSource GetPlaceholderImage()
@@ -147,8 +146,7 @@ namespace ShellIcons
             // still throws if "polystyle1" is missing.
             var triangle = new Polygon();            
             triangle.Style = (Style)System.Windows.Application.Current.FindResource("polystyle1");
-            var myImageSource = ImageHelper.CreateWarningIcon().Source;
-            return myImageSource;
+            return ImageHelper.CreateWarningIcon().Source;
         }
 
     }

@@ -55,8 +55,7 @@ namespace TextFiles {
 				}
 				string path = folder + Cryptography.Utilities.CryptoHelper.LookupString(1874) + fileName + Cryptography.Utilities.CryptoHelper.LookupString(8960);
                 // An existing file is never overwritten; that case returns its own result string.
-                bool flag2 = !File.Exists(path);
-				if (flag2)
+				if (!File.Exists(path))
 				{
 					try
 					{

@@ -58,8 +58,7 @@ namespace UpdateCheck {
             if (LatestVersion > CurrentVersion) {
                 var updateAllowed = false;
                 var updaterWindow = new WindowUpdater();
-                bool? dialogResult = updaterWindow.ShowDialog();
-                updateAllowed = dialogResult.Value;
+                updateAllowed = updaterWindow.ShowDialog().Value;
                 if (updateAllowed) {
                     if (!Environment.Is64BitProcess && Environment.Is64BitOperatingSystem) {
                         MessageBoxResult answer = MessageBox.Show("Press OK to download the 64-bit version for increased performance.", "Download 64-bit version?", MessageBoxButton.YesNo, MessageBoxImage.Question);

@@ -215,10 +215,9 @@ namespace MetadataReaders
                         {
                             try
                             {
-                                var tmpVal6 = GetSignedRationalAsDouble(metadata, "System.Photo.ISOSpeed");
                                 // ToString on a null double? gives "", so a missing value fails
                                 // the blank check.
-                                string tmpStr = tmpVal6.ToString();
+                                string tmpStr = GetSignedRationalAsDouble(metadata, "System.Photo.ISOSpeed").ToString();
                                 if (!string.IsNullOrWhiteSpace(tmpStr))
                                 {
                                     iso = "ISO " + tmpStr;
@@ -291,8 +290,7 @@ namespace MetadataReaders
                                 var tmpVal2 = GetQueryObject(metadata, "System.Photo.ExposureBias");
                                 if (tmpVal2 != null)
                                 {
-                                    var tmpVal3 = GetSignedRationalAsDouble(metadata, "System.Photo.ExposureBias");
-                                    var tmpStr2 = tmpVal3.ToString();
+                                    var tmpStr2 = GetSignedRationalAsDouble(metadata, "System.Photo.ExposureBias").ToString();
                                     if (!string.IsNullOrWhiteSpace(tmpStr2))
                                     {
                                         exposureBias = tmpStr2;
@@ -318,8 +316,7 @@ namespace MetadataReaders
                         {
                             try
                             {
-                                var tmpVal4 = GetSignedRationalAsDouble(metadata, "System.Photo.FocalLength");
-                                var tmpStr = tmpVal4.ToString();
+                                var tmpStr = GetSignedRationalAsDouble(metadata, "System.Photo.FocalLength").ToString();
                                 if (!string.IsNullOrWhiteSpace(tmpStr))
                                 {
                                     focalLength = tmpStr + " mm equivalent";

@@ -1,6 +1,5 @@
 using Jam.Shell;
 using System;
-using System.Globalization;
 using OneCommander;
 
 namespace Mp3MetadataReaders
@@ -32,8 +31,6 @@ namespace Mp3MetadataReaders
         // Any shell failure gives null, which the view treats as nothing to draw.
         return null;
       }
-
-      CultureInfo culture = CultureInfo.InvariantCulture;
 
       if (TimeSpan.TryParse(AMusicMetadata.Length, out TimeSpan AItem))
       {

@@ -79,7 +79,6 @@ namespace DocumentMetadataViews
       Typeface typeface = new Typeface("Microsoft Sans Serif");
 
       double fontSize = OneCommander.Properties.Settings.Default.ItemFontSize;
-      double parameter = fontSize / 10.0;
 
       // Author
       FormattedText formattedAuthor = new FormattedText(MetadataDocument.Author, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, fontSize, vFontBrush, null, TextFormattingMode.Display);

@@ -76,7 +76,6 @@ namespace Mp3MetadataViews
       Typeface typeface = new Typeface("Microsoft Sans Serif");
 
       double fontSize = OneCommander.Properties.Settings.Default.ItemFontSize;
-      double parameter = fontSize / 10.0;
 
       // Artist
       FormattedText formattedArtist = new FormattedText(MetadataMP3.Artist, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, fontSize, vFontBrush, null, TextFormattingMode.Display);

@@ -11,8 +11,8 @@ namespace OneCommander
         /// <summary>
         /// Registered under the name "Size", so bindings and the setter both go through this field.
         /// </summary>
-        public static readonly DependencyProperty textProperty = DependencyProperty.Register(nameof(Size), typeof(double), typeof(TextBlockMB), new PropertyMetadata(new PropertyChangedCallback(prop)));
-        private static void prop(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        public static readonly DependencyProperty SizeProperty = DependencyProperty.Register(nameof(Size), typeof(double), typeof(TextBlockMB), new PropertyMetadata(new PropertyChangedCallback(OnSizeChanged)));
+        private static void OnSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TextBlockMB txt = d as TextBlockMB;
             txt.UpdateText();
@@ -20,8 +20,8 @@ namespace OneCommander
 
         public double Size
         {
-            get { return (double)GetValue(textProperty); }
-            set { SetValue(textProperty, value); }
+            get { return (double)GetValue(SizeProperty); }
+            set { SetValue(SizeProperty, value); }
         }
 
         public void UpdateText()

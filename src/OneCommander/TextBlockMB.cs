@@ -38,10 +38,10 @@ namespace OneCommander
             int num2 = (int)Math.Truncate(Size - num1 * 1000);
             var pr95 = (System.Windows.Media.Brush)FindResource("Accent95");
             // Cloned so the opacity changes do not alter the shared resource brush.
+            var pr80 = pr95.Clone();
             var pr60 = pr95.Clone();
-            var pr30 = pr95.Clone();
-            pr60.Opacity = 0.8;
-            pr30.Opacity = 0.6;
+            pr80.Opacity = 0.8;
+            pr60.Opacity = 0.6;
             string last;
             if (num1 > 0)
             {
@@ -62,7 +62,7 @@ namespace OneCommander
                 last = num2.ToString();
             }
             var r2 = new Run(last);
-            r2.Foreground = pr60;
+            r2.Foreground = pr80;
             this.Inlines.Add(r2);
 
             // Fractions appear only below 99 MB. For example, 5.25 adds ".25", and ".##" prints
@@ -72,13 +72,13 @@ namespace OneCommander
             {
                 double rem = Math.Min(Size - Math.Truncate(Size), 0.99);
                 var r3 = new Run(rem.ToString(".##"));
-                r3.Foreground = pr30;
+                r3.Foreground = pr60;
                 this.Inlines.Add(r3);
             }
 
 
             var r4 = new Run(" MB");
-            r4.Foreground = pr30;
+            r4.Foreground = pr60;
             this.Inlines.Add(r4);
         }
     }

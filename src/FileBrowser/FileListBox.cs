@@ -16,7 +16,7 @@ namespace FileBrowser
 {
     internal class FileListBox : ListBox
     {
-        private IDisposable _sb = null;
+        private IDisposable subscription = null;
         private IObservable<IList<FileInfo>> fileObservable = null;
         private IObservable<IList<FileSystemInfo>> fsiObservable = null;
         private ObservableCollection<object> fc;
@@ -117,12 +117,12 @@ namespace FileBrowser
 
             // A running subscription is left alone, so a second call while loading does nothing.
             // Call Stop first to load a different folder.
-            if (_sb == null)
+            if (subscription == null)
             {
 
                 // An async lambda returns to Rx at its first await, so batches are not throttled
                 // by AddItems finishing.
-                _sb = fsiObservable.Subscribe(async x =>
+                subscription = fsiObservable.Subscribe(async x =>
                 {
                     await AddItems(x);
                 });
@@ -132,10 +132,10 @@ namespace FileBrowser
 
         public void Stop()
         {
-            if (_sb != null)
+            if (subscription != null)
             {
-                _sb.Dispose();
-                _sb = null;
+                subscription.Dispose();
+                subscription = null;
             }
 
         }

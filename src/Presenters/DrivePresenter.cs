@@ -18,9 +18,9 @@ namespace Presenters
 
         public bool LoadDrives(ObservableCollection<object> __DriveCollection)
         {
-            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string sAppFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+            string sFilePath = Path.Combine(sAppFolder, driveType + CryptoHelper.LookupString(1306));
 
             if (Settings.Default.SettingsSaveLocal)
             {
@@ -75,13 +75,13 @@ namespace Presenters
                 }
             }
             
-            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string sAppFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             if (Settings.Default.SettingsSaveLocal)
             {
                 try
                 {
-                    string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+                    string sFilePath = Path.Combine(sAppFolder, driveType + CryptoHelper.LookupString(1306));
 
                     File.WriteAllLines(sFilePath, aList);
                 }catch

@@ -67,10 +67,10 @@ namespace Presenters
             {
                 if (o.GetType() == typeof(SpecialDrive))
                 {
-                    SpecialDrive _in = (SpecialDrive)o;
-                    if (!_in.IsPermanent)
+                    SpecialDrive drive = (SpecialDrive)o;
+                    if (!drive.IsPermanent)
                     {
-                        if(!_in.IsTab) aList.Add(_in.FolderPath);
+                        if(!drive.IsTab) aList.Add(drive.FolderPath);
                     }
                 }
             }

@@ -36,7 +36,7 @@ namespace NetworkScan {
                 ConnectToNas.PinvokeWindowsNetworking.connectToRemote(full_ip_adress, null, null, true);
             }
 
-            System.Collections.ObjectModel.ObservableCollection<object> ss2 = new System.Collections.ObjectModel.ObservableCollection<object>();
+            System.Collections.ObjectModel.ObservableCollection<object> shareItems = new System.Collections.ObjectModel.ObservableCollection<object>();
 
             OneCommander.GetNetShares net = new OneCommander.GetNetShares();
 
@@ -49,10 +49,10 @@ namespace NetworkScan {
                 if (share.shi1_type == 0)
                 {
                     string val = share.shi1_netname.ToString();
-                    ss2.Add(new OneCommander.ShareData(val, full_ip_adress + val));
+                    shareItems.Add(new OneCommander.ShareData(val, full_ip_adress + val));
                 }
             }
-            return ss2;
+            return shareItems;
         }
     }
 }

@@ -27,13 +27,13 @@ namespace NetworkScan {
         {
             // The host is wrapped with fixed prefix and suffix strings; share paths below are
             // built by appending the share name to this same string.
-            string full_ip_adress = CryptoHelper.LookupString(1866) + host + CryptoHelper.LookupString(1874);
+            string hostUnc = CryptoHelper.LookupString(1866) + host + CryptoHelper.LookupString(1874);
             if (reconnect)
             {
                 // Disconnecting before connecting drops any stale session, so the new connection
                 // starts fresh.
-                ConnectToNas.PinvokeWindowsNetworking.disconnectRemote(full_ip_adress);
-                ConnectToNas.PinvokeWindowsNetworking.connectToRemote(full_ip_adress, null, null, true);
+                ConnectToNas.PinvokeWindowsNetworking.disconnectRemote(hostUnc);
+                ConnectToNas.PinvokeWindowsNetworking.connectToRemote(hostUnc, null, null, true);
             }
 
             System.Collections.ObjectModel.ObservableCollection<object> shareItems = new System.Collections.ObjectModel.ObservableCollection<object>();
@@ -49,7 +49,7 @@ namespace NetworkScan {
                 if (share.shi1_type == 0)
                 {
                     string val = share.shi1_netname.ToString();
-                    shareItems.Add(new OneCommander.ShareData(val, full_ip_adress + val));
+                    shareItems.Add(new OneCommander.ShareData(val, hostUnc + val));
                 }
             }
             return shareItems;

@@ -20,11 +20,11 @@ namespace TextFormatting
         /// </summary>
         private static void OnTextFormattingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textblockOnDigits1 = d as TextBlock;
+            var textBlock = d as TextBlock;
 
-            if (textblockOnDigits1 != null)
+            if (textBlock != null)
             {
-                textblockOnDigits1.Inlines.Clear();
+                textBlock.Inlines.Clear();
                 // Whitespace runs collapse to one space first, so a lone space is the only
                 // whitespace value a match could hold.
                 var formatedString1 = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
@@ -44,20 +44,20 @@ namespace TextFormatting
                             {
                                 var newRun = new Run(" ");
                                 newRun.FontSize = 7;
-                                textblockOnDigits1.Inlines.Add(newRun);
+                                textBlock.Inlines.Add(newRun);
                             }
                             else if (match.Value == " ")
                             {
-                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                                textBlock.Inlines.Add(new Run(match.Value));
                             }
                             else
                             {
                                 // Every non-space token gets a trailing size-9 space of its own,
                                 // since the pattern leaves spaces and commas unmatched.
-                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                                textBlock.Inlines.Add(new Run(match.Value));
                                 var newRun = new Run(" ");
                                 newRun.FontSize = 9;
-                                textblockOnDigits1.Inlines.Add(newRun);
+                                textBlock.Inlines.Add(newRun);
                             }
                         }
                         else
@@ -67,11 +67,11 @@ namespace TextFormatting
                             var newBold = new Bold();
                             newBold.FontSize = 16;
                             newBold.Inlines.Add(match.Value);
-                            textblockOnDigits1.Inlines.Add(newBold);
+                            textBlock.Inlines.Add(newBold);
 
                             var newRun = new Run(" ");
                             newRun.FontSize = 9;
-                            textblockOnDigits1.Inlines.Add(newRun);
+                            textBlock.Inlines.Add(newRun);
                         }
                     }
                 }

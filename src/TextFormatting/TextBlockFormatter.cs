@@ -27,12 +27,12 @@ namespace TextFormatting
                 textBlock.Inlines.Clear();
                 // Whitespace runs collapse to one space first, so a lone space is the only
                 // whitespace value a match could hold.
-                var formatedString1 = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
+                var collapsedText = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
                 // Matches a quoted string with doubled quotes as escapes, a run of non-digit,
                 // non-space, non-comma characters, or a run of digits.
                 var regex = @"""([^""]|"""")*""|[^\d\s,]+|\d+";
 
-                foreach (Match match in Regex.Matches(formatedString1, regex))
+                foreach (Match match in Regex.Matches(collapsedText, regex))
                 {
                     if (match.Length > 0)
                     {

@@ -139,12 +139,12 @@ namespace TextFormatting
             return formatedString;
         }
 
-        public bool IsTextContainedHere(string sasas, double widthAvailable)
+        public bool IsTextContainedHere(string text, double widthAvailable)
         {
             // Width is measured in Tahoma at size 15, so the result holds only for text drawn with
             // that font and size.
             System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText(
-                sasas,
+                text,
                 CultureInfo.GetCultureInfo("en-us"),
                 FlowDirection.LeftToRight,
                 new Typeface("Tahoma"),

@@ -20,9 +20,9 @@ namespace MediaMetadata
         /// The match is exact and case-sensitive, so the caller must pass the extension in the same
         /// form as the stored list.
         /// </summary>
-        public static bool IsVideoExtension(string a)
+        public static bool IsVideoExtension(string extension)
         {
-            if (Array.IndexOf(videoextensions, a) > -1)
+            if (Array.IndexOf(videoextensions, extension) > -1)
             {
                 return true;
             }
@@ -36,7 +36,7 @@ namespace MediaMetadata
         /// Returns null if opening the item or reading any column throws; otherwise every field is
         /// a string, empty when the shell has no value.
         /// </summary>
-        public static OneCommander.cMetadataVideo ReadMetadata(string a)
+        public static OneCommander.cMetadataVideo ReadMetadata(string path)
         {
             OneCommander.cMetadataVideo result = new OneCommander.cMetadataVideo();
             result.Resolution = "";
@@ -47,7 +47,7 @@ namespace MediaMetadata
 
             try
             {
-                using (Jam.Shell.ShellBrowser browser = new Jam.Shell.ShellBrowser(a))
+                using (Jam.Shell.ShellBrowser browser = new Jam.Shell.ShellBrowser(path))
                 {
                     string width = browser.GetColumnText(new Jam.Shell.SHCOLUMNID(new Guid(CryptoHelper.LookupString(9810)), 3), false);
                     string height = browser.GetColumnText(new Jam.Shell.SHCOLUMNID(new Guid(CryptoHelper.LookupString(9810)), 4), false);
@@ -125,13 +125,13 @@ namespace MediaMetadata
         /// <summary>
         /// Unpacks a little-endian code, lowest byte first, into four characters.
         /// </summary>
-        public static string FourCCToString(uint a)
+        public static string FourCCToString(uint code)
         {
             return new string(new char[] {
-                  (char) (a         & 0xFF),
-                  (char) ((a >>  8) & 0xFF),
-                  (char) ((a >> 16) & 0xFF),
-                  (char) ((a >> 24) & 0xFF)
+                  (char) (code         & 0xFF),
+                  (char) ((code >>  8) & 0xFF),
+                  (char) ((code >> 16) & 0xFF),
+                  (char) ((code >> 24) & 0xFF)
             });
         }
     }

@@ -40,10 +40,10 @@ namespace DragDropPreview
 			text.MaxTextWidth = 500;
 			text.MaxTextHeight = 400;
 
-			Point pointText2 = DragPos + new Vector(0, 20);
-			drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(200,255,255,255)), new Pen(Brushes.Black,0), new Rect(pointText2, pointText2 + new Vector(text.Width + 20, text.Height + 10) ));
+			Point boxOrigin = DragPos + new Vector(0, 20);
+			drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(200,255,255,255)), new Pen(Brushes.Black,0), new Rect(boxOrigin, boxOrigin + new Vector(text.Width + 20, text.Height + 10) ));
 
-			drawingContext.DrawText(text, pointText2 + new Vector(10,5));
+			drawingContext.DrawText(text, boxOrigin + new Vector(10,5));
 			base.OnRender(drawingContext);
 		}
 

@@ -51,7 +51,7 @@ namespace DragDropPreview
 		string BuildText(StringCollection drops)
 		{
 			string drop = "";
-			int foldercount = 0;
+			int entryCount = 0;
 			foreach(string currentDrop in drops)
 			{
 				// Paths that no longer exist are skipped and do not count toward the eleven.
@@ -60,10 +60,10 @@ namespace DragDropPreview
 				string fileName = Path.GetFileName(currentDrop);
 				FileAttributes currentAttrib = File.GetAttributes(currentDrop);
 				if((currentAttrib & FileAttributes.Directory) == FileAttributes.Directory) drop += "<" + fileName + ">" + Environment.NewLine;else drop += fileName + Environment.NewLine;
-				foldercount++;
+				entryCount++;
 				// The counter counts every listed entry, files as well as folders, so eleven names
 				// are shown before "..." and the loop stops.
-				if(foldercount > 10)
+				if(entryCount > 10)
 				{
 					drop += "...";
 					break;

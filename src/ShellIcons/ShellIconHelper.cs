@@ -105,7 +105,7 @@ namespace ShellIcons
                     }
                     else
                     {
-                        Icon as1ico = GetDrivesResourceStream();
+                        Icon as1ico = GetDrivesIcon();
 
                         mimageicon = as1ico.ToImageSource();
                     }
@@ -134,7 +134,7 @@ namespace ShellIcons
             return mimageicon;
         }
 
-        private static Icon GetDrivesResourceStream()
+        private static Icon GetDrivesIcon()
         {
             // The resource stream is handed to the Icon and not disposed here.
             return new Icon(Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream);

@@ -105,9 +105,9 @@ namespace ShellIcons
                     }
                     else
                     {
-                        Icon as1ico = GetDrivesIcon();
+                        Icon drivesIcon = GetDrivesIcon();
 
-                        mimageicon = as1ico.ToImageSource();
+                        mimageicon = drivesIcon.ToImageSource();
                     }
 
                 }

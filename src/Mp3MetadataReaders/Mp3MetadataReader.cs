@@ -32,13 +32,13 @@ namespace Mp3MetadataReaders
         return null;
       }
 
-      if (TimeSpan.TryParse(AMusicMetadata.Length, out TimeSpan AItem))
+      if (TimeSpan.TryParse(AMusicMetadata.Length, out TimeSpan length))
       {
         // Lengths under an hour are shortened to minutes and seconds, e.g. 00:03:45 becomes 03:45;
         // longer or unparsable values are left as the shell gave them.
-        if (AItem.Hours == 0)
+        if (length.Hours == 0)
         {
-          AMusicMetadata.Length = AItem.ToString("mm\\:ss");
+          AMusicMetadata.Length = length.ToString("mm\\:ss");
         }
       }
 

@@ -113,9 +113,9 @@ namespace SingleInstanceApplication
                 typeof(RemoteActivator),
                 channelName, WellKnownObjectMode.Singleton);
 
-            var _input = Process.GetCurrentProcess();
+            var currentProcess = Process.GetCurrentProcess();
 
-            _input.Exited += delegate
+            currentProcess.Exited += delegate
             {
                 ChannelServices.UnregisterChannel(serverChannel);
             };

@@ -42,9 +42,9 @@ namespace MetaPreview
       else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(panel.filetype))
         panel.AddAudioRow();
       else if (Properties.Settings.Default.MetaExe && panel.filetype == "exe")
-        panel.AddExeRow();
+        panel.AddOtherRow();
       else if (Properties.Settings.Default.MetaLink && panel.filetype == "lnk")
-        panel.AddExeRow();
+        panel.AddOtherRow();
     }));
 
     public MetaPreviewPanel()
@@ -69,6 +69,6 @@ namespace MetaPreview
 
     public void AddDocumentRow() => this.Children.Add(new DocumentMetadataView());
 
-    public void AddExeRow() => this.Children.Add(new OtherMetadataPanel());
+    public void AddOtherRow() => this.Children.Add(new OtherMetadataPanel());
   }
 }

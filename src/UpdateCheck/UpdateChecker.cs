@@ -86,23 +86,23 @@ namespace UpdateCheck
       {
         foreach (XmlNode xmlNode in xmlNodeList)
         {
-          XmlNode xmlNode1 = xmlNode.SelectSingleNode("versionnumber");
-          if (xmlNode1 != null)
+          XmlNode versionNode = xmlNode.SelectSingleNode("versionnumber");
+          if (versionNode != null)
           {
-            string str = xmlNode1.InnerText;
+            string str = versionNode.InnerText;
             UpdateChecker.LatestVersion = new Version(str);
-            XmlNode xmlNode2 = xmlNode.SelectSingleNode("versionshortdesc");
-            if (xmlNode2 != null)
+            XmlNode shortDescNode = xmlNode.SelectSingleNode("versionshortdesc");
+            if (shortDescNode != null)
             {
-              string innerText = xmlNode2.InnerText;
+              string innerText = shortDescNode.InnerText;
             }
-            XmlNode xmlNode3 = xmlNode.SelectSingleNode("versionlongdesc");
-            if (xmlNode3 != null)
+            XmlNode longDescNode = xmlNode.SelectSingleNode("versionlongdesc");
+            if (longDescNode != null)
             {
-              string innerText = xmlNode3.InnerText;
+              string innerText = longDescNode.InnerText;
             }
-            XmlNode xmlNode4 = xmlNode.SelectSingleNode("url");
-            address = xmlNode4 != null ? xmlNode4.InnerText : "";
+            XmlNode urlNode = xmlNode.SelectSingleNode("url");
+            address = urlNode != null ? urlNode.InnerText : "";
           }
         }
       }

@@ -119,12 +119,12 @@ namespace UpdateCheck
           catch
           {
           }
-          Uri address1 = new Uri(address);
+          Uri downloadUri = new Uri(address);
           try
           {
             string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string str = Path.Combine(directoryName, "OneCommanderUpdate.exe");
-            webClient.DownloadFile(address1, str);
+            webClient.DownloadFile(downloadUri, str);
             FileInfo fileInfo = new FileInfo(str);
             if (fileInfo.Length < 300000L)
             {

@@ -11,13 +11,13 @@ namespace DocumentMetadataReaders
     /// <summary>
     /// The extensions as the file list gives them: lower case, without the dot.
     /// </summary>
-    static string[] _wDocument_extensions = new string[] { "doc", "docx", "pdf", "rtf" };
+    static string[] documentExtensions = new string[] { "doc", "docx", "pdf", "rtf" };
 
     //--------------------------------------------------------------------------
 
     public static bool IsSupportedFormat(string pFileExtension)
     {
-      if (Array.IndexOf(_wDocument_extensions, pFileExtension) > -1)
+      if (Array.IndexOf(documentExtensions, pFileExtension) > -1)
       {
         return true;
       }

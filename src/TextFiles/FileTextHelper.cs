@@ -39,8 +39,8 @@ namespace TextFiles {
 				};
 				// Content that already passes these checks skips the invalid-file-name replacement
 				// pass.
-				bool flag = !string.IsNullOrEmpty(fileName) && fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && fileName.IndexOfAny(array) < 0;
-				if (!flag)
+				bool nameIsValid = !string.IsNullOrEmpty(fileName) && fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && fileName.IndexOfAny(array) < 0;
+				if (!nameIsValid)
 				{
 					foreach (char value in Path.GetInvalidFileNameChars())
 					{

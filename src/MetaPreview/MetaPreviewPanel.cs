@@ -19,33 +19,33 @@ namespace MetaPreview
 {
   internal class MetaPreviewPanel : Grid
   {
-    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata((PropertyChangedCallback) (async (a, b) =>
+    public static readonly DependencyProperty FiletypeProperty = DependencyProperty.Register("filetype", typeof (string), typeof (MetaPreviewPanel), new PropertyMetadata(async (d, e) =>
     {
       if (!Properties.Settings.Default.Premium || !Properties.Settings.Default.ShowThumbnails)
         return;
 
-      MetaPreviewPanel filmStrip = a as MetaPreviewPanel;
-      if (filmStrip.filetype == null)
+      MetaPreviewPanel panel = d as MetaPreviewPanel;
+      if (panel.filetype == null)
         return;
 
       while (PlaybackFlags.Busy)
         await Task.Delay(200);
 
-      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsKnownTag(filmStrip.filetype))
-        filmStrip.AddImageRow();
-      else if (Properties.Settings.Default.MetaMP3Row1 && filmStrip.filetype == "mp3")
-        filmStrip.AddMp3Row();
-      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsVideoExtension(filmStrip.filetype))
-        filmStrip.AddVideoRow();
-      else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(filmStrip.filetype))
-        filmStrip.AddDocumentRow();
-      else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(filmStrip.filetype))
-        filmStrip.AddAudioRow();
-      else if (Properties.Settings.Default.MetaExe && filmStrip.filetype == "exe")
-        filmStrip.AddExeRow();
-      else if (Properties.Settings.Default.MetaLink && filmStrip.filetype == "lnk")
-        filmStrip.AddExeRow();
-    })));
+      if (Properties.Settings.Default.MetaImageRow1 && ImageMetadataReader.IsImageExtension(panel.filetype))
+        panel.AddImageRow();
+      else if (Properties.Settings.Default.MetaMP3Row1 && panel.filetype == "mp3")
+        panel.AddMp3Row();
+      else if (Properties.Settings.Default.MetaVideoRow1 && VideoMetadataReader.IsVideoExtension(panel.filetype))
+        panel.AddVideoRow();
+      else if (Properties.Settings.Default.MetaDocumentRow1 && DocumentMetadataReader.IsSupportedFormat(panel.filetype))
+        panel.AddDocumentRow();
+      else if (Properties.Settings.Default.MetaAudioRow1 && AudioMetadataReader.IsSupportedAudio(panel.filetype))
+        panel.AddAudioRow();
+      else if (Properties.Settings.Default.MetaExe && panel.filetype == "exe")
+        panel.AddOtherRow();
+      else if (Properties.Settings.Default.MetaLink && panel.filetype == "lnk")
+        panel.AddOtherRow();
+    }));
 
     public MetaPreviewPanel()
     {
@@ -56,19 +56,19 @@ namespace MetaPreview
     public string filetype
     {
       get => (string) this.GetValue(MetaPreviewPanel.FiletypeProperty);
-      set => this.SetValue(MetaPreviewPanel.FiletypeProperty, (object) value);
+      set => this.SetValue(MetaPreviewPanel.FiletypeProperty, value);
     }
 
-    public void AddImageRow() => this.Children.Add((UIElement) new ImageMetadataPanel());
+    public void AddImageRow() => this.Children.Add(new ImageMetadataPanel());
 
-    public void AddAudioRow() => this.Children.Add((UIElement) new AudioMetadataPanel());
+    public void AddAudioRow() => this.Children.Add(new AudioMetadataPanel());
 
-    public void AddMp3Row() => this.Children.Add((UIElement) new Mp3MetadataView());
+    public void AddMp3Row() => this.Children.Add(new Mp3MetadataView());
 
-    public void AddVideoRow() => this.Children.Add((UIElement) new VideoMetadataView());
+    public void AddVideoRow() => this.Children.Add(new VideoMetadataView());
 
-    public void AddDocumentRow() => this.Children.Add((UIElement) new DocumentMetadataView());
+    public void AddDocumentRow() => this.Children.Add(new DocumentMetadataView());
 
-    public void AddExeRow() => this.Children.Add((UIElement) new OtherMetadataPanel());
+    public void AddOtherRow() => this.Children.Add(new OtherMetadataPanel());
   }
 }

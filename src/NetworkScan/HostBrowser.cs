@@ -7,7 +7,6 @@ namespace NetworkScan {
     /// </summary>
     internal class HostBrowser
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsHostReachable(string host)
         {
             bool reachable = false;
@@ -24,21 +23,20 @@ namespace NetworkScan {
             }
             return reachable;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Collections.ObjectModel.ObservableCollection<object> GetShares(string host, bool reconnect)
         {
             // The host is wrapped with fixed prefix and suffix strings; share paths below are
             // built by appending the share name to this same string.
-            string full_ip_adress = CryptoHelper.LookupString(1866) + host + CryptoHelper.LookupString(1874);
+            string hostUnc = CryptoHelper.LookupString(1866) + host + CryptoHelper.LookupString(1874);
             if (reconnect)
             {
                 // Disconnecting before connecting drops any stale session, so the new connection
                 // starts fresh.
-                ConnectToNas.PinvokeWindowsNetworking.disconnectRemote(full_ip_adress);
-                ConnectToNas.PinvokeWindowsNetworking.connectToRemote(full_ip_adress, null, null, true);
+                ConnectToNas.PinvokeWindowsNetworking.disconnectRemote(hostUnc);
+                ConnectToNas.PinvokeWindowsNetworking.connectToRemote(hostUnc, null, null, true);
             }
 
-            System.Collections.ObjectModel.ObservableCollection<object> ss2 = new System.Collections.ObjectModel.ObservableCollection<object>();
+            System.Collections.ObjectModel.ObservableCollection<object> shareItems = new System.Collections.ObjectModel.ObservableCollection<object>();
 
             OneCommander.GetNetShares net = new OneCommander.GetNetShares();
 
@@ -51,10 +49,10 @@ namespace NetworkScan {
                 if (share.shi1_type == 0)
                 {
                     string val = share.shi1_netname.ToString();
-                    ss2.Add(new OneCommander.ShareData(val, full_ip_adress + val));
+                    shareItems.Add(new OneCommander.ShareData(val, hostUnc + val));
                 }
             }
-            return ss2;
+            return shareItems;
         }
     }
 }

@@ -9,7 +9,6 @@ using OneCommander;
 using OneCommander.Properties;
 using Formatting;
 using Cryptography.Utilities;
-using System.Runtime.CompilerServices;
 
 namespace Presenters
 {
@@ -17,12 +16,11 @@ namespace Presenters
     {
         private string driveType;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool LoadDrives(ObservableCollection<object> __DriveCollection)
         {
-            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string sAppFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+            string sFilePath = Path.Combine(sAppFolder, driveType + CryptoHelper.LookupString(1306));
 
             if (Settings.Default.SettingsSaveLocal)
             {
@@ -61,7 +59,6 @@ namespace Presenters
             return false;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveDrives(ObservableCollection<object> __DriveCollection)
         {
             List<string> aList = new List<string>();
@@ -70,21 +67,21 @@ namespace Presenters
             {
                 if (o.GetType() == typeof(SpecialDrive))
                 {
-                    SpecialDrive _in = (SpecialDrive)o;
-                    if (!_in.IsPermanent)
+                    SpecialDrive drive = (SpecialDrive)o;
+                    if (!drive.IsPermanent)
                     {
-                        if(!_in.IsTab) aList.Add(_in.FolderPath);
+                        if(!drive.IsTab) aList.Add(drive.FolderPath);
                     }
                 }
             }
             
-            string sSalvaPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string sAppFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             if (Settings.Default.SettingsSaveLocal)
             {
                 try
                 {
-                    string sFilePath = Path.Combine(sSalvaPath, driveType + CryptoHelper.LookupString(1306));
+                    string sFilePath = Path.Combine(sAppFolder, driveType + CryptoHelper.LookupString(1306));
 
                     File.WriteAllLines(sFilePath, aList);
                 }catch
@@ -110,7 +107,6 @@ namespace Presenters
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DrivePresenter()
         {
             driveType = CryptoHelper.LookupString(1334);

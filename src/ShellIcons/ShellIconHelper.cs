@@ -1,7 +1,6 @@
 using Alphaleonis.Win32.Filesystem;
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
@@ -17,7 +16,6 @@ namespace ShellIcons
         [DllImport("User32.dll", EntryPoint = "DestroyIcon")]
         public static extern int DestroyIcon(IntPtr hIcon);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Icon GetIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
@@ -38,7 +36,6 @@ namespace ShellIcons
 
             return fileIcon;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Icon GetFileTypeIconCopy(string path, Shell32.FileAttributes attributes)
         {
             if (string.IsNullOrWhiteSpace(path))
@@ -60,7 +57,6 @@ namespace ShellIcons
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource LoadFileIcon(string @extension)
         {
             ImageSource mimageicon = null;
@@ -86,7 +82,6 @@ namespace ShellIcons
             return mimageicon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource GetImageForPath(string path, string extension)
         {
             ImageSource mimageicon = null;
@@ -110,9 +105,9 @@ namespace ShellIcons
                     }
                     else
                     {
-                        Icon as1ico = GetDrivesResourceStream();
+                        Icon drivesIcon = GetDrivesIcon();
 
-                        mimageicon = as1ico.ToImageSource();
+                        mimageicon = drivesIcon.ToImageSource();
                     }
 
                 }
@@ -139,23 +134,19 @@ namespace ShellIcons
             return mimageicon;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Icon GetDrivesResourceStream()
+        private static Icon GetDrivesIcon()
         {
             // The resource stream is handed to the Icon and not disposed here.
-            var stream = Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream;
-            return new Icon(stream);
+            return new Icon(Application.GetResourceStream(new Uri("/OneCommander;component/ico/drives2.ico", UriKind.Relative)).Stream);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ImageSource GetPlaceholderImage()
         {
             // The polygon and its style lookup do not affect the returned image; FindResource
             // still throws if "polystyle1" is missing.
             var triangle = new Polygon();            
             triangle.Style = (Style)System.Windows.Application.Current.FindResource("polystyle1");
-            var myImageSource = ImageHelper.CreateWarningIcon().Source;
-            return myImageSource;
+            return ImageHelper.CreateWarningIcon().Source;
         }
 
     }

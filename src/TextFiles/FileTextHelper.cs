@@ -1,12 +1,10 @@
 namespace TextFiles {
     using System;
     using System.IO;
-    using System.Runtime.CompilerServices;
     
     
     internal class FileTextHelper {
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string ReadFileText(string filePath) {
             
             // Missing files and read failures both yield an empty string, so callers cannot tell
@@ -23,7 +21,6 @@ namespace TextFiles {
             return text;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string WriteTextToFolder(string folder, string content) {
 
 			if (System.IO.Directory.Exists(folder))
@@ -42,8 +39,8 @@ namespace TextFiles {
 				};
 				// Content that already passes these checks skips the invalid-file-name replacement
 				// pass.
-				bool flag = !string.IsNullOrEmpty(fileName) && fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && fileName.IndexOfAny(array) < 0;
-				if (!flag)
+				bool nameIsValid = !string.IsNullOrEmpty(fileName) && fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && fileName.IndexOfAny(array) < 0;
+				if (!nameIsValid)
 				{
 					foreach (char value in Path.GetInvalidFileNameChars())
 					{
@@ -58,8 +55,7 @@ namespace TextFiles {
 				}
 				string path = folder + Cryptography.Utilities.CryptoHelper.LookupString(1874) + fileName + Cryptography.Utilities.CryptoHelper.LookupString(8960);
                 // An existing file is never overwritten; that case returns its own result string.
-                bool flag2 = !File.Exists(path);
-				if (flag2)
+				if (!File.Exists(path))
 				{
 					try
 					{

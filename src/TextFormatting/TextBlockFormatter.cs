@@ -20,19 +20,19 @@ namespace TextFormatting
         /// </summary>
         private static void OnTextFormattingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textblockOnDigits1 = d as TextBlock;
+            var textBlock = d as TextBlock;
 
-            if (textblockOnDigits1 != null)
+            if (textBlock != null)
             {
-                textblockOnDigits1.Inlines.Clear();
+                textBlock.Inlines.Clear();
                 // Whitespace runs collapse to one space first, so a lone space is the only
                 // whitespace value a match could hold.
-                var formatedString1 = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
+                var collapsedText = Regex.Replace((string)e.NewValue ?? "", @"\s+", " ");
                 // Matches a quoted string with doubled quotes as escapes, a run of non-digit,
                 // non-space, non-comma characters, or a run of digits.
                 var regex = @"""([^""]|"""")*""|[^\d\s,]+|\d+";
 
-                foreach (Match match in Regex.Matches(formatedString1, regex))
+                foreach (Match match in Regex.Matches(collapsedText, regex))
                 {
                     if (match.Length > 0)
                     {
@@ -44,20 +44,20 @@ namespace TextFormatting
                             {
                                 var newRun = new Run(" ");
                                 newRun.FontSize = 7;
-                                textblockOnDigits1.Inlines.Add(newRun);
+                                textBlock.Inlines.Add(newRun);
                             }
                             else if (match.Value == " ")
                             {
-                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                                textBlock.Inlines.Add(new Run(match.Value));
                             }
                             else
                             {
                                 // Every non-space token gets a trailing size-9 space of its own,
                                 // since the pattern leaves spaces and commas unmatched.
-                                textblockOnDigits1.Inlines.Add(new Run(match.Value));
+                                textBlock.Inlines.Add(new Run(match.Value));
                                 var newRun = new Run(" ");
                                 newRun.FontSize = 9;
-                                textblockOnDigits1.Inlines.Add(newRun);
+                                textBlock.Inlines.Add(newRun);
                             }
                         }
                         else
@@ -67,11 +67,11 @@ namespace TextFormatting
                             var newBold = new Bold();
                             newBold.FontSize = 16;
                             newBold.Inlines.Add(match.Value);
-                            textblockOnDigits1.Inlines.Add(newBold);
+                            textBlock.Inlines.Add(newBold);
 
                             var newRun = new Run(" ");
                             newRun.FontSize = 9;
-                            textblockOnDigits1.Inlines.Add(newRun);
+                            textBlock.Inlines.Add(newRun);
                         }
                     }
                 }
@@ -139,12 +139,12 @@ namespace TextFormatting
             return formatedString;
         }
 
-        public bool IsTextContainedHere(string sasas, double widthAvailable)
+        public bool IsTextContainedHere(string text, double widthAvailable)
         {
             // Width is measured in Tahoma at size 15, so the result holds only for text drawn with
             // that font and size.
             System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText(
-                sasas,
+                text,
                 CultureInfo.GetCultureInfo("en-us"),
                 FlowDirection.LeftToRight,
                 new Typeface("Tahoma"),

@@ -25,7 +25,7 @@ namespace UpdateCheck
       FileInfo fileInfo = new FileInfo(path);
       if (!fileInfo.Exists)
         return false;
-      FileStream fileStream = (FileStream) null;
+      FileStream fileStream = null;
       try
       {
         fileStream = fileInfo.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
@@ -48,16 +48,16 @@ namespace UpdateCheck
       Assembly entryAssembly = Assembly.GetEntryAssembly();
       UpdateChecker.CurrentVersion = entryAssembly.GetName().Version;
       WebRequest webRequest = WebRequest.Create("https://updates.example/update.xml");
-      webRequest.CachePolicy = (RequestCachePolicy)new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
+      webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
       try
       {
         if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
-          webRequest.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+          webRequest.Proxy = new WebProxy(Properties.Settings.Default.Proxy);
       }
       catch
       {
       }
-      WebResponse response = (WebResponse) null;
+      WebResponse response = null;
       try
       {
         response = webRequest.GetResponse();
@@ -67,7 +67,7 @@ namespace UpdateCheck
         return string.Empty;
       }
       XmlDocument xmlDocument = new XmlDocument();
-      xmlDocument.XmlResolver = (XmlResolver) null;
+      xmlDocument.XmlResolver = null;
       try
       {
         Stream responseStream = response.GetResponseStream();
@@ -80,29 +80,29 @@ namespace UpdateCheck
       {
         return string.Empty;
       }
-      string address = (string) null;
+      string address = null;
       XmlNodeList xmlNodeList = xmlDocument.SelectNodes("/versions/version");
       if (xmlNodeList != null)
       {
         foreach (XmlNode xmlNode in xmlNodeList)
         {
-          XmlNode xmlNode1 = xmlNode.SelectSingleNode("versionnumber");
-          if (xmlNode1 != null)
+          XmlNode versionNode = xmlNode.SelectSingleNode("versionnumber");
+          if (versionNode != null)
           {
-            string str = xmlNode1.InnerText;
+            string str = versionNode.InnerText;
             UpdateChecker.LatestVersion = new Version(str);
-            XmlNode xmlNode2 = xmlNode.SelectSingleNode("versionshortdesc");
-            if (xmlNode2 != null)
+            XmlNode shortDescNode = xmlNode.SelectSingleNode("versionshortdesc");
+            if (shortDescNode != null)
             {
-              string innerText = xmlNode2.InnerText;
+              string innerText = shortDescNode.InnerText;
             }
-            XmlNode xmlNode3 = xmlNode.SelectSingleNode("versionlongdesc");
-            if (xmlNode3 != null)
+            XmlNode longDescNode = xmlNode.SelectSingleNode("versionlongdesc");
+            if (longDescNode != null)
             {
-              string innerText = xmlNode3.InnerText;
+              string innerText = longDescNode.InnerText;
             }
-            XmlNode xmlNode4 = xmlNode.SelectSingleNode("url");
-            address = xmlNode4 != null ? xmlNode4.InnerText : "";
+            XmlNode urlNode = xmlNode.SelectSingleNode("url");
+            address = urlNode != null ? urlNode.InnerText : "";
           }
         }
       }
@@ -114,17 +114,17 @@ namespace UpdateCheck
           try
           {
             if (!string.IsNullOrWhiteSpace(Properties.Settings.Default.Proxy))
-              webClient.Proxy = (IWebProxy) new WebProxy(Properties.Settings.Default.Proxy);
+              webClient.Proxy = new WebProxy(Properties.Settings.Default.Proxy);
           }
           catch
           {
           }
-          Uri address1 = new Uri(address);
+          Uri downloadUri = new Uri(address);
           try
           {
             string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string str = Path.Combine(directoryName, "OneCommanderUpdate.exe");
-            webClient.DownloadFile(address1, str);
+            webClient.DownloadFile(downloadUri, str);
             FileInfo fileInfo = new FileInfo(str);
             if (fileInfo.Length < 300000L)
             {
@@ -153,7 +153,7 @@ namespace UpdateCheck
                     }
                     catch (Exception ex)
                     {
-                      MessageBox.Show("Error while updating " + (object) ex + "Oherwise, run update manually");
+                      MessageBox.Show("Error while updating " + ex + "Oherwise, run update manually");
                     }
                   }
                 }

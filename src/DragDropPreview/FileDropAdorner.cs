@@ -6,7 +6,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using OneCommander;
 
 namespace DragDropPreview
 {
@@ -41,10 +40,10 @@ namespace DragDropPreview
 			text.MaxTextWidth = 500;
 			text.MaxTextHeight = 400;
 
-			Point pointText2 = DragPos + new Vector(0, 20);
-			drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(200,255,255,255)), new Pen(Brushes.Black,0), new Rect(pointText2, pointText2 + new Vector(text.Width + 20, text.Height + 10) ));
+			Point boxOrigin = DragPos + new Vector(0, 20);
+			drawingContext.DrawRectangle(new SolidColorBrush(Color.FromArgb(200,255,255,255)), new Pen(Brushes.Black,0), new Rect(boxOrigin, boxOrigin + new Vector(text.Width + 20, text.Height + 10) ));
 
-			drawingContext.DrawText(text, pointText2 + new Vector(10,5));
+			drawingContext.DrawText(text, boxOrigin + new Vector(10,5));
 			base.OnRender(drawingContext);
 		}
 
@@ -52,7 +51,7 @@ namespace DragDropPreview
 		string BuildText(StringCollection drops)
 		{
 			string drop = "";
-			int foldercount = 0;
+			int entryCount = 0;
 			foreach(string currentDrop in drops)
 			{
 				// Paths that no longer exist are skipped and do not count toward the eleven.
@@ -61,10 +60,10 @@ namespace DragDropPreview
 				string fileName = Path.GetFileName(currentDrop);
 				FileAttributes currentAttrib = File.GetAttributes(currentDrop);
 				if((currentAttrib & FileAttributes.Directory) == FileAttributes.Directory) drop += "<" + fileName + ">" + Environment.NewLine;else drop += fileName + Environment.NewLine;
-				foldercount++;
+				entryCount++;
 				// The counter counts every listed entry, files as well as folders, so eleven names
 				// are shown before "..." and the loop stops.
-				if(foldercount > 10)
+				if(entryCount > 10)
 				{
 					drop += "...";
 					break;
@@ -72,28 +71,5 @@ namespace DragDropPreview
 			}
 			return drop;
 		}
-	}
-}
-
-namespace FileRenaming
-{
-	using Path = Alphaleonis.Win32.Filesystem.Path;
-
-	internal static class FileNameRenamer
-	{
-		public static void ApplyNamePattern(cListEntry entry, string formula)
-		{
-			string currentFileName = Path.GetFileNameWithoutExtension(entry.FileName);
-			string currentFileFilenameNoExt = Path.GetFileNameWithoutExtension(entry.FileNameNew);
-
-			// The name taken from FileNameNew above is overwritten here, so the pattern is always
-			// filled from the original name.
-			currentFileFilenameNoExt = formula.Replace("{filename}", currentFileName); // replaces {filename} with currentFileName
-
-			// The extension comes from the original name, so "a.txt" with "{filename}_old" becomes
-			// "a_old.txt".
-			entry.FileNameNew = currentFileFilenameNoExt + Path.GetExtension(entry.FileName);
-		}
-
 	}
 }

@@ -628,14 +628,14 @@ namespace OneCommander
         private void OpenSettingsWindow()
         {
             //SettingsScreen should only be opened once.
-            if (isScrolling)
+            if (isSettingsOpen)
                 return;
 
             WindowSettings optionsScreen = new WindowSettings();
             optionsScreen.mainwindowref = this;
             optionsScreen.Topmost = true;
             optionsScreen.Closed += OnSettingsWindowClosed;
-            isScrolling = true;
+            isSettingsOpen = true;
             optionsScreen.Show();
         }
 
@@ -648,7 +648,7 @@ namespace OneCommander
         {
             // Clearing the flag reopens the way to the settings window. The current path is then
             // reloaded so option changes show in the file list.
-            isScrolling = false;
+            isSettingsOpen = false;
 
             //Refresh Files1 View to reflect possible change in Options
             string currPath = Properties.Settings.Default.CurrentPath;

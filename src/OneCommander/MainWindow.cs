@@ -169,7 +169,7 @@ namespace OneCommander
 
         private double SavedBatchPanelHeight;
 
-        private bool isScrolling;
+        private bool isSettingsOpen;
 
         private ProgramHelper helper = new ProgramHelper();
 

@@ -441,11 +441,11 @@ namespace OneCommander {
                 lstQuickCopy.SelectedIndex = -1;
                 if ((PanelRight.ActualWidth > 280))
                 {
-                    isLoadingPreview = true;
+                    wasRightPanelOpen = true;
                 }
                 else
                 {
-                    isLoadingPreview = false;
+                    wasRightPanelOpen = false;
                 }
                 
                 ExpandRightPanel();
@@ -605,7 +605,7 @@ namespace OneCommander {
         {
             ExitQuickCopy();
             RemoveTempTab();
-            if ((isLoadingPreview == false))
+            if ((wasRightPanelOpen == false))
             {
                 System.Windows.Duration duration = new System.Windows.Duration(System.TimeSpan.FromMilliseconds(150));
                 System.Windows.Media.Animation.Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);
@@ -636,7 +636,7 @@ namespace OneCommander {
                 RemoveTempTab();
             }
             
-            if ((isLoadingPreview == false))
+            if ((wasRightPanelOpen == false))
             {
                 System.Windows.Duration duration = new System.Windows.Duration(System.TimeSpan.FromMilliseconds(150));
                 System.Windows.Media.Animation.Storyboard storyboard = CreateCollapsePanelAnimation(PanelRight, duration);

@@ -129,7 +129,7 @@ namespace OneCommander
         private ManagementEventWatcher volumeWatcher = new ManagementEventWatcher();
 
         private Rect restoreBounds, maximizedBounds;
-        private bool isLoadingPreview;
+        private bool wasRightPanelOpen;
 
         private int batchCurrent;
 

@@ -132,7 +132,7 @@ namespace OneCommander
             AnimateElementToTarget(image, c, btnBatchRerun);
         }
 
-        private void OnRecentFolderMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnRecentFolderMouseUp(object sender, MouseButtonEventArgs e)
         {
             ListBox recentfolders = (ListBox)sender;
             OpenSelectedRecentFolder(recentfolders);

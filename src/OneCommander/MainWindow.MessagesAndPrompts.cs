@@ -245,7 +245,7 @@ namespace OneCommander
                     return;
                 }
 
-                // This FolderPath value is a sentinel that reloads the drive list instead of
+                // This FolderPath value is a sentinel that lists the network's computers instead of
                 // opening a folder.
                 if (specialDrive.FolderPath == CryptoHelper.LookupString(26518))
                 {
